@@ -5,7 +5,6 @@ using System;
 using System.Linq;
 using JALVIVIK.Avatar.Animation;
 using JALVIVIK.DirtyRace;
-using JALVIVIK.DirtyRace.Audio;
 using JALVIVIK.Avatar;
 using Random = UnityEngine.Random;
 

@@ -1,4 +1,3 @@
-using JALVIVIK.Serializer;
 using JALVIVIK.Vehicle;
 using System;
 using UnityEngine;

@@ -71,7 +71,7 @@ namespace JALVIVIK.DirtyRace {
 				return;
             if (avatar.gameObject.activeSelf == false)
                 return;
-			if (avatar.aiType != enumAITYPE.Player)
+			if (avatar.aiType != CPAvatar.AIType.PLAYER)
 				return;
 			if (locoAnimator == null)
 				return;

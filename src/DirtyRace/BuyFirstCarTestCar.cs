@@ -28,7 +28,7 @@ namespace JALVIVIK.DirtyRace
 		{
 			switch( type )
 			{
-				case GameEventType.GAMEPLAY:
+				case GameEventType.GAME:
 				{
 					switch( eventName )
 					{

@@ -1,6 +1,4 @@
 using UnityEngine;
-using JALVIVIK.Character;
-using JALVIVIK.Util;
 
 namespace JALVIVIK.DirtyRace
 {

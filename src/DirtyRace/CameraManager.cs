@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.PostProcessing;
 
-using JALVIVIK.Character;
 using JALVIVIK.Vehicle;
 
 namespace JALVIVIK.DirtyRace

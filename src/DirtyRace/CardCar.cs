@@ -115,9 +115,9 @@ namespace JALVIVIK.DirtyRace {
                 sellPriceValue.text = "N/A";
                 powerValue.text = "N/A";
             }
-            // Selecting another car needs more than one car and the current car in the READY edit
+            // Selecting another car needs more than one car and the current car in the Normal mechanic
             // mode; with no current car, a single owned car is enough.
-            if((GM.Instance.Player.NumberOfCars > 1 && car != null && car.EditMode == Vehicle.CarLogic.CarEditMode.READY)
+            if((GM.Instance.Player.NumberOfCars > 1 && car != null && car.EditMode == Vehicle.CarLogic.MechanicMode.Normal)
                || (GM.Instance.Player.NumberOfCars > 0 && car == null)) {
                 if (selectCarText != null) {
                     selectCarText.color = new Color(selectCarText.color.r, selectCarText.color.g, selectCarText.color.b, 1f);

@@ -202,10 +202,10 @@ namespace JALVIVIK.DirtyRace {
 			}
             if (signature != null)
             {
-                signature.sprite = genderToUse == Gender.male ? maleSignature : femaleSignature;
+                signature.sprite = genderToUse == Gender.Male ? maleSignature : femaleSignature;
             }
             if (avatarChangeButton != null) {
-				avatarChangeButton.image.sprite = genderToUse == Gender.male ? malePicture : femalePicture;
+				avatarChangeButton.image.sprite = genderToUse == Gender.Male ? malePicture : femalePicture;
 				avatarChangeButton.interactable = loginMode && NameInputMode;
 			}
 			if (changeIcon != null) {
@@ -261,7 +261,7 @@ namespace JALVIVIK.DirtyRace {
         public void NextAvatar()
         {
             // Switches between the two genders and redraws the avatar and signature.
-            gender = (gender == Gender.male) ? Gender.female : Gender.male;
+            gender = (gender == Gender.Male) ? Gender.Female : Gender.Male;
             UpdateCard();
 
         }

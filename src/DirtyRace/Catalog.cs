@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using JALVIVIK.Vehicle;
-using Shop;
+using static JALVIVIK.DirtyRace.Shop;
 
 namespace JALVIVIK.DirtyRace
 {

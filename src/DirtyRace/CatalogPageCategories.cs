@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Shop;
+using static JALVIVIK.DirtyRace.Shop;
 using UnityEngine;
 using UnityEngine.UI;
 

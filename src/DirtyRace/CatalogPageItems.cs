@@ -1,5 +1,5 @@
 using JALVIVIK.Vehicle;
-using Shop;
+using static JALVIVIK.DirtyRace.Shop;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,4 +1,3 @@
-using Shop;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using JALVIVIK.Vehicle;
-using JALVIVIK.Util;
 using System.Collections.Generic;
 using System;
 using System.Globalization;

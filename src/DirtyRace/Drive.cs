@@ -1,6 +1,5 @@
 using UnityEngine;
 using JALVIVIK.Vehicle;
-using JALVIVIK.Util;
 using Rewired;
 using JALVIVIK;
 
@@ -158,7 +157,7 @@ namespace JALVIVIK.DirtyRace
 
             switch (command) {
                 // Car related update
-                case UpdateCommand.Car:
+                case UpdateCommand.Notify:
                     // For Car commands the float value carries an UpdateValue code.
                     switch ((UpdateValue)value) {
                         case UpdateValue.MotorStart:

@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using ASSET.Common;
 using JALVIVIK.Vehicle;
 using JALVIVIK;
 using System.Globalization;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using JALVIVIK.Vehicle;
-using ASSET.Common;
 
 namespace JALVIVIK.DirtyRace
 {

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.Video;
 using UnityEngine.UI;
 using System;
-using ASSET.Common;
 using JALVIVIK.Vehicle;
 
 namespace JALVIVIK.DirtyRace

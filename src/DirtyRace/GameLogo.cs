@@ -1,5 +1,4 @@
 using UnityEngine;
-using ASSET.Common;
 using UnityEngine.UI;
 
 namespace JALVIVIK.DirtyRace

@@ -1,5 +1,4 @@
 using JALVIVIK.Vehicle;
-using I2.Loc;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
@@ -722,8 +721,8 @@ namespace JALVIVIK.DirtyRace
 
             switch (command)
             {
-                case UpdateCommand.MOTOR:
-                    // For the MOTOR command the float value carries an UpdateValue code, cast
+                case UpdateCommand.Notify:
+                    // For the Notify command the float value carries an UpdateValue code, cast
                     // through int.
                     switch ((UpdateValue)(int)value)
                     {

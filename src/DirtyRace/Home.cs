@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System;
+using JALVIVIK.Vehicle;
 
 namespace JALVIVIK.DirtyRace
 {

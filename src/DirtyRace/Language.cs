@@ -3,7 +3,7 @@ namespace JALVIVIK.DirtyRace
 	public enum Language
 	{
 		/// <summary>
-		/// NONE is -1, outside the explicit 0 to 14 range of real languages.
+		/// NONE is -1, outside the explicit 0 to 21 range of real languages.
 		/// </summary>
 		NONE = -1,
 		ENG = 0,
@@ -20,6 +20,13 @@ namespace JALVIVIK.DirtyRace
 		RUS = 11,
 		POL = 12,
 		BRA = 13,
-		NED = 14
+		NED = 14,
+		Italian = 15,
+		Spanish_LA = 16,
+		Simplified_Chinese = 17,
+		Traditional_Chinese = 18,
+		Korean = 19,
+		Swedish = 20,
+		Norwegian = 21
 	}
 }

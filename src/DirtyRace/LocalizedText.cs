@@ -37,42 +37,42 @@ namespace JALVIVIK.DirtyRace
 		/// </summary>
 		private static Dictionary<Language, Dictionary<string, FontData>> fontCollections = new Dictionary<Language, Dictionary<string, FontData>>()
 		{
-			{ Language.Russian, new Dictionary<string, FontData>()
+			{ Language.RUS, new Dictionary<string, FontData>()
 				{
 					{ "Bebas_Neue_Cyrillic", new FontData("BebasNeue", 0.025f) },
 					{ "Pangolin-Regular", new FontData("Kalam-Regular", 0.05f) }
 				}
 			},
 
-			{ Language.German, new Dictionary<string, FontData>()
+			{ Language.GER, new Dictionary<string, FontData>()
 				{
 					{ "Bebas_Neue_Cyrillic", new FontData("BebasNeue", 0.025f) },
 					{ "Pangolin-Regular", new FontData("Kalam-Regular", 0.05f) }
 				}
 			},
 
-			{ Language.Spanish, new Dictionary<string, FontData>()
+			{ Language.ESP, new Dictionary<string, FontData>()
 				{
 					{ "Bebas_Neue_Cyrillic", new FontData("BebasNeue", 0.025f) },
 					{ "Pangolin-Regular", new FontData("Kalam-Regular", 0.05f) }
 				}
 			},
 
-			{ Language.French, new Dictionary<string, FontData>()
+			{ Language.FRA, new Dictionary<string, FontData>()
 				{
 					{ "Bebas_Neue_Cyrillic", new FontData("BebasNeue", 0.025f) },
 					{ "Pangolin-Regular", new FontData("Kalam-Regular", 0.05f) }
 				}
 			},
 
-			{ Language.Portuguese, new Dictionary<string, FontData>()
+			{ Language.BRA, new Dictionary<string, FontData>()
 				{
 					{ "Bebas_Neue_Cyrillic", new FontData("BebasNeue", 0.025f) },
 					{ "Pangolin-Regular", new FontData("Kalam-Regular", 0.05f) }
 				}
 			},
 
-			{ Language.Turkish, new Dictionary<string, FontData>()
+			{ Language.TUR, new Dictionary<string, FontData>()
 				{
 					{ "BebasNeue", new FontData("Bebas_Neue_Cyrillic", -0.025f) },
 					{ "Kalam-Bold", new FontData("Pangolin-Regular", -0.05f) },
@@ -108,7 +108,7 @@ namespace JALVIVIK.DirtyRace
 				}
 			},
 
-			{ Language.Danish, new Dictionary<string, FontData>()
+			{ Language.DAN, new Dictionary<string, FontData>()
 				{
 					{ "Bebas_Neue_Cyrillic", new FontData("BebasNeue", 0.025f) },
 					{ "Pangolin-Regular", new FontData("Kalam-Regular", 0.05f) }
@@ -137,7 +137,7 @@ namespace JALVIVIK.DirtyRace
 				}
 			},
 
-			{ Language.Dutch, new Dictionary<string, FontData>()
+			{ Language.NED, new Dictionary<string, FontData>()
 				{
 					{ "Bebas_Neue_Cyrillic", new FontData("BebasNeue", 0.025f) },
 					{ "Pangolin-Regular", new FontData("Kalam-Regular", 0.05f) }

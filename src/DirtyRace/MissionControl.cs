@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System;
-using JALVIVIK.UI;
 using JALVIVIK.Vehicle;
 
 using JALVIVIK.DirtyRace;

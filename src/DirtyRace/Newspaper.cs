@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using System.Linq;
-using JALVIVIK.Serializer;
 using JALVIVIK.Vehicle;
 using System.Globalization;
 

@@ -245,9 +245,9 @@ namespace JALVIVIK.DirtyRace
 						string installedParts = string.Empty;
 						foreach (VComp installed in vcomp.Parts)
 						{
-							// Skips the part itself and Unknown and Oil entries; an empty list
+							// Skips the part itself and None and Oil entries; an empty list
 							// shows "-".
-							if (installed.serial != vcomp.serial && installed.Id != VComponent.Unknown && installed.Id != VComponent.Oil)
+							if (installed.serial != vcomp.serial && installed.Id != VComponent.None && installed.Id != VComponent.Oil)
 							{
 								if (installedParts.Length > 0)
 									installedParts += ", ";

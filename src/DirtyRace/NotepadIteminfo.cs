@@ -181,7 +181,7 @@ namespace JALVIVIK.DirtyRace{
 				foreach(VComp child in vcomp.Parts){
 					// Skips the part itself, deeper descendants, the root and oil, so only direct
 					// children become rows.
-					if(child.serial!=vcomp.serial && child.parentSerial==vcomp.serial && child.Id!=VComponent.Root && child.Id!=VComponent.Oil){
+					if(child.serial!=vcomp.serial && child.parentSerial==vcomp.serial && child.Id!=VComponent.Frame && child.Id!=VComponent.Oil){
 						AddPartRaw(child);
 					}
 				}

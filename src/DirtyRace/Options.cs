@@ -1,5 +1,4 @@
 using JALVIVIK.Vehicle;
-using I2.Loc;
 using Rewired;
 using System;
 using System.Collections.Generic;

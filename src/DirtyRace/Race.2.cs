@@ -397,7 +397,7 @@ namespace JALVIVIK.DirtyRace {
 				activeDriver.checkpointCount++;
 
 				// Reaching the start-line index or the last index ends a lap. The next target
-				// becomes the first checkpoint after the start, which is index 0 on ENDURANCE
+				// becomes the first checkpoint after the start, which is index 0 on CIRCUIT
 				// tracks and 1 otherwise.
 				if(activeDriver.nextCheckpoint != GetStartLine() && activeDriver.nextCheckpoint != checkpoints.Count-1) {
 					// There are more checkpoints to go, activating the next checkpoint
@@ -1072,21 +1072,21 @@ namespace JALVIVIK.DirtyRace {
 		}
 
 		/// <summary>
-		/// ENDURANCE tracks use the last checkpoint as the start and finish line. Other tracks
+		/// CIRCUIT tracks use the last checkpoint as the start and finish line. Other tracks
 		/// start at index 0.
 		/// </summary>
 		public int GetStartLine() {
-			return trackType == JALVIVIK.Vehicle.TrackType.ENDURANCE ? checkpoints.Count - 1 : 0;
+			return trackType == JALVIVIK.Vehicle.TrackType.CIRCUIT ? checkpoints.Count - 1 : 0;
 		}
 
 		public int GetFirstCheckpoint() {
-			return trackType == JALVIVIK.Vehicle.TrackType.ENDURANCE ? 0 : 1;
+			return trackType == JALVIVIK.Vehicle.TrackType.CIRCUIT ? 0 : 1;
 		}
 
 		/// <summary>
 		/// Maps a world position to a distance along Midline. It finds the nearest segment in XZ,
 		/// projects the position onto it, and adds the offset to that segment's start distance.
-		/// ENDURANCE tracks also test the closing segment from the last point back to the first.
+		/// CIRCUIT tracks also test the closing segment from the last point back to the first.
 		/// Midline needs at least two points here, otherwise minIndex stays -1.
 		/// </summary>
 		private float GetPositionOnTrack(Vector3 pos) {
@@ -1106,7 +1106,7 @@ namespace JALVIVIK.DirtyRace {
 				}
 			}
 
-			if(trackType == TrackType.ENDURANCE) {
+			if(trackType == TrackType.CIRCUIT) {
 				Vector3 p1 = Midline[Midline.Count-1].position;
 				Vector3 p2 = Midline[0].position;
 				float d = dist3(p1.x, p1.z, p2.x, p2.z, pos.x, pos.z);
@@ -1120,7 +1120,7 @@ namespace JALVIVIK.DirtyRace {
 			Vector3 closestPoint = Vector3.zero;
 			Vector3 closestPointLine = Midline[minIndex].position;
 			Vector3 nextPointLine = minIndex==Midline.Count-1 ? Midline[0].position : Midline[minIndex+1].position;
-			getMidlinePosition(closestPointLine, nextPointLine, pos, out closestPoint);
+			CarLogic.getMidlinePosition(closestPointLine, nextPointLine, pos, ref closestPoint);
 
 			return Midline[minIndex].distance + Vector2.Distance(
 				new Vector2(closestPointLine.x, closestPointLine.z),
@@ -1144,10 +1144,10 @@ namespace JALVIVIK.DirtyRace {
 			}
 
 			// Shoelace-style sum over XZ. Its sign gives the winding direction of the centre line.
-			// ENDURANCE tracks include the closing segment from the last point back to the first,
+			// CIRCUIT tracks include the closing segment from the last point back to the first,
 			// and open tracks do not.
 			float direction1 = 0;
-			int last = trackType == TrackType.ENDURANCE ? pos.Count : pos.Count - 1;
+			int last = trackType == TrackType.CIRCUIT ? pos.Count : pos.Count - 1;
 			for(int i = 0; i < last; i++) {
 				int next = (i + 1) % pos.Count;
 				direction1 += (pos[next].x - pos[i].x) * (pos[next].z + pos[i].z);
@@ -1162,7 +1162,7 @@ namespace JALVIVIK.DirtyRace {
 			}
 
 			float direction2 = 0;
-			int last2 = trackType == TrackType.ENDURANCE ? wp.Count : wp.Count - 1;
+			int last2 = trackType == TrackType.CIRCUIT ? wp.Count : wp.Count - 1;
 
 			for(int i = 0; i < last2; i++) {
 				int next = (i + 1) % wp.Count;
@@ -1181,11 +1181,11 @@ namespace JALVIVIK.DirtyRace {
 			if(pos == null || pos.Count < 2)
 				return;
 
-			// On ENDURANCE tracks Midline starts at the projection of the last checkpoint (the
+			// On CIRCUIT tracks Midline starts at the projection of the last checkpoint (the
 			// start line) onto the nearest centre-line segment. It then walks every centre-line
 			// point once, wrapping with modulo, and closes back on that projection. Midline
 			// therefore holds pos.Count + 2 entries.
-			if(trackType == TrackType.ENDURANCE) {
+			if(trackType == TrackType.CIRCUIT) {
 
 				Vector3 cp = checkpoints[checkpoints.Count-1].transform.position;
 				insertPoint = FindNearestLine(ref pos, cp);
@@ -1194,7 +1194,7 @@ namespace JALVIVIK.DirtyRace {
 				Vector3 dotNext = insertPoint == pos.Count-1 ? pos[0] : pos[insertPoint+1];
 
 				Vector3 closestPoint = Vector3.zero;
-				getMidlinePosition(dot, dotNext, cp, out closestPoint);
+				CarLogic.getMidlinePosition(dot, dotNext, cp, ref closestPoint);
 				Midline.Add(new Midpoint(closestPoint, 0f));
 
 				for(int i = 0; i < pos.Count; i++) {
@@ -1251,14 +1251,14 @@ namespace JALVIVIK.DirtyRace {
 		}
 
 		/// <summary>
-		/// Returns the index of the segment start nearest to the point in XZ. On ENDURANCE tracks
+		/// Returns the index of the segment start nearest to the point in XZ. On CIRCUIT tracks
 		/// it includes the wrap segment. It returns -1 if there are fewer than two points.
 		/// </summary>
 		private int FindNearestLine(ref List<Vector3> points, Vector3 point) {
 			float min = float.MaxValue;
 			int minIndex = -1;
 
-			int last = trackType == TrackType.ENDURANCE ? points.Count : points.Count - 1;
+			int last = trackType == TrackType.CIRCUIT ? points.Count : points.Count - 1;
 			for(int i = 0; i < last; i++) {
 
 				Vector3 p1 = points[i];

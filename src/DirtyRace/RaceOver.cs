@@ -522,7 +522,7 @@ namespace JALVIVIK.DirtyRace
 
             if (moneyLabel != null) {
 
-                if (challenge.GetChallengeMode() == Challenge.ChallengeMode.Money) {
+                if (challenge.GetChallengeMode() == Challenge.ChallengeMode.CASH) {
                     moneyLabel.text = "$" + Mathf.Abs(driver.result.bet).ToString("0");
                 } else {
                     moneyLabel.text = driver.result.position == 1 ? ("vcomp.car." + driver.result.otherCar).i18n() : ("vcomp.car." + driver.car.Name).i18n();
@@ -692,7 +692,7 @@ namespace JALVIVIK.DirtyRace
         /// With no stripe the stripe image takes the paint colour, so it blends into the body.
         /// </summary>
         private void UpdateStripeColorImage(Image image, Body body) {
-            if(body.Stripetype != BodyEditHelper.StripeTypes.None) {
+            if(body.Stripetype != 0) {
                 image.color = body.Stripecolor;
             }
             else {

@@ -328,13 +328,13 @@ namespace JALVIVIK.DirtyRace
         }
 
         /// <summary>
-        /// Reacts only to SetValue commands for the player's current car. The float value carries
+        /// Reacts only to Notify commands for the player's current car. The float value carries
         /// an UpdateValue code.
         /// </summary>
         public void ProcessCarUpdateEvent(int carId, UpdateCommand command, float value, VComponent component, SubSystem subsystem)
         {
             if (GM.Instance.Player.car == null || GM.Instance.Player.car.Id != carId) return;
-            if (command != UpdateCommand.SetValue) return;
+            if (command != UpdateCommand.Notify) return;
 
             switch ((UpdateValue)(int)value)
             {

@@ -116,7 +116,7 @@ namespace JALVIVIK.DirtyRace
         {
             get
             {
-                if (brand == Vehicle.Brand.NONE)
+                if (brand == Vehicle.Brand.None)
                 {
                     return I18nExtension.i18n(string.Format("vcomp.name." + this.name));
                 }

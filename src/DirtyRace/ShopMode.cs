@@ -183,7 +183,7 @@ namespace JALVIVIK.DirtyRace
 					DestroyShopUI();
                     // The UI is destroyed before the mode switch, so ExitGame never runs with the
                     // cart UI still live.
-                    gameCtrl.SwitchMode(GameController.Mode.DRIVE, ignorePauseMenu: true);
+                    gameCtrl.SwitchMode(GameController.Mode.DRIVE);
 
 					if (!string.IsNullOrEmpty(data))
 					{

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Rewired;
 
-using RaceState = JALVIVIK.DirtyRace.Race.RaceState;
 using DriverIdx = JALVIVIK.DirtyRace.SpeedRaceInfoHUD.DriverIdx;
 using JALVIVIK.Vehicle;
 

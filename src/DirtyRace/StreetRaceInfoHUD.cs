@@ -3,8 +3,7 @@ using UnityEngine.UI;
 using System.Text;
 using Rewired;
 
-using RaceState = JALVIVIK.DirtyRace.Race.RaceState;
-using DriverIdx = JALVIVIK.DirtyRace.RaceInfoHUD.DriverIdx;
+using DriverIdx = JALVIVIK.DirtyRace.SpeedRaceInfoHUD.DriverIdx;
 
 namespace JALVIVIK.DirtyRace
 {

@@ -307,7 +307,7 @@ namespace JALVIVIK.DirtyRace
             // camera
             if (touch_camera)
             {
-                CameraManager.Instance.NextCamera();
+                CameraManager.Instance.NextCamera(true);
                 touch_camera = false;
             }
 

@@ -105,8 +105,8 @@ namespace JALVIVIK.DirtyRace
 			{
 			case "Motor":
 				Motor motor = (Motor)comp;
-				// Only an RWD engine may come out; the stock engine is refused.
-				if (motor.distribution == Distribution.RWD)
+				// Only a V6 engine may come out; the stock engine is refused.
+				if (motor.distribution == Motor.Distributions.V6)
 				{
 					// Player is allowed to replace to fwd engine
 					result = true;

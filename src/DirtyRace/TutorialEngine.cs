@@ -1,5 +1,4 @@
 using UnityEngine;
-using I2.Loc;
 using JALVIVIK.Vehicle;
 
 namespace JALVIVIK.DirtyRace

@@ -50,9 +50,9 @@ namespace JALVIVIK.DirtyRace
 		void UpdateCarEvent(int carId, UpdateCommand command, float value, VComponent component, SubSystem subsystem)
 		{
 
-			// A Car update with value 2 leads to a refresh; while the timing is still off, the
+			// A Notify update with value 2 leads to a refresh; while the timing is still off, the
 			// player is also told the engine is running.
-			if (command == UpdateCommand.Car && value == 2f) {
+			if (command == UpdateCommand.Notify && value == 2f) {
 
 				if (!fixedTiming) {
 					GM.Instance.Dialog("Charlie", "tutorial_engine_running", true, 0);

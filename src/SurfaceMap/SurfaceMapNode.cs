@@ -419,7 +419,7 @@ namespace JALVIVIK.SurfaceMap
                 {
                     c = Color.magenta;
                     SurfaceType st = surfaceTypes[i / 3];
-                    if (st == SurfaceType.NONE)
+                    if (!Enum.IsDefined(typeof(SurfaceType), st))
                     {
                         c = Color.red;
                     }

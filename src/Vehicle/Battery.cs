@@ -97,7 +97,7 @@ namespace JALVIVIK.Vehicle
 		{
 			base.Init();
 			this.generator = (Generator)car.Get("Generator", "Root");
-			this.list = car.GetComponentsByType("Electric", false);
+			this.list = car.GetComponentsByType("Electric");
 			UpdateFrame(car.newFrame);
 		}
 

@@ -66,14 +66,14 @@ namespace JALVIVIK.Vehicle
 			{
 				return this.bodyMode;
 			}
-			// Switching away from car mode stores the current paint as a snapshot; switching back
-			// restores it, so edits made outside car mode are discarded unless Repaint ran.
+			// Switching away from Normal mode stores the current paint as a snapshot; switching back
+			// restores it, so edits made outside Normal mode are discarded unless Repaint ran.
 			set
 			{
 				if (value != this.bodyMode)
 				{
 					this.bodyMode = value;
-					if (value == PaintMode.car)
+					if (value == PaintMode.Normal)
 					{
 						this.paintcolor = this.initialBodyColor;
 						this.stripecolor = this.initialStripeColor;
@@ -89,7 +89,7 @@ namespace JALVIVIK.Vehicle
 						this.initialStripeType = this.stripetype;
 						this.bodyPaint.ChangeMaterial(true);
 					}
-					// Cleared on every mode change so a later return to car mode does not rebuild
+					// Cleared on every mode change so a later return to Normal mode does not rebuild
 					// again for the same repaint.
 					this.repaintHappened = false;
 				}
@@ -162,9 +162,9 @@ namespace JALVIVIK.Vehicle
 			}
 			set
 			{
-				// Dirt color only triggers a refresh in car mode; in other modes the new value is
+				// Dirt color only triggers a refresh in Normal mode; in other modes the new value is
 				// stored silently.
-				if (value != this.dirtcolor && this.bodyMode == PaintMode.car && this.bodyPaint != null)
+				if (value != this.dirtcolor && this.bodyMode == PaintMode.Normal && this.bodyPaint != null)
 				{
 					this.bodyPaint.ChangeMaterial(true);
 				}
@@ -196,7 +196,7 @@ namespace JALVIVIK.Vehicle
 			}
 			set
 			{
-				if (value != this.randomseed && this.bodyMode == PaintMode.car && this.bodyPaint != null)
+				if (value != this.randomseed && this.bodyMode == PaintMode.Normal && this.bodyPaint != null)
 				{
 					this.bodyPaint.ChangeMaterial(true);
 				}
@@ -212,7 +212,7 @@ namespace JALVIVIK.Vehicle
 			}
 			set
 			{
-				if (value != this.wear && this.bodyMode == PaintMode.car && this.bodyPaint != null)
+				if (value != this.wear && this.bodyMode == PaintMode.Normal && this.bodyPaint != null)
 				{
 					this.bodyPaint.ChangeMaterial(true);
 				}
@@ -270,7 +270,7 @@ namespace JALVIVIK.Vehicle
 					// level follows.
 					this.dirt = Mathf.Clamp01(value);
 					this.invalidChromeMaterial = true;
-					if (this.bodyMode == PaintMode.car && this.bodyPaint != null)
+					if (this.bodyMode == PaintMode.Normal && this.bodyPaint != null)
 					{
 						this.bodyPaint.ChangeMaterial(true);
 					}
@@ -291,7 +291,7 @@ namespace JALVIVIK.Vehicle
 					// Unlike Dirt and Wear, rust is stored unclamped.
 					this.rust = value;
 					this.invalidChromeMaterial = true;
-					if (this.bodyMode == PaintMode.car && this.bodyPaint != null)
+					if (this.bodyMode == PaintMode.Normal && this.bodyPaint != null)
 					{
 						this.bodyPaint.ChangeMaterial(true);
 					}

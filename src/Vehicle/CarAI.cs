@@ -1,10 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
-using CC;
 using JALVIVIK;
 using JALVIVIK.DirtyRace;
-using JALVIVIK.VehiclePhysics;
-using Msg;
 
 namespace JALVIVIK.Vehicle
 {
@@ -101,7 +98,7 @@ namespace JALVIVIK.Vehicle
                             tireType = car.TireType;
                             car.brakeLock = true;
                             car.RemoveForces();
-                            car.Gear = VehicleGearbox.Gear.First;
+                            car.Gear = (int)GearBox.Gears.D1;
                             car.handBraking = 0f;
                             car.acceleration = 0.3f;
                             car.SteerAngle = 0f;
@@ -110,7 +107,7 @@ namespace JALVIVIK.Vehicle
                             if (car == GM.Instance.Player.car)
                             {
                                 car.acceleration = 0f;
-                                car.Gear = VehicleGearbox.Gear.N;
+                                car.Gear = (int)GearBox.Gears.N;
                                 car.ShiftAllowed = true;
                             }
                             if (!this.car.Ignition)
@@ -177,7 +174,7 @@ namespace JALVIVIK.Vehicle
                             opponentToOvertake = null;
                             closestOpponent = null;
                             overtakeInProgress = false;
-                            car.Gear = VehicleGearbox.Gear.N;
+                            car.Gear = (int)GearBox.Gears.N;
                             car.clutch = 0;
                             car.RemoveForces();
                             car.handBraking = 1f;
@@ -230,7 +227,7 @@ namespace JALVIVIK.Vehicle
                             car.brakeLock = true;
                             car.brake = 0f;
                             car.acceleration = 0f;
-                            car.Gear = VehicleGearbox.Gear.N;
+                            car.Gear = (int)GearBox.Gears.N;
                             this.car.Ignition = false;
                             break;
                     }
@@ -533,7 +530,7 @@ namespace JALVIVIK.Vehicle
                 case AIMode.Race:
                     if (!car.Ignition)
                     {
-                        car.Gear = VehicleGearbox.Gear.N;
+                        car.Gear = (int)GearBox.Gears.N;
                         brake = 1f;
                         car.DelayedIgnition(0.3f);
                     }
@@ -754,9 +751,9 @@ namespace JALVIVIK.Vehicle
             if (!driver.isPlayer)
             {
                 car.clutch = 1;
-                if (car.Gear != VehicleGearbox.Gear.First)
+                if (car.Gear != (int)GearBox.Gears.D1)
                 {
-                    car.Gear = VehicleGearbox.Gear.First;
+                    car.Gear = (int)GearBox.Gears.D1;
                 }
                 car.acceleration = 0.5f;
             }
@@ -2137,7 +2134,7 @@ namespace JALVIVIK.Vehicle
                 car.acceleration = 0f;
                 car.handBraking = 0f;
                 car.SteerAngle = 0f;
-                car.Gear = VehicleGearbox.Gear.N;
+                car.Gear = (int)GearBox.Gears.N;
                 if (!car.Driver.isPlayer)
                 {
                     // After a reset, AI parts below 0.7 are restored, with electric, hull and

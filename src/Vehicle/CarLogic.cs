@@ -1015,7 +1015,7 @@ namespace JALVIVIK.Vehicle
               previousPosition = currentPosition;
             }
 
-          if (driver.trackType == Track.CIRCLE)
+          if (driver.trackType == TrackType.CIRCUIT)
             {
               previousPosition = driver.Midline[count-1].position;
               Vector3 currentPosition = driver.Midline[0].position;
@@ -1666,7 +1666,7 @@ namespace JALVIVIK.Vehicle
     /// Only an active terrain whose XZ area holds the point is sampled. Outside every terrain, the
     /// point's own y is returned.
     /// </summary>
-    public float GetGroundHeight(Vector3 pos)
+    public static float GetGroundHeight(Vector3 pos)
     {
       foreach (Terrain t in Terrain.activeTerrains)
         {

@@ -78,7 +78,7 @@ namespace JALVIVIK.Vehicle {
 			base.Init ();
 			DashCanvasActive = false;
 			if (inited) {
-				visualMode = car.hasInterior ? VMode.Interior : VMode.Exterior;
+				visualMode = car.hasInterior ? VMode.All : VMode.Edit;
 				fusebox = (Fusebox)car.Get ("Fusebox");
 				motor = (Motor)car.Get ("Motor");
 				ignition = (Ignition)car.Get ("Ignition");

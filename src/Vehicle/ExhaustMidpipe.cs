@@ -234,7 +234,7 @@ namespace JALVIVIK.Vehicle
                             return Compatibility.Manifold;
                         }
                     }
-                    if ((manifold.distribution == Motor.Distributions.I4) || (manifold.distribution == Motor.Distributions.L6))
+                    if ((manifold.distribution == Motor.Distributions.L4) || (manifold.distribution == Motor.Distributions.L6))
                     {
                         if (forV)
                         {

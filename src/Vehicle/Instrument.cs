@@ -101,7 +101,7 @@ namespace JALVIVIK.Vehicle
                     inited = false;
                 }
 
-                visualMode = (car.hasInterior) ? VMode.D3 : VMode.D2;
+                visualMode = (car.hasInterior) ? VMode.All : VMode.Edit;
             }
 
             if (canvas != null)

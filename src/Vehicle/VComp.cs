@@ -325,7 +325,7 @@ namespace JALVIVIK.Vehicle {
 		public bool IsWearAllowed {
 			get {
 				if (car != null) {
-					return (car.EditMode == EditMode.None) && (car.AiMode != AIMode.Parking);
+					return (car.EditMode == CarLogic.MechanicMode.Normal) && (car.AiMode != AIMode.Parking);
 				} else {
 					return false;
 				}
@@ -721,12 +721,12 @@ namespace JALVIVIK.Vehicle {
 				return;
 			}
 
-			if (component == id && system != SubSystem.NA && system != subsystem) {
+			if (component == id && system != SubSystem.None && system != subsystem) {
 				return;
 			}
 
 			if (car != null && carId == car.Id) {
-				if (system == subsystem || system == SubSystem.NA) {
+				if (system == subsystem || system == SubSystem.None) {
 					if (component == id || component == VComponent.All) {
 						switch (command) {
 							case UpdateCommand.Notify:

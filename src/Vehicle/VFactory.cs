@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using System.IO;
-using JALVIVIK.Vehicle.Logic;
 
 namespace JALVIVIK.Vehicle {
 	public class Assembly {
@@ -426,7 +425,7 @@ namespace JALVIVIK.Vehicle {
 			if(comp != null) {
 				// Parts with Id None get serial 0 and are not tracked, so the factory never saves
 				// or frees them.
-				if(comp.Id == VComp.Type.None) {
+				if(comp.Id == VComponent.None) {
 					comp.serial = 0;
 				}else {
 					comp.serial = this.GetNextSerial();

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using JALVIVIK.Serialize;
 
 namespace JALVIVIK.Vehicle
 {

@@ -1,0 +1,84 @@
+// Stand-in for the Unity engine's UnityEngine.SceneManagement. Scenes hold no content here: loading
+// one, at the end of the frame, destroys every root object not kept with DontDestroyOnLoad and makes
+// the new scene the active one.
+using System.Collections.Generic;
+
+namespace UnityEngine.SceneManagement
+{
+	public enum LoadSceneMode { Single, Additive }
+
+	public struct Scene
+	{
+		readonly string sceneName;
+		readonly int index;
+
+		internal Scene(string name, int buildIndex)
+		{
+			sceneName = name;
+			index = buildIndex;
+		}
+
+		public string name { get { return sceneName; } }
+		public int buildIndex { get { return index; } }
+		public bool isLoaded { get { return sceneName != null; } }
+		public bool IsValid() { return sceneName != null; }
+
+		public GameObject[] GetRootGameObjects()
+		{
+			List<GameObject> list = new List<GameObject>();
+			foreach (GameObject go in EngineLoop.AllGameObjects())
+			{
+				if (go.transform.parentValue == null && !go.keepOnLoad) list.Add(go);
+			}
+			return list.ToArray();
+		}
+	}
+
+	public static class SceneManager
+	{
+		static Scene active = new Scene("Main", 0);
+		internal static float loadTime;
+
+		public static event UnityEngine.Events.UnityAction<Scene, LoadSceneMode> sceneLoaded;
+
+		public static int sceneCount { get { return 1; } }
+
+		public static Scene GetActiveScene()
+		{
+			return active;
+		}
+
+		public static void LoadScene(string sceneName)
+		{
+			LoadSceneAsync(sceneName);
+		}
+
+		public static void LoadScene(int sceneBuildIndex)
+		{
+			LoadSceneAsync(sceneBuildIndex.ToString());
+		}
+
+		public static AsyncOperation LoadSceneAsync(string sceneName)
+		{
+			EngineLoop.pendingScene = sceneName;
+			EngineLoop.pendingSceneOperation = new AsyncOperation();
+			return EngineLoop.pendingSceneOperation;
+		}
+
+		internal static void Switch()
+		{
+			string sceneName = EngineLoop.pendingScene;
+			AsyncOperation op = EngineLoop.pendingSceneOperation;
+			EngineLoop.pendingScene = null;
+			EngineLoop.pendingSceneOperation = null;
+			foreach (GameObject go in EngineLoop.AllGameObjects())
+			{
+				if (!go.destroyed && go.transform.parentValue == null && !go.keepOnLoad) Object.DestroyImmediate(go);
+			}
+			active = new Scene(sceneName, active.buildIndex + 1);
+			loadTime = Time.time;
+			op.isDone = true;
+			if (sceneLoaded != null) sceneLoaded(active, LoadSceneMode.Single);
+		}
+	}
+}

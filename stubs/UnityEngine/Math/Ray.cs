@@ -1,0 +1,21 @@
+// Stand-in for the Unity engine's Ray: an origin and a unit direction.
+using System;
+
+namespace UnityEngine
+{
+	[Serializable]
+	public struct Ray
+	{
+		private Vector3 m_Origin;
+		private Vector3 m_Direction;
+
+		public Ray(Vector3 origin, Vector3 direction)
+		{
+			m_Origin = origin;
+			m_Direction = direction.normalized;
+		}
+
+		public Vector3 origin { get { return m_Origin; } }
+		public Vector3 direction { get { return m_Direction; } }
+	}
+}

@@ -1,0 +1,297 @@
+// Stand-in for the Unity engine's UI controls (UnityEngine.UI): Selectable, Button, Toggle,
+// ToggleGroup, Slider, InputField and ScrollRect. They hold their values and raise their events as
+// the engine does (a click invokes onClick, a changed value invokes onValueChanged with the new
+// value); there is no drawing and no layout.
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+	public struct SpriteState
+	{
+		public Sprite highlightedSprite;
+		public Sprite pressedSprite;
+		public Sprite disabledSprite;
+	}
+
+	public class Selectable : UIBehaviour
+	{
+		private bool m_Interactable = true;
+		private Graphic m_TargetGraphic;
+
+		public SpriteState spriteState;
+
+		public bool interactable
+		{
+			get { return m_Interactable; }
+			set { m_Interactable = value; }
+		}
+
+		/// <summary>The graphic the control tints or swaps; unset, the graphic on its own object.</summary>
+		public Graphic targetGraphic
+		{
+			get
+			{
+				if (m_TargetGraphic == null)
+				{
+					m_TargetGraphic = GetComponent<Graphic>();
+				}
+				return m_TargetGraphic;
+			}
+			set { m_TargetGraphic = value; }
+		}
+
+		public Image image
+		{
+			get { return targetGraphic as Image; }
+			set { m_TargetGraphic = value; }
+		}
+
+		public virtual bool IsInteractable()
+		{
+			return m_Interactable;
+		}
+	}
+
+	public class Button : Selectable, IPointerClickHandler
+	{
+		public class ButtonClickedEvent : UnityEvent
+		{
+		}
+
+		private ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
+
+		public ButtonClickedEvent onClick
+		{
+			get { return m_OnClick; }
+			set { m_OnClick = value; }
+		}
+
+		/// <summary>An active, interactable button invokes onClick.</summary>
+		public virtual void OnPointerClick(PointerEventData eventData)
+		{
+			if (IsActive() && IsInteractable())
+			{
+				m_OnClick.Invoke();
+			}
+		}
+	}
+
+	public class Toggle : Selectable, IPointerClickHandler
+	{
+		public class ToggleEvent : UnityEvent<bool>
+		{
+		}
+
+		private bool m_IsOn;
+		private ToggleGroup m_Group;
+
+		public ToggleEvent onValueChanged = new ToggleEvent();
+
+		/// <summary>
+		/// Setting a new value invokes onValueChanged with it. In a group, turning on switches the
+		/// others off, and a group that allows no switch-off keeps its last toggle on.
+		/// </summary>
+		public bool isOn
+		{
+			get { return m_IsOn; }
+			set
+			{
+				if (m_IsOn == value)
+				{
+					return;
+				}
+				if (!value && m_Group != null && !m_Group.allowSwitchOff && IsActive())
+				{
+					return;
+				}
+				m_IsOn = value;
+				if (value && m_Group != null && IsActive())
+				{
+					m_Group.NotifyToggleOn(this);
+				}
+				onValueChanged.Invoke(m_IsOn);
+			}
+		}
+
+		public ToggleGroup group
+		{
+			get { return m_Group; }
+			set
+			{
+				m_Group = value;
+				if (m_Group != null && m_IsOn && IsActive())
+				{
+					m_Group.NotifyToggleOn(this);
+				}
+			}
+		}
+
+		internal void SwitchOff()
+		{
+			if (m_IsOn)
+			{
+				m_IsOn = false;
+				onValueChanged.Invoke(false);
+			}
+		}
+
+		/// <summary>An active, interactable toggle flips.</summary>
+		public virtual void OnPointerClick(PointerEventData eventData)
+		{
+			if (IsActive() && IsInteractable())
+			{
+				isOn = !isOn;
+			}
+		}
+	}
+
+	public class ToggleGroup : UIBehaviour
+	{
+		public bool allowSwitchOff;
+
+		/// <summary>Switches off every other active toggle of the group.</summary>
+		public void NotifyToggleOn(Toggle toggle)
+		{
+			foreach (Toggle other in FindObjectsOfType<Toggle>())
+			{
+				if (other != toggle && other.group == this)
+				{
+					other.SwitchOff();
+				}
+			}
+		}
+	}
+
+	public class Slider : Selectable
+	{
+		public class SliderEvent : UnityEvent<float>
+		{
+		}
+
+		private float m_MinValue;
+		private float m_MaxValue = 1f;
+		private float m_Value;
+
+		public SliderEvent onValueChanged = new SliderEvent();
+
+		public float minValue
+		{
+			get { return m_MinValue; }
+			set
+			{
+				m_MinValue = value;
+				this.value = m_Value;
+			}
+		}
+
+		public float maxValue
+		{
+			get { return m_MaxValue; }
+			set
+			{
+				m_MaxValue = value;
+				this.value = m_Value;
+			}
+		}
+
+		/// <summary>Clamped to [minValue, maxValue]; a new value invokes onValueChanged with it.</summary>
+		public float value
+		{
+			get { return m_Value; }
+			set
+			{
+				float clamped = Mathf.Clamp(value, m_MinValue, m_MaxValue);
+				if (m_Value == clamped)
+				{
+					return;
+				}
+				m_Value = clamped;
+				onValueChanged.Invoke(m_Value);
+			}
+		}
+	}
+
+	public class InputField : Selectable, IPointerClickHandler, IDeselectHandler
+	{
+		public delegate char OnValidateInput(string text, int charIndex, char addedChar);
+
+		public class OnChangeEvent : UnityEvent<string>
+		{
+		}
+
+		public class SubmitEvent : UnityEvent<string>
+		{
+		}
+
+		private string m_Text = string.Empty;
+		private bool m_Focused;
+
+		public OnChangeEvent onValueChanged = new OnChangeEvent();
+		public SubmitEvent onEndEdit = new SubmitEvent();
+
+		public OnValidateInput onValidateInput { get; set; }
+
+		public bool isFocused
+		{
+			get { return m_Focused; }
+		}
+
+		/// <summary>
+		/// With a validator each character passes through it as if typed ('\0' drops it). A new
+		/// value invokes onValueChanged with it.
+		/// </summary>
+		public string text
+		{
+			get { return m_Text; }
+			set
+			{
+				string entered = value ?? string.Empty;
+				if (onValidateInput != null)
+				{
+					string accepted = string.Empty;
+					foreach (char c in entered)
+					{
+						char v = onValidateInput(accepted, accepted.Length, c);
+						if (v != '\0')
+						{
+							accepted += v;
+						}
+					}
+					entered = accepted;
+				}
+				if (entered == m_Text)
+				{
+					return;
+				}
+				m_Text = entered;
+				onValueChanged.Invoke(m_Text);
+			}
+		}
+
+		/// <summary>An active, interactable field takes the focus for typing.</summary>
+		public virtual void OnPointerClick(PointerEventData eventData)
+		{
+			if (IsActive() && IsInteractable())
+			{
+				m_Focused = true;
+			}
+		}
+
+		/// <summary>Losing the selection ends the edit: onEndEdit gets the text.</summary>
+		public virtual void OnDeselect(BaseEventData eventData)
+		{
+			if (m_Focused)
+			{
+				m_Focused = false;
+				onEndEdit.Invoke(m_Text);
+			}
+		}
+	}
+
+	public class ScrollRect : UIBehaviour
+	{
+		/// <summary>0 is the bottom of the content, 1 the top.</summary>
+		public float verticalNormalizedPosition;
+	}
+}

@@ -1,0 +1,35 @@
+using System.Collections.Generic;
+using JALVIVIK.DirtyRace;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+	/// <summary>Job 1: the boot object with Main, driven by the engine loop, runs GM.</summary>
+	public class StartTests : EngineTest
+	{
+		[Fact]
+		public void MainStartsGmAndEachFixedStepAdvancesGameTimeAndClock()
+		{
+			List<string> events = new List<string>();
+			GM.GameEvent handler = (name, data) => events.Add(name + " " + data);
+			GM.OnGameEvent += handler;
+			try
+			{
+				float gameTime = GM.Instance.Time;
+				Profile.time = 0f;
+
+				new GameObject("Main").AddComponent<Main>();
+				EngineLoop.Run(3f);
+
+				Assert.InRange(GM.Instance.Time - gameTime, 2.9f, 3.05f);
+				Assert.InRange(GM.Instance.Clock, 8.01f, 8.03f);
+				Assert.Contains("Time 8", events);
+			}
+			finally
+			{
+				GM.OnGameEvent -= handler;
+			}
+		}
+	}
+}

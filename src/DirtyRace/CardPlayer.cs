@@ -242,7 +242,7 @@ namespace JALVIVIK.DirtyRace {
 			if (nameInput != null) {
 				// Enter confirms the name only when it is not empty; quotes and tabs are dropped.
 				// Returning '\0' rejects the character.
-				if (nameInput.text.Length > 0) {
+				if (nameInput.text.Length > 0 || charToValidate != '\n') {
 					//intro
 					if (charToValidate == '\n') {
 						charToValidate = '\0';

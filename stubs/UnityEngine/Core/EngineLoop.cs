@@ -122,7 +122,17 @@ namespace UnityEngine
 			{
 				if (m.started) continue;
 				m.started = true;
-				object r = Invoke(m, "Start", null);
+				if (Find(m.GetType(), "Start", null) == null) continue;
+				object r;
+				try
+				{
+					r = Invoke(m, "Start", null);
+				}
+				catch (Exception e)
+				{
+					Debug.LogException(e);
+					continue;
+				}
 				if (r is IEnumerator) StartCoroutine(m, (IEnumerator)r, null);
 			}
 		}

@@ -238,8 +238,9 @@ namespace UnityEngine.UI
 		}
 
 		/// <summary>
-		/// With a validator each character passes through it as if typed ('\0' drops it). A new
-		/// value invokes onValueChanged with it.
+		/// With a validator each character passes through it as if typed ('\0' drops it), and
+		/// meanwhile text reads what it has accepted so far. A new value invokes onValueChanged
+		/// with it.
 		/// </summary>
 		public string text
 		{
@@ -249,16 +250,18 @@ namespace UnityEngine.UI
 				string entered = value ?? string.Empty;
 				if (onValidateInput != null)
 				{
-					string accepted = string.Empty;
+					string old = m_Text;
+					m_Text = string.Empty;
 					foreach (char c in entered)
 					{
-						char v = onValidateInput(accepted, accepted.Length, c);
+						char v = onValidateInput(m_Text, m_Text.Length, c);
 						if (v != '\0')
 						{
-							accepted += v;
+							m_Text += v;
 						}
 					}
-					entered = accepted;
+					entered = m_Text;
+					m_Text = old;
 				}
 				if (entered == m_Text)
 				{

@@ -603,7 +603,7 @@ namespace JALVIVIK.Vehicle
 		}
 
 		/// <summary>
-		/// Same as WriteString but with a 4-byte length, for strings of 256 or more characters.
+		/// Same as WriteString but with a 4-byte length, for strings of 256 or more bytes.
 		/// </summary>
 		void			WriteLongString(ref BinaryWriter writer, string str)
 		{
@@ -613,15 +613,15 @@ namespace JALVIVIK.Vehicle
 		}
 
 		/// <summary>
-		/// Chooses the wire type from the runtime type. Strings under 256 characters use the short
-		/// form. Unlisted types give Invalid.
+		/// Chooses the wire type from the runtime type. Strings under 256 bytes in UTF-8 use the
+		/// short form. Unlisted types give Invalid.
 		/// </summary>
 		public static BinaryTypes	GetTypeCode(System.Object obj)
 		{
 			Type type = obj.GetType();
 			if (type == typeof(string))
 			{
-				if (((string)obj).Length < 256) return BinaryTypes.String; else return BinaryTypes.LongString;
+				if (Encoding.UTF8.GetByteCount((string)obj) < 256) return BinaryTypes.String; else return BinaryTypes.LongString;
 			}
 			else if (type == typeof(int))
 			{

@@ -1,0 +1,145 @@
+using System;
+using System.IO;
+using JALVIVIK.DirtyRace;
+using JALVIVIK.Vehicle;
+using Xunit;
+using PlayerPrefs = PreviewLabs.PlayerPrefs;
+using Profile = JALVIVIK.DirtyRace.Profile;
+
+namespace Tests.Profiles
+{
+	/// <summary>Job 3: Profile.Save and LoadProfile over SaveManager and the PreviewLabs store file.</summary>
+	public class SaveLoadTests : EngineTest
+	{
+		const string StoreFile = "PreviewLabs.PlayerPrefs.dat";
+		readonly Profile profile = Profile.Instance;
+
+		/// <summary>A later run of the program: a fresh folder holding the file the first run saved.</summary>
+		void NextRun(string file = StoreFile)
+		{
+			string next = Path.Combine(dataPath, "next" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(next);
+			File.Copy(Path.Combine(dataPath, file), Path.Combine(next, StoreFile));
+			Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", next);
+		}
+
+		static RaceResult TimeLap(string driver, int position)
+		{
+			return new RaceResult { driver = driver, trackID = "Redland", race = "TimeLap", mode = Race.Mode.TIME, time = 62.5f, position = position };
+		}
+
+		[Fact]
+		public void ALaterRunLoadsTheProfileAsSaved()
+		{
+			profile.CreateProfile(1);
+			profile.Name = "Sam";
+			Profile.gender = Gender.Female;
+			Profile.balance = 1234.5f;
+			profile.racepoints = 12;
+			profile.mechanicpoints = 30;
+			Profile.gold = 2;
+			Profile.bronze = 3;
+			Profile.time = 4500f;
+			profile.AddCar("pickup");
+			profile.AddCar("coupe");
+			AudioManager.Instance.Volume = 0.6f;
+			Profile.UseHShift = true;
+			MissionControl.Instance.completedMissions["Tutorial"] = new Mission.SaveData(1, 0, 0, 0, 10.5f, 80f, Mission.Result.COMPLETED);
+			RaceResult result = TimeLap("Sam", 2);
+			profile.bestResults[result.Key] = result;
+			profile.Save();
+
+			NextRun();
+			profile.LoadProfile(1);
+
+			Assert.Equal(("Sam", Gender.Female, 1234.5f, 12, 30), (profile.Name, Profile.gender, Profile.balance, profile.racepoints, profile.mechanicpoints));
+			Assert.Equal((2, 0, 3, 4500f), (Profile.gold, Profile.silver, Profile.bronze, Profile.time));
+			Assert.Equal(new[] { "pickup", "coupe" }, profile.CarList);
+			Assert.Equal((0.6f, true), (AudioManager.Instance.Volume, Profile.UseHShift));
+			Mission.SaveData tutorial = MissionControl.Instance.completedMissions["Tutorial"];
+			Assert.Equal((1, 10.5f, 80f, Mission.Result.COMPLETED), (tutorial.successes, tutorial.lastBegin, tutorial.lastEnd, tutorial.lastResult));
+			RaceResult loaded = profile.bestResults["Sam.Redland.TimeLap"];
+			Assert.Equal((2, 62.5f, Race.Mode.TIME), (loaded.position, loaded.time, loaded.mode));
+		}
+
+		[Fact]
+		public void ARecordMissingARaceResultOrTheJoystickGammaLoadsTheRest()
+		{
+			profile.CreateProfile(1);
+			profile.Name = "Sam";
+			Profile.KeyboardGamma = 0.3f;
+			MissionControl.Instance.completedMissions["Tutorial"] = new Mission.SaveData(0, 0, 1, 0, 0f, 0f, Mission.Result.SKIPPED);
+			RaceResult result = TimeLap("Sam", 1);
+			profile.bestResults[result.Key] = result;
+			profile.Save();
+			PlayerPrefs.DeleteKey("p1." + result.Key);
+			PlayerPrefs.DeleteKey("p1.joystick_steering_gamma");
+			PlayerPrefs.Flush();
+
+			NextRun();
+			profile.LoadProfile(1);
+
+			Assert.Equal(Mission.Result.SKIPPED, MissionControl.Instance.completedMissions["Tutorial"].lastResult);
+			Assert.Empty(profile.bestResults);
+			Assert.Equal(0.3f, Profile.JoystickGamma);
+		}
+
+		[Fact]
+		public void ARecordKeepsStringsOfAnyLengthInAnyScript()
+		{
+			RaceResult result = TimeLap(new string('Ж', 130), 3);
+			result.otherDriver = new string('x', 300);
+			VProp record = new VProp();
+			record.Deserialize(result.GetProp().Serialize());
+
+			RaceResult back = new RaceResult();
+			back.SetProp(record);
+			Assert.Equal((result.driver, result.otherDriver, 3), (back.driver, back.otherDriver, back.position));
+		}
+
+		[Fact]
+		public void AnOlderVersionIsBackedUpAndUpgraded()
+		{
+			SaveManager store = profile.saveManager;
+			store.SetInt("p1.version", 7);
+			store.SetString("p1.name", "Sam");
+			store.SetFloat("p1.balance", 900f);
+			store.SetInt("p1.garageCounter", 1);
+			RaceResult result = TimeLap("Sam", 2);
+			store.SetString("p1.results", result.Key);
+			store.SetByteArray("p1." + result.Key, result.GetProp().Serialize());
+			store.Save();
+
+			profile.LoadProfile(1);
+			Assert.Equal(8, store.GetInt("p1.version"));
+			Assert.Equal(900f, Profile.balance);
+			profile.LoadProfile(1);
+			Assert.Equal(Mission.Result.COMPLETED, MissionControl.Instance.completedMissions["Tutorial"].lastResult);
+			Assert.Equal(Mission.Result.COMPLETED, MissionControl.Instance.completedMissions["BuyFirstCar"].lastResult);
+
+			NextRun(StoreFile + ".v7");
+			Assert.Equal(7, store.GetInt("p1.version"));
+		}
+
+		[Fact]
+		public void SavesOfA09BuildOrOfAnUnknownVersionAreWiped()
+		{
+			profile.CreateProfile(1);
+			profile.Name = "Sam";
+			profile.Save();
+			profile.CheckBuildVersion();
+			Assert.True(profile.IsProfileExists(1));
+
+			PlayerPrefs.SetString("build.version", "0.9.4");
+			profile.CheckBuildVersion();
+			Assert.False(profile.IsProfileExists(1));
+			Assert.False(PlayerPrefs.HasKey("build.version"));
+
+			profile.Name = "Sam";
+			profile.Save();
+			PlayerPrefs.SetInt("p1.version", 9);
+			profile.LoadProfile(1);
+			Assert.False(profile.IsProfileExists(1));
+		}
+	}
+}

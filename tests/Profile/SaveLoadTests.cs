@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using JALVIVIK.DirtyRace;
 using JALVIVIK.Vehicle;
 using Xunit;
@@ -9,19 +7,9 @@ using Profile = JALVIVIK.DirtyRace.Profile;
 namespace Tests.Profiles
 {
 	/// <summary>Job 3: Profile.Save and LoadProfile over SaveManager and the PreviewLabs store file.</summary>
-	public class SaveLoadTests : EngineTest
+	public class SaveLoadTests : ProfileTest
 	{
-		const string StoreFile = "PreviewLabs.PlayerPrefs.dat";
 		readonly Profile profile = Profile.Instance;
-
-		/// <summary>A later run of the program: a fresh folder holding the file the first run saved.</summary>
-		void NextRun(string file = StoreFile)
-		{
-			string next = Path.Combine(dataPath, "next" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(next);
-			File.Copy(Path.Combine(dataPath, file), Path.Combine(next, StoreFile));
-			Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", next);
-		}
 
 		static RaceResult TimeLap(string driver, int position)
 		{

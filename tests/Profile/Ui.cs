@@ -20,9 +20,14 @@ namespace Tests.Profiles
 
 		public static T Child<T>(GameObject parent, string name) where T : Component
 		{
+			return (T)Child(parent, name, typeof(T));
+		}
+
+		public static Component Child(GameObject parent, string name, Type type)
+		{
 			GameObject go = new GameObject(name, typeof(RectTransform));
 			go.transform.SetParent(parent.transform, false);
-			return go.GetComponent<T>() ?? go.AddComponent<T>();
+			return go.GetComponent(type) ?? go.AddComponent(type);
 		}
 
 		/// <summary>The "Popup" prefab GM.ShowPopup instantiates.</summary>

@@ -320,7 +320,7 @@ namespace UnityEngine
 					if (b != null && b.enabledValue && (m == null || m.awoken)) Call(b, "OnDisable", null);
 					if (m != null) m.coroutines.Clear();
 				}
-				if (go.activeInHierarchy != active) return;
+				if (active && !go.activeInHierarchy) return;
 			}
 			foreach (Transform child in go.transform.children.ToArray())
 			{

@@ -201,17 +201,18 @@ namespace UnityEngine
 			return GetComponentsInChildren(type, false);
 		}
 
-		/// <summary>Depth first, this object first; inactive objects only when asked.</summary>
+		/// <summary>Depth first, this object first; inactive children only when asked (this object is
+		/// searched whether active or not).</summary>
 		public Component[] GetComponentsInChildren(Type type, bool includeInactive)
 		{
 			List<Component> list = new List<Component>();
-			CollectInChildren(type, includeInactive, list);
+			CollectInChildren(type, includeInactive, list, true);
 			return list.ToArray();
 		}
 
-		void CollectInChildren(Type type, bool includeInactive, List<Component> list)
+		void CollectInChildren(Type type, bool includeInactive, List<Component> list, bool first = false)
 		{
-			if (!includeInactive && !activeInHierarchy) return;
+			if (!includeInactive && !first && !activeInHierarchy) return;
 			foreach (Component c in components)
 			{
 				if (type.IsInstanceOfType(c)) list.Add(c);

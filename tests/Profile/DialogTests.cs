@@ -22,6 +22,7 @@ namespace Tests.Profiles
 		public override void Dispose()
 		{
 			GM.OnUIEvent -= Record;
+			I18n.Instance.SetLang(Language.ENG);
 			base.Dispose();
 		}
 

@@ -22,6 +22,12 @@ namespace Tests.Profiles
 			Profile.Instance.currentLang = Language.NONE;
 		}
 
+		public override void Dispose()
+		{
+			I18n.Instance.SetLang(Language.ENG);
+			base.Dispose();
+		}
+
 		/// <summary>The start screen's StartGame on its way from the logo to the title window.</summary>
 		void StartToTitle()
 		{

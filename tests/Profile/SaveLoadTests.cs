@@ -62,9 +62,6 @@ namespace Tests.Profiles
 			profile.Save();
 			PlayerPrefs.DeleteKey("p1." + result.Key);
 			PlayerPrefs.DeleteKey("p1.joystick_steering_gamma");
-			PlayerPrefs.Flush();
-
-			NextRun();
 			profile.LoadProfile(1);
 
 			Assert.Equal(Mission.Result.SKIPPED, MissionControl.Instance.completedMissions["Tutorial"].lastResult);

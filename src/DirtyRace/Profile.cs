@@ -3699,7 +3699,7 @@ namespace JALVIVIK.DirtyRace
 				foreach (string result in missionResults)
 				{
 					// Each entry is "<name>:<s;f;sk;to;begin;end;result>". An entry is kept only
-					// if all seven fields parse and the result lies between FAILED and TIMEOUT.
+					// if all seven fields parse and the result lies between COMPLETED and TIMEOUT.
 					// For example, "Tutorial:1;0;0;0;10.5;80;1" has seven fields.
 					string[] savedSegments = result.Split(':');
 					int validKeys = 0;
@@ -3761,7 +3761,7 @@ namespace JALVIVIK.DirtyRace
 							totalKeys++;
 							if (int.TryParse(valueArray[6], out v))
 							{
-								if (v >= (int)Mission.Result.FAILED && v <= (int)Mission.Result.TIMEOUT)
+								if (v >= (int)Mission.Result.COMPLETED && v <= (int)Mission.Result.TIMEOUT)
 								{
 									validKeys++;
 									result2.lastResult = (Mission.Result)v;

@@ -113,7 +113,7 @@ namespace JALVIVIK.DirtyRace
 			// Best results are stored per player, track and race, so the key includes the player's
 			// name.
 			key = string.Format("{0}.{1}.{2}", player.Name, trackID, raceId);
-			positionKey = string.Format("event.{0}.position", this.race);
+			positionKey = string.Format("events.{0}.position", this.race);
 		}
 
 		void ResetResult()

@@ -299,6 +299,8 @@ namespace UnityEngine
 		/// <summary>The object and its children went active or inactive in the hierarchy.</summary>
 		internal static void ActiveChanged(GameObject go, bool active)
 		{
+			// A destroyed object is still active while it is told; stop only if a message changed it.
+			bool state = go.activeInHierarchy;
 			foreach (Component c in go.components.ToArray())
 			{
 				if (c.destroyed) continue;
@@ -310,7 +312,7 @@ namespace UnityEngine
 					if (b != null && b.enabledValue && (m == null || m.awoken)) Call(b, "OnDisable", null);
 					if (m != null) m.coroutines.Clear();
 				}
-				if (go.activeInHierarchy != active) return;
+				if (go.activeInHierarchy != state) return;
 			}
 			foreach (Transform child in go.transform.children.ToArray())
 			{

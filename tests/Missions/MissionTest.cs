@@ -1,0 +1,78 @@
+using System.Collections.Generic;
+using JALVIVIK.DirtyRace;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Tests.Missions
+{
+	/// <summary>
+	/// A new profile in the Redland garage: a game controller switched to GARAGE, no mission yet.
+	/// Mission prefabs are engine assets: Prefab builds one as the engine holds it and registers it
+	/// where MissionControl loads it. Keys that only a test needs are set with Key and put back after.
+	/// </summary>
+	public abstract class MissionTest : EngineTest
+	{
+		protected readonly MissionControl mc = MissionControl.Instance;
+		protected readonly GM gm = GM.Instance;
+		protected readonly List<string> events = new List<string>();
+		protected GameController gc;
+		readonly Dictionary<string, string> savedKeys = new Dictionary<string, string>();
+		readonly List<string> assets = new List<string>();
+
+		protected MissionTest()
+		{
+			Profile.time = 0f;
+			Profile.Instance.CreateProfile(1);
+			Profile.Instance.Name = "Sam";
+			gm.StartNewGame();
+			Profile.Instance.Apply();
+			mc.LastMissionTime = 0f;
+			mc.raceMissionPoints = 0;
+			gm.Start();
+			SceneManager.LoadScene("Redland");
+			EngineLoop.Step(0.02f);
+			gc = new GameObject("GameController").AddComponent<GameController>();
+			EngineLoop.Step(0.02f);
+			gc.SwitchMode(GameController.Mode.GARAGE);
+			GM.OnUIEvent += RecordUI;
+			GM.OnCarEvent += RecordCar;
+		}
+
+		void RecordUI(string name, string data) { events.Add(name + " " + data); }
+		void RecordCar(string name, string data) { events.Add("CAR " + name + " " + data); }
+
+		protected T Prefab<T>(string name) where T : Mission
+		{
+			GameObject go = new GameObject(name);
+			string path = "Prefabs/Missions/" + name;
+			Resources.AddAsset(path, go);
+			assets.Add(path);
+			return go.AddComponent<T>();
+		}
+
+		protected void Key(string key, string value)
+		{
+			if (!savedKeys.ContainsKey(key) && I18n.Instance.ContainsKey(key)) savedKeys[key] = I18n.Instance.Get(key);
+			I18n.Instance.Set(key, value);
+		}
+
+		/// <summary>Fixed steps until the mission's state machine has had its turn (every 20th step).</summary>
+		protected void Tick(int turns = 1)
+		{
+			for (int i = 0; i < turns * 20; i++) EngineLoop.Step(0.02f);
+		}
+
+		public override void Dispose()
+		{
+			GM.OnUIEvent -= RecordUI;
+			GM.OnCarEvent -= RecordCar;
+			foreach (KeyValuePair<string, string> pair in savedKeys) I18n.Instance.Set(pair.Key, pair.Value);
+			foreach (string path in assets) Resources.AddAsset(path, null);
+			base.Dispose();
+			mc.MissionName = string.Empty;
+			mc.MissionData = null;
+			mc.completedMissions.Clear();
+			Profile.time = 0f;
+		}
+	}
+}

@@ -264,7 +264,7 @@ namespace JALVIVIK.DirtyRace
 
 		public virtual void Accept()
 		{
-			startTime = Profile.time;
+			StartTime = Profile.time;
 			endTime = 0f;
 			// The advance is paid when the mission is accepted; finishMoney is paid only on
 			// success.
@@ -502,7 +502,7 @@ namespace JALVIVIK.DirtyRace
 				return false;
 
 			accepted = newProp.GetBool ("accepted", accepted);
-			startTime = newProp.GetFloat ("startTime", startTime);
+			StartTime = newProp.GetFloat ("startTime", startTime);
 			endTime = newProp.GetFloat ("endTime", endTime);
 			// The restored stateId still leaves lastStateId at -1, so the saved state is entered
 			// again on the next update.

@@ -44,5 +44,74 @@ namespace Tests.Missions
 			Assert.Equal(Mission.Result.COMPLETED, mc.completedMissions["BuyFirstCar"].lastResult);
 			Assert.Equal("RaceMissionA", mc.MissionName);
 		}
+
+		[Fact]
+		public void NewMissionsGoByFrequencyInTheGarageOnlyThenRepeatsByCooldownAndRunsPerFrequency()
+		{
+			Offer("FreqLow,FreqHigh,FreqHighToo,FreqNever");
+			Key("mission.FreqLow.frequency", "1");
+			Key("mission.FreqHigh.frequency", "3");
+			Key("mission.FreqHighToo.frequency", "3");
+			Key("mission.FreqNever.frequency", "0");
+			Key("mission.FreqLow.cooldown", "-1");
+			mc.completedMissions["Tutorial"] = new Mission.SaveData(1, 0, 0, 0, 0f, 0f, Mission.Result.COMPLETED);
+			mc.completedMissions["BuyFirstCar"] = new Mission.SaveData(1, 0, 0, 0, 0f, 0f, Mission.Result.COMPLETED);
+			Profile.time = 10 * GM.OneDay;
+
+			gc.SwitchMode(GameController.Mode.DRIVE);
+			mc.Init();
+			Assert.Equal("", mc.MissionName);
+			gc.SwitchMode(GameController.Mode.GARAGE);
+			mc.Init();
+			Assert.Equal("FreqHigh", mc.MissionName);
+
+			// All done once: FreqLow never repeats, FreqNever ended a day ago (cooldown 5 days),
+			// FreqHigh ran 6 times at frequency 3 (rate 2), FreqHighToo 9 times (rate 3).
+			mc.completedMissions["FreqLow"] = new Mission.SaveData(1, 0, 0, 0, 0f, 0f, Mission.Result.COMPLETED);
+			mc.completedMissions["FreqNever"] = new Mission.SaveData(1, 0, 0, 0, 0f, 9 * GM.OneDay, Mission.Result.COMPLETED);
+			mc.completedMissions["FreqHigh"] = new Mission.SaveData(6, 0, 0, 0, 0f, 0f, Mission.Result.COMPLETED);
+			mc.completedMissions["FreqHighToo"] = new Mission.SaveData(3, 3, 2, 1, 0f, 0f, Mission.Result.COMPLETED);
+			mc.RemoveMission();
+			Assert.Equal("FreqHigh", mc.MissionName);
+			mc.completedMissions["FreqHigh"].fails = 6;
+			mc.RemoveMission();
+			Assert.Equal("FreqHighToo", mc.MissionName);
+		}
+
+		[Fact]
+		public void AnAcceptedMissionTimesOutWhenTheGarageSeesItPastItsTimeLimit()
+		{
+			OfferRace("RaceMissionLate");
+			gm.Event(GameEventType.UI, "mission_start");
+			Tick();
+			float balance = player.Balance;
+
+			Profile.time = 6 * GM.OneDay - 1f;
+			BackToGarage();
+			Assert.False(mc.completedMissions.ContainsKey("RaceMissionLate"));
+			Profile.time = 6 * GM.OneDay;
+			BackToGarage();
+			Assert.Equal(Mission.Result.TIMEOUT, mc.completedMissions["RaceMissionLate"].lastResult);
+			Assert.Equal(balance, player.Balance);
+		}
+
+		[Fact]
+		public void AMissionUnderWayIsRestoredFromTheSaveWithItsTimeLimit()
+		{
+			OfferRace("RaceMissionSaved");
+			gm.Event(GameEventType.UI, "mission_start");
+			Tick();
+			Profile.Instance.Save();
+			UnityEngine.Object.DestroyImmediate(mc.Mission.gameObject);
+
+			Profile.Instance.LoadProfile(1);
+			mc.Init();
+			mc.InitMission();
+			Tick();
+			Assert.Equal("RaceMissionSaved", mc.Mission.name);
+			Profile.time = 6 * GM.OneDay;
+			BackToGarage();
+			Assert.Equal(Mission.Result.TIMEOUT, mc.completedMissions["RaceMissionSaved"].lastResult);
+		}
 	}
 }

@@ -56,6 +56,42 @@ namespace Tests.Missions
 			I18n.Instance.Set(key, value);
 		}
 
+		protected Driver player { get { return gm.Player; } }
+
+		/// <summary>The intro missions done, four days on: the garage offers the race mission (the
+		/// race "Sprint" at Redland, 100 to start, 500 on success, two days to do it).</summary>
+		protected RaceMission OfferRace(string name, RaceMission.Kind kind = RaceMission.Kind.Quicky)
+		{
+			RaceMission prefab = Prefab<RaceMission>(name);
+			prefab.race = "Redland_Sprint";
+			prefab.kind = kind;
+			prefab.startMoney = 100f;
+			prefab.finishMoney = 500f;
+			Key("common.mission.missions", "Tutorial,BuyFirstCar," + name);
+			Key("mission." + name + ".frequency", "1");
+			Key("mission." + name + ".timelimit", "2");
+			Key("mission." + name + ".cooldown", "5");
+			mc.completedMissions["Tutorial"] = new Mission.SaveData(1, 0, 0, 0, 0f, 0f, Mission.Result.COMPLETED);
+			mc.completedMissions["BuyFirstCar"] = new Mission.SaveData(1, 0, 0, 0, 0f, 0f, Mission.Result.COMPLETED);
+			Profile.time = 4 * GM.OneDay;
+			mc.Init();
+			mc.InitMission();
+			Tick();
+			return (RaceMission)mc.Mission;
+		}
+
+		/// <summary>The race ends with the player placed: the result the race stores for the player.</summary>
+		protected void Finished(int position)
+		{
+			player.AddRaceResult(new RaceResult { driver = player.Name, trackID = "Redland", race = "Sprint", mode = Race.Mode.RACE, position = position, finished = true });
+		}
+
+		protected void BackToGarage()
+		{
+			gc.SwitchMode(GameController.Mode.RACE);
+			gc.SwitchMode(GameController.Mode.GARAGE);
+		}
+
 		/// <summary>Fixed steps until the mission's state machine has had its turn (every 20th step).</summary>
 		protected void Tick(int turns = 1)
 		{

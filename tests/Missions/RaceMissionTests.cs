@@ -6,44 +6,10 @@ namespace Tests.Missions
 	/// <summary>Job 36: a race mission is offered, accepted, and ended by the stored race result.</summary>
 	public class RaceMissionTests : MissionTest
 	{
-		Driver player { get { return gm.Player; } }
-
-		/// <summary>The intro missions done, four days on: the garage offers the race mission.</summary>
-		RaceMission Offer(string name, RaceMission.Kind kind = RaceMission.Kind.Quicky)
-		{
-			RaceMission prefab = Prefab<RaceMission>(name);
-			prefab.race = "Redland_Sprint";
-			prefab.kind = kind;
-			prefab.startMoney = 100f;
-			prefab.finishMoney = 500f;
-			Key("common.mission.missions", "Tutorial,BuyFirstCar," + name);
-			Key("mission." + name + ".frequency", "1");
-			Key("mission." + name + ".timelimit", "2");
-			Key("mission." + name + ".cooldown", "5");
-			mc.completedMissions["Tutorial"] = new Mission.SaveData(1, 0, 0, 0, 0f, 0f, Mission.Result.COMPLETED);
-			mc.completedMissions["BuyFirstCar"] = new Mission.SaveData(1, 0, 0, 0, 0f, 0f, Mission.Result.COMPLETED);
-			Profile.time = 4 * GM.OneDay;
-			mc.Init();
-			mc.InitMission();
-			Tick();
-			return (RaceMission)mc.Mission;
-		}
-
-		void Finished(int position)
-		{
-			player.AddRaceResult(new RaceResult { driver = player.Name, trackID = "Redland", race = "Sprint", mode = Race.Mode.RACE, position = position, finished = true });
-		}
-
-		void BackToGarage()
-		{
-			gc.SwitchMode(GameController.Mode.RACE);
-			gc.SwitchMode(GameController.Mode.GARAGE);
-		}
-
 		[Fact]
 		public void AcceptingPaysStartMoneyAndWinningTheRaceCompletesAndPays()
 		{
-			RaceMission mission = Offer("RaceMissionWin");
+			RaceMission mission = OfferRace("RaceMissionWin");
 			Assert.Contains(events, e => e.StartsWith("Mission ") && e.EndsWith("mission_start,mission.intro.skip,mission_cancel"));
 			float balance = player.Balance;
 
@@ -61,7 +27,7 @@ namespace Tests.Missions
 		[Fact]
 		public void AWorsePlaceThanTheEventAsksNeitherCompletesNorPays()
 		{
-			Offer("RaceMissionPlace");
+			OfferRace("RaceMissionPlace");
 			Key("events.Redland_Sprint.position", "3");
 			gm.Event(GameEventType.UI, "mission_start");
 			Tick();
@@ -81,7 +47,7 @@ namespace Tests.Missions
 		[Fact]
 		public void SkippingTheOfferEndsItSkippedUnpaidAndCostsAPoint()
 		{
-			Offer("RaceMissionSkip");
+			OfferRace("RaceMissionSkip");
 			float balance = player.Balance;
 
 			gm.Event(GameEventType.UI, "mission_cancel");

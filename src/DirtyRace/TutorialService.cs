@@ -199,11 +199,12 @@ namespace JALVIVIK.DirtyRace
 				}
 			}
 
-			bool readyToNextStep = fixedOil == true && fixedTiming == true && fixedWater == true && fixedTiming == false;
+			bool readyToNextStep = fixedOil == true && fixedTire == true && fixedWater == true && fixedTiming == false;
 
 			// All fixed. So let test the engine
-			if (readyToNextStep && GM.Instance.Player.car.RPM == 0) {
-				// Runs after every event, not just the one that finished the last fix.
+			if (readyToNextStep && type == GameEventType.CAR && GM.Instance.Player.car.RPM == 0) {
+				// Runs after every car event, not just the one that finished the last fix (not
+				// after UI events: the buttons it disables raise them).
 				mission.DisableGarageButtons();
 				mission.Dialog("tutorial_engine_test", true, 0f);
 			}

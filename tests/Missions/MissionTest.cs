@@ -19,8 +19,12 @@ namespace Tests.Missions
 		readonly Dictionary<string, string> savedKeys = new Dictionary<string, string>();
 		readonly List<string> assets = new List<string>();
 
+		protected readonly System.IO.StringWriter log = new System.IO.StringWriter();
+		readonly System.IO.TextWriter stderr = System.Console.Error;
+
 		protected MissionTest()
 		{
+			System.Console.SetError(log);
 			Profile.time = 0f;
 			Profile.Instance.CreateProfile(1);
 			Profile.Instance.Name = "Sam";
@@ -100,6 +104,8 @@ namespace Tests.Missions
 
 		public override void Dispose()
 		{
+			System.Console.SetError(stderr);
+			System.IO.File.AppendAllText("/tmp/mlog.txt", "=== " + GetType().Name + "\n" + log + string.Join("\n", events) + "\n");
 			GM.OnUIEvent -= RecordUI;
 			GM.OnCarEvent -= RecordCar;
 			foreach (KeyValuePair<string, string> pair in savedKeys) I18n.Instance.Set(pair.Key, pair.Value);

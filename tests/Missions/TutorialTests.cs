@@ -1,0 +1,176 @@
+using JALVIVIK.DirtyRace;
+using JALVIVIK.Vehicle;
+using Xunit;
+
+namespace Tests.Missions
+{
+	/// <summary>Job 34: the tutorial's steps move on by the garage's events; its rules on parts.</summary>
+	public class TutorialTests : MissionTest
+	{
+		Tutorial Start()
+		{
+			Tutorial prefab = Prefab<Tutorial>("Tutorial");
+			prefab.requiredCars = new[] { "226.TutorialCar" };
+			prefab.requiredParts = new[] { "newspaper_walea.Motor_SV6_Walea_complete", "newspaper_walea.Airfilter_Walea_new",
+				"newspaper_walea.OilFilter_Walea_new", "newspaper_walea.Exhaust_Walea_V_single", "newspaper_walea.ExhaustManifold_V6_Walea_new" };
+			mc.Init();
+			mc.InitMission();
+			Tick();
+			return (Tutorial)mc.Mission;
+		}
+
+		/// <summary>What Garage.BuyItem does for a car ad: the car (its ignition worn) joins the
+		/// player's cars, goes on the lift and the purchase is told.</summary>
+		CarLogic BuyCar(string name)
+		{
+			CarLogic car = TestCar.Build(name);
+			car.Get("Ignition", "Root").Modifier = 0.9f;
+			player.AddCar(name);
+			player.SetActiveCar(name, false);
+			gm.Event(GameEventType.CAR, "buy_car", name);
+			return car;
+		}
+
+		void UI(string name, string data = "") { gm.Event(GameEventType.UI, name, data); }
+		void Car(string name, string data = "") { gm.Event(GameEventType.CAR, name, data); }
+
+		[Fact]
+		public void EachStepsEventsMoveTheTutorialOnToItsEnd()
+		{
+			Tutorial tutorial = Start();
+			Assert.Contains(events, e => e.StartsWith("Dialog ") && e.EndsWith(",tutorial"));
+			UI("tutorial_start");
+			Tick();
+
+			CarLogic car = BuyCar("TutorialCar");
+			UI("car_info");
+			UI("tutorial_carinfo_done");
+			UI("missioninfo_close");
+			Tick(2);
+			Car("wash_car");
+			UI("carlift_position_up");
+			UI("liftup_msg_done");
+			Tick(2);
+
+			Motor motor = (Motor)car.Get("Motor", "Root");
+			motor.distribution = Motor.Distributions.V6;
+			UI("install_component", motor.serial.ToString());
+			UI("ComponentChanged", "Motor");
+			UI("carlift_position_down");
+			Tick(2);
+
+			UI("tutorial_service_start");
+			Car("full_oil_car", "5");
+			Car("add_water_car", "5");
+			foreach (Tire tire in car.tires) tire.Pressure = 0.625f;
+			Car("add_air_car");
+			Car("ignition_timing_car", "1");
+			Tick(2);
+			Car("paint_car");
+			Tick(2);
+			UI("garage_no_service");
+			UI("tutorial_should_be_finished");
+			Tick();
+
+			foreach (Mission.Task task in tutorial.GetTasklist())
+			{
+				if (task.name != "mission.task.exhaustfinish" && task.name != "mission.task.replacefilters")
+					Assert.Equal(Mission.TaskState.DONE, task.state);
+			}
+			Assert.Equal(Mission.Result.COMPLETED, mc.completedMissions["Tutorial"].lastResult);
+			Assert.Equal(0, player.NumberOfCars);
+		}
+
+		[Fact]
+		public void WithOilWaterAndTyresServicedCharlieAsksForTheEngineTest()
+		{
+			Start();
+			UI("tutorial_start");
+			Tick();
+			CarLogic car = BuyCar("TutorialCar");
+			tutorialStep(4);
+
+			UI("tutorial_service_start");
+			Car("full_oil_car", "5");
+			Car("add_water_car", "5");
+			foreach (Tire tire in car.tires) tire.Pressure = 0.625f;
+			events.Clear();
+			Car("add_air_car");
+			Assert.Contains(events, e => e.StartsWith("Dialog ") && e.EndsWith(",tutorial_engine_test"));
+		}
+
+		/// <summary>Moves the tutorial to the step given, as its steps' last events do.</summary>
+		void tutorialStep(int step)
+		{
+			string[] ends = { "", "missioninfo_close", "liftup_msg_done", "carlift_position_down" };
+			for (int i = 1; i < step; i++)
+			{
+				if (i == 1) UI("car_info");
+				if (i == 1) UI("tutorial_carinfo_done");
+				if (i == 2) UI("carlift_position_up");
+				UI(ends[i]);
+				Tick(2);
+			}
+		}
+
+		[Fact]
+		public void ItAllowsRemovingFixingBuyingAndSellingOnlyWhatItsStepsNeed()
+		{
+			Tutorial tutorial = Start();
+			Motor stock = TestCar.Prefab<Motor>("Engine_V8", VComponent.Motor, SubSystem.Power, 3000f, 150f);
+			stock.distribution = Motor.Distributions.V8;
+			Motor v6 = TestCar.Prefab<Motor>("Engine_SV6", VComponent.Motor, SubSystem.Power, 3000f, 150f);
+			v6.distribution = Motor.Distributions.V6;
+			VComp airFilter = TestCar.Prefab<AirFilter>("AirFilter", VComponent.AirFilter, SubSystem.Power, 20f, 1f);
+			VComp midpipe = TestCar.Prefab<ExhaustMidpipe>("Midpipe", VComponent.ExhaustMidpipe, SubSystem.Power, 50f, 5f);
+			VComp body = TestCar.Prefab<Body>("Body", VComponent.Body, SubSystem.Hull, 2000f, 400f);
+			VComp battery = TestCar.Prefab<Battery>("Battery", VComponent.Battery, SubSystem.Electric, 80f, 15f);
+
+			Assert.True(tutorial.AllowPartToRemove(v6));
+			Assert.True(tutorial.AllowPartToRemove(airFilter));
+			Assert.True(tutorial.AllowPartToRemove(midpipe));
+			events.Clear();
+			Assert.False(tutorial.AllowPartToRemove(stock, true));
+			Assert.False(tutorial.AllowPartToRemove(battery, true));
+			Assert.Equal(new[] { "DialogClear ", "Dialog Charlie,tutorial_keep_engine", "DialogClear ", "Dialog Charlie,tutorial_keep_parts_on" }, events);
+
+			Assert.True(tutorial.AllowPartToFix(body));
+			Assert.True(tutorial.AllowPartToFix(v6));
+			Assert.False(tutorial.AllowPartToFix(stock));
+			Assert.False(tutorial.AllowPartToFix(battery));
+
+			Ad motorAd = new Ad { id = "newspaper_walea.Motor_SV6_Walea_complete", category = Ad.Category.Parts };
+			Ad otherCar = new Ad { id = "227.OtherCar", category = Ad.Category.Usedcar };
+			Ad tutorialCar = new Ad { id = "226.TutorialCar", category = Ad.Category.Usedcar };
+			Assert.False(tutorial.AllowToBuy(motorAd));
+			Assert.False(tutorial.AllowToBuy(otherCar));
+			Assert.True(tutorial.AllowToBuy(tutorialCar));
+			CarLogic car = BuyCar("TutorialCar");
+			Assert.False(tutorial.AllowToBuy(tutorialCar));
+			Assert.True(tutorial.AllowToBuy(motorAd));
+			Assert.False(tutorial.AllowToBuy(new Ad { id = "newspaper_walea.Battery", category = Ad.Category.Parts }));
+
+			Assert.False(tutorial.AllowToSell(car));
+			Assert.False(tutorial.AllowToSell(battery));
+		}
+
+		[Fact]
+		public void SkippingRefundsTheMoneySpentAndTakesBackTheCarAndParts()
+		{
+			Tutorial tutorial = Start();
+			float balance = player.Balance;
+			UI("tutorial_start");
+			Tick();
+			BuyCar("TutorialCar");
+			player.Balance -= 1200f;
+			ParkingHouse garage = ParkingManager.Instance.GetParkingHouse("garage");
+			garage.AddItemToStore(new UnityEngine.GameObject("Storage").transform, TestCar.Prefab<Battery>("Battery", VComponent.Battery, SubSystem.Electric, 80f, 15f));
+
+			tutorial.Cancel();
+			Assert.Equal(Mission.Result.SKIPPED, mc.completedMissions["Tutorial"].lastResult);
+			Assert.Equal(balance, player.Balance);
+			Assert.Equal(0, player.NumberOfCars);
+			Assert.Empty(garage.GetStoreItems());
+		}
+	}
+}

@@ -105,7 +105,6 @@ namespace Tests.Missions
 		public override void Dispose()
 		{
 			System.Console.SetError(stderr);
-			System.IO.File.AppendAllText("/tmp/mlog.txt", "=== " + GetType().Name + "\n" + log + string.Join("\n", events) + "\n");
 			GM.OnUIEvent -= RecordUI;
 			GM.OnCarEvent -= RecordCar;
 			foreach (KeyValuePair<string, string> pair in savedKeys) I18n.Instance.Set(pair.Key, pair.Value);

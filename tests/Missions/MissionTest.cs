@@ -48,10 +48,15 @@ namespace Tests.Missions
 		protected T Prefab<T>(string name) where T : Mission
 		{
 			GameObject go = new GameObject(name);
-			string path = "Prefabs/Missions/" + name;
-			Resources.AddAsset(path, go);
-			assets.Add(path);
+			Asset("Prefabs/Missions/" + name, go);
 			return go.AddComponent<T>();
+		}
+
+		/// <summary>An engine asset at its resource path, for this test only.</summary>
+		protected void Asset(string path, Object asset)
+		{
+			Resources.AddAsset(path, asset);
+			assets.Add(path);
 		}
 
 		protected void Key(string key, string value)

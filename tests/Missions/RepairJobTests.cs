@@ -1,0 +1,111 @@
+using JALVIVIK.DirtyRace;
+using JALVIVIK.Vehicle;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Tests.Missions
+{
+	/// <summary>Job 37: Charlie's repair jobs in the garage (job.&lt;id&gt;.* keys).</summary>
+	public class RepairJobTests : MissionTest
+	{
+		readonly Garage garage;
+
+		public RepairJobTests()
+		{
+			// A job car may be any of the job's blueprints: each is the test car here.
+			TextAsset blueprint = Resources.Load<TextAsset>("Configs/Blueprints/" + TestCar.Blueprint);
+			foreach (string model in Job.cars) Asset("Configs/Blueprints/" + model, blueprint);
+			foreach (string model in Job.npcCars) Asset("Configs/Blueprints/" + model, blueprint);
+			TestCar.RegisterPrefabs();
+
+			GameObject header = new GameObject("JobHeader");
+			Asset("Prefabs/UI/JobHeader", header);
+			JobHeader jh = header.AddComponent<JobHeader>();
+			jh.customer = Label(header, "Customer");
+			jh.car = Label(header, "Car");
+			jh.problem = Label(header, "Problem");
+			jh.balance = Label(header, "Balance");
+
+			// The player walks in the scene's "Humans" (the avatar prefab is an engine asset).
+			new GameObject("Humans");
+			GameObject avatar = new GameObject("PlayerMale");
+			Asset("Avatar/Player/PlayerMale", avatar);
+			Asset("Avatar/Animation/AvatarMale", new RuntimeAnimatorController());
+			Asset("Avatar/Animation/AvatarFemale", new RuntimeAnimatorController());
+			avatar.AddComponent<JALVIVIK.Avatar.LocoAvatar>();
+
+			// The garage as SwitchMode starts it (its menus and lift place are scene objects).
+			garage = new GameObject("Garage").AddComponent<Garage>();
+			garage.garageMenus = new GameObject("GarageMenus");
+			garage.carPosition = new GameObject("CarPosition").transform;
+			garage.gameCtrl = gc;
+			garage.StartGame();
+		}
+
+		static Text Label(GameObject parent, string name)
+		{
+			GameObject go = new GameObject(name);
+			go.transform.SetParent(parent.transform, false);
+			return go.AddComponent<Text>();
+		}
+
+		void UI(string name, string data = "") { gm.Event(GameEventType.UI, name, data); }
+
+		/// <summary>What the part card's Fix button does (NotepadIteminfo.OnFix): pay and repair.</summary>
+		float Fix(VComp part)
+		{
+			float cost = part.RepairCost;
+			player.Balance -= cost;
+			part.Modifier = 1f;
+			gm.Event(GameEventType.UI, "ComponentChanged", part.Id.ToString());
+			// An ignition's timing is set at the spark service icon.
+			if (part is Ignition) ((Ignition)part).Timing = 1f;
+			return cost;
+		}
+
+		/// <summary>The part the job names (job.&lt;id&gt;.fix or .replace, "Parent.Part" or a part under Root).</summary>
+		VComp JobPart()
+		{
+			string key = player.job.Id + (I18n.Instance.ContainsKey(player.job.Id + ".fix") ? ".fix" : ".replace");
+			string[] item = key.i18n().Split('.');
+			return item.Length == 2 ? player.job.Car.Get(item[1], item[0]) : player.job.Car.Get(item[0], "Root");
+		}
+
+		[Fact]
+		public void AFinishedJobPaysWhatIsLeftOfTheBudgetAndTheBonus()
+		{
+			float balance = player.Balance;
+			UI("job");
+			Job job = player.job;
+			Assert.NotNull(job);
+			Assert.Equal(job.budget, player.Balance);
+			Assert.True(job.budget > 0f);
+
+			float cost = Fix(JobPart());
+			UI("job_done");
+			Assert.Null(player.job);
+			Assert.Equal(balance + job.budget - cost + job.bonus, player.Balance);
+			Assert.Null(player.car);
+		}
+
+		[Fact]
+		public void AnUnfinishedJobOrOneOnTheRaisedLiftStaysOpenAndAbandoningItRestoresTheBalance()
+		{
+			float balance = player.Balance;
+			UI("job");
+			Job job = player.job;
+			UI("job_done");
+			Assert.Same(job, player.job);
+			Assert.Equal(job.budget, player.Balance);
+			UI("carlift_position_up");
+			Fix(JobPart());
+			UI("job_done");
+			Assert.Same(job, player.job);
+
+			UI("job_abandon");
+			Assert.Null(player.job);
+			Assert.Equal(balance, player.Balance);
+		}
+	}
+}

@@ -68,6 +68,8 @@ namespace JALVIVIK.DirtyRace
 			// Get opponents
 			opponents = RaceManager.Instance.GetOpponent(null,this);
 			string opp = string.Empty;
+			// Events and GrandTour missions get no opponents here (null).
+			if (opponents != null)
 			foreach (Driver op in opponents)
 			{
 				opp += " " + op.Name;

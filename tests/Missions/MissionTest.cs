@@ -19,12 +19,8 @@ namespace Tests.Missions
 		readonly Dictionary<string, string> savedKeys = new Dictionary<string, string>();
 		readonly List<string> assets = new List<string>();
 
-		protected readonly System.IO.StringWriter log = new System.IO.StringWriter();
-		readonly System.IO.TextWriter stderr = System.Console.Error;
-
 		protected MissionTest()
 		{
-			System.Console.SetError(log);
 			Profile.time = 0f;
 			Profile.Instance.CreateProfile(1);
 			Profile.Instance.Name = "Sam";
@@ -109,7 +105,6 @@ namespace Tests.Missions
 
 		public override void Dispose()
 		{
-			System.Console.SetError(stderr);
 			GM.OnUIEvent -= RecordUI;
 			GM.OnCarEvent -= RecordCar;
 			foreach (KeyValuePair<string, string> pair in savedKeys) I18n.Instance.Set(pair.Key, pair.Value);

@@ -55,5 +55,14 @@ namespace Tests.Missions
 			Assert.Equal(balance, player.Balance);
 			Assert.Equal(-1, mc.raceMissionPoints);
 		}
+
+		[Fact]
+		public void AnEventsMissionWithoutPickedOpponentsIsOfferedAndPaysTooWhenAccepted()
+		{
+			OfferRace("RaceMissionEvents", RaceMission.Kind.Events);
+			float balance = player.Balance;
+			gm.Event(GameEventType.UI, "mission_start");
+			Assert.Equal(balance + 100f, player.Balance);
+		}
 	}
 }

@@ -68,6 +68,8 @@ namespace JALVIVIK.DirtyRace
 			// Get opponents
 			opponents = RaceManager.Instance.GetOpponent(null,this);
 			string opp = string.Empty;
+			// Events and GrandTour missions get no opponents here (null).
+			if (opponents != null)
 			foreach (Driver op in opponents)
 			{
 				opp += " " + op.Name;
@@ -113,7 +115,7 @@ namespace JALVIVIK.DirtyRace
 			// Best results are stored per player, track and race, so the key includes the player's
 			// name.
 			key = string.Format("{0}.{1}.{2}", player.Name, trackID, raceId);
-			positionKey = string.Format("event.{0}.position", this.race);
+			positionKey = string.Format("events.{0}.position", this.race);
 		}
 
 		void ResetResult()

@@ -122,16 +122,17 @@ namespace UnityEngine
 			{
 				if (m.started) continue;
 				m.started = true;
-				if (Find(m.GetType(), "Start", null) == null) continue;
-				object r;
+				// A script without Start is skipped; what Start throws is logged, as for the other messages.
+				MethodInfo mi = Find(m.GetType(), "Start", null);
+				if (mi == null) continue;
+				object r = null;
 				try
 				{
-					r = Invoke(m, "Start", null);
+					r = mi.Invoke(m, null);
 				}
-				catch (Exception e)
+				catch (TargetInvocationException e)
 				{
-					Debug.LogException(e);
-					continue;
+					Debug.LogException(e.InnerException);
 				}
 				if (r is IEnumerator) StartCoroutine(m, (IEnumerator)r, null);
 			}
@@ -309,6 +310,8 @@ namespace UnityEngine
 		/// <summary>The object and its children went active or inactive in the hierarchy.</summary>
 		internal static void ActiveChanged(GameObject go, bool active)
 		{
+			// A destroyed object is still active while it is told; stop only if a message changed it.
+			bool state = go.activeInHierarchy;
 			foreach (Component c in go.components.ToArray())
 			{
 				if (c.destroyed) continue;
@@ -320,7 +323,7 @@ namespace UnityEngine
 					if (b != null && b.enabledValue && (m == null || m.awoken)) Call(b, "OnDisable", null);
 					if (m != null) m.coroutines.Clear();
 				}
-				if (active && !go.activeInHierarchy) return;
+				if (go.activeInHierarchy != state) return;
 			}
 			foreach (Transform child in go.transform.children.ToArray())
 			{

@@ -449,6 +449,9 @@ namespace JALVIVIK.DirtyRace {
 
 				case Mode.HOME:
 					if (homeMode != null) {
+						if (data != null) {
+							homeMode.homeID = data;
+						}
 						activeGame = homeMode;
 						player.SetState (PlayerController.State.HOME);
 

@@ -162,7 +162,7 @@ namespace JALVIVIK.DirtyRace
 					if (Profile.balance >= price) 
 					{
 						BuyParkingHouse(activeParkingHouse);
-						Profile.balance -= price;
+						GM.Instance.Player.Balance -= price;
 						
 						GM.Instance.Dialog("Charlie", "parkhouse_purchased");
 						GM.Instance.gameController.SwitchMode(GameController.Mode.PARKING);

@@ -435,7 +435,7 @@ namespace JALVIVIK.DirtyRace
                     if (player.Balance >= 10)
                     {
                         player.Balance -= 10;
-                        Profile.Instance.petrolInCan += 5;
+                        ParkingManager.Instance.AddFuel(parkingId, 5);
                         GM.Instance.Dialog("Charlie", "charlie_fuel_filled");
                     }
                     else

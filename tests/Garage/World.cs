@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using JALVIVIK.DirtyRace;
+using JALVIVIK.Vehicle;
 using UnityEngine;
 using UnityEngine.PostProcessing;
+using UnityEngine.SceneManagement;
 
 namespace Tests.Garage
 {
@@ -13,7 +16,7 @@ namespace Tests.Garage
 	/// </summary>
 	sealed class World : IDisposable
 	{
-		/// <summary>The UI and GAME events raised, as "name data".</summary>
+		/// <summary>The UI, GAME and CAR events raised, as "name data".</summary>
 		public readonly List<string> events = new List<string>();
 		public readonly GameObject root;
 		public readonly GameController ctrl;
@@ -22,12 +25,19 @@ namespace Tests.Garage
 		public readonly ShopMode shop;
 		public readonly HomeMode home;
 		public readonly ParkingLot parking;
+		public readonly JALVIVIK.DirtyRace.Garage garage;
 		readonly GameObject cameraSets;
 
 		public World()
 		{
+			SceneManager.LoadScene("Redland");
+			EngineLoop.Step(0.02f);
 			Profile.Instance.CreateProfile(1);
 			Profile.Instance.Name = "Ace";
+			// Past the two intro missions, within the cooldown: the garage offers no mission.
+			MissionControl.Instance.completedMissions["Tutorial"] = new Mission.SaveData(1);
+			MissionControl.Instance.completedMissions["BuyFirstCar"] = new Mission.SaveData(1);
+			MissionControl.Instance.LastMissionTime = 0f;
 			GM.Instance.StartNewGame();
 			GM.Instance.Start();
 			PlayerController.CollectControllers();
@@ -58,6 +68,11 @@ namespace Tests.Garage
 			shop.shops = new ShopProperties[0];
 			home = Mode<HomeMode>("Home");
 			parking = Mode<ParkingLot>("Parking");
+			garage = Mode<JALVIVIK.DirtyRace.Garage>("Garage");
+			garage.mainIcons = new GameObject("MainIcons").AddComponent<MainIcons>();
+			garage.mainIcons.transform.SetParent(root.transform);
+			garage.garageMenus = new GameObject("GarageMenus");
+			garage.garageMenus.transform.SetParent(root.transform);
 
 			ctrl = root.AddComponent<GameController>();
 			ctrl.player = player;
@@ -66,9 +81,11 @@ namespace Tests.Garage
 			ctrl.shopMode = shop;
 			ctrl.homeMode = home;
 			ctrl.parkingMode = parking;
+			ctrl.garageMode = garage;
 			root.SetActive(true);
 			GM.OnUIEvent += Record;
 			GM.OnGameEvent += Record;
+			GM.OnCarEvent += Record;
 		}
 
 		void Record(string name, string data)
@@ -80,6 +97,7 @@ namespace Tests.Garage
 		{
 			GM.OnUIEvent -= Record;
 			GM.OnGameEvent -= Record;
+			GM.OnCarEvent -= Record;
 		}
 
 		T Mode<T>(string name) where T : Game
@@ -132,6 +150,30 @@ namespace Tests.Garage
 			return go;
 		}
 
+		/// <summary>A UI window prefab Prefabs/UI/&lt;name&gt; holding T: each public field of T that is an
+		/// engine UI piece (text, image, button, slider, transform, game object) is a child of that
+		/// name, as the window's author wires it.</summary>
+		public static T Window<T>(string name) where T : MonoBehaviour
+		{
+			T window = null;
+			Asset("Prefabs/UI/" + name, name, go =>
+			{
+				window = go.AddComponent<T>();
+				foreach (FieldInfo f in typeof(T).GetFields(BindingFlags.Public | BindingFlags.Instance))
+				{
+					Type type = f.FieldType;
+					if (type != typeof(GameObject) && (!typeof(Component).IsAssignableFrom(type) || !type.Namespace.StartsWith("UnityEngine")))
+					{
+						continue;
+					}
+					GameObject child = new GameObject(f.Name, typeof(RectTransform));
+					child.transform.SetParent(go.transform);
+					f.SetValue(window, type == typeof(GameObject) ? child : child.GetComponent(type) ?? child.AddComponent(type));
+				}
+			});
+			return window;
+		}
+
 		/// <summary>A UI prefab the registry loads from Prefabs/UI/&lt;name&gt;, with named children.</summary>
 		public static GameObject UIPrefab(string name, params string[] children)
 		{
@@ -144,11 +186,14 @@ namespace Tests.Garage
 			});
 		}
 
-		/// <summary>Starts in drive mode as the scene's game controller does on its first frame.</summary>
-		public World Driving()
+		/// <summary>The player's car, built from its blueprint, driven into the garage onto the lift.</summary>
+		public CarLogic CarInGarage(string name = "Walea_76")
 		{
-			ctrl.SwitchMode(GameController.Mode.DRIVE, false, null, true);
-			return this;
+			TestCar.RegisterPrefabs();
+			EngineLoop.Step(0.02f);
+			CarLogic car = GM.Instance.Player.SetActiveCar(name);
+			GM.Instance.Event(GameEventType.GAME, "Garage");
+			return car;
 		}
 	}
 }

@@ -905,7 +905,7 @@ namespace JALVIVIK.DirtyRace
         {
             if (player.car != null)
             {
-                GM.Instance.Event(GameEventType.UI, "car_lift_up");
+                GM.Instance.Event(GameEventType.UI, "carlift_up");
             }
         }
 
@@ -916,7 +916,7 @@ namespace JALVIVIK.DirtyRace
         {
             if (player.car != null)
             {
-                GM.Instance.Event(GameEventType.UI, "car_lift_down");
+                GM.Instance.Event(GameEventType.UI, "carlift_down");
             }
         }
 

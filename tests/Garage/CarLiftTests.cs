@@ -1,4 +1,5 @@
 using JALVIVIK.DirtyRace;
+using JALVIVIK.Vehicle;
 using UnityEngine;
 using Xunit;
 
@@ -78,6 +79,20 @@ namespace Tests.Garage
 				GM.OnErrorEvent -= onError;
 			}
 			Assert.Equal("error_lift_init no_animator", error);
+		}
+
+		[Fact]
+		public void TheGaragesLiftButtonsReachTheLift()
+		{
+			CarLogic car = world.CarInGarage();
+			world.garage.RaiseCarLift();
+			Assert.True(animator.GetBool("Up"));
+			GM.Instance.Event(GameEventType.UI, "carlift_position_changed", "up");
+			Assert.Equal(CarLogic.MechanicMode.Editing, car.EditMode);
+
+			world.garage.LowerCarLift();
+			Assert.False(animator.GetBool("Up"));
+			Assert.Equal(CarLogic.MechanicMode.Normal, car.EditMode);
 		}
 	}
 }

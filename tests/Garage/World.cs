@@ -156,22 +156,26 @@ namespace Tests.Garage
 		public static T Window<T>(string name) where T : MonoBehaviour
 		{
 			T window = null;
-			Asset("Prefabs/UI/" + name, name, go =>
-			{
-				window = go.AddComponent<T>();
-				foreach (FieldInfo f in typeof(T).GetFields(BindingFlags.Public | BindingFlags.Instance))
-				{
-					Type type = f.FieldType;
-					if (type != typeof(GameObject) && (!typeof(Component).IsAssignableFrom(type) || !type.Namespace.StartsWith("UnityEngine")))
-					{
-						continue;
-					}
-					GameObject child = new GameObject(f.Name, typeof(RectTransform));
-					child.transform.SetParent(go.transform);
-					f.SetValue(window, type == typeof(GameObject) ? child : child.GetComponent(type) ?? child.AddComponent(type));
-				}
-			});
+			Asset("Prefabs/UI/" + name, name, go => window = Wired<T>(go));
 			return window;
+		}
+
+		/// <summary>T added to go (not yet active), its public UI fields wired to new children.</summary>
+		public static T Wired<T>(GameObject go) where T : MonoBehaviour
+		{
+			T script = go.AddComponent<T>();
+			foreach (FieldInfo f in typeof(T).GetFields(BindingFlags.Public | BindingFlags.Instance))
+			{
+				Type type = f.FieldType;
+				if (type != typeof(GameObject) && (!typeof(Component).IsAssignableFrom(type) || !type.Namespace.StartsWith("UnityEngine")))
+				{
+					continue;
+				}
+				GameObject child = new GameObject(f.Name, typeof(RectTransform));
+				child.transform.SetParent(go.transform);
+				f.SetValue(script, type == typeof(GameObject) ? child : child.GetComponent(type) ?? child.AddComponent(type));
+			}
+			return script;
 		}
 
 		/// <summary>A UI prefab the registry loads from Prefabs/UI/&lt;name&gt;, with named children.</summary>

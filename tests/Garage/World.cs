@@ -167,7 +167,7 @@ namespace Tests.Garage
 			foreach (FieldInfo f in typeof(T).GetFields(BindingFlags.Public | BindingFlags.Instance))
 			{
 				Type type = f.FieldType;
-				if (type != typeof(GameObject) && (!typeof(Component).IsAssignableFrom(type) || !type.Namespace.StartsWith("UnityEngine")))
+				if (type != typeof(GameObject) && (!typeof(Component).IsAssignableFrom(type) || !(type.Namespace ?? string.Empty).StartsWith("UnityEngine")))
 				{
 					continue;
 				}
@@ -194,6 +194,14 @@ namespace Tests.Garage
 		public CarLogic CarInGarage(string name = "Walea_76")
 		{
 			TestCar.RegisterPrefabs();
+			// The Walea 76's frame: the test car's, its body mount inside a ChassisMount, where the
+			// paint shop looks for the body.
+			Frame frame = UnityEngine.Object.Instantiate(Resources.Load<GameObject>(VFactory.vcompPrefabPath + "Walea/Frame")).GetComponent<Frame>();
+			frame.name = "Frame76";
+			Transform chassis = new GameObject("ChassisMount").transform;
+			chassis.SetParent(frame.transform, false);
+			frame.transform.Find("BodyMount").SetParent(chassis, false);
+			TestCar.Register(frame);
 			EngineLoop.Step(0.02f);
 			CarLogic car = GM.Instance.Player.SetActiveCar(name);
 			GM.Instance.Event(GameEventType.GAME, "Garage");

@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using JALVIVIK.DirtyRace;
 using JALVIVIK.Vehicle;
 using UnityEngine;
 using UnityEngine.PostProcessing;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 
 namespace Tests.Garage
 {
@@ -136,6 +138,102 @@ namespace Tests.Garage
 			sets[sets.Length - 1] = set;
 			cams.CameraSets = sets;
 			return set;
+		}
+
+		/// <summary>The part prefabs the shop lists for these brands (Shop.prefabs), each of the type its
+		/// name begins with: tyres of the kind their name says, plain rims of steel, other rims of
+		/// alloy. The n-th brand's parts have product ids of its initial and 50+n, e.g. B50-100 on,
+		/// and prices 50 on.</summary>
+		public static void CatalogParts(params Brand[] brands)
+		{
+			for (int b = 0; b < brands.Length; b++)
+			{
+				int i = 0;
+				string folder = brands[b] + "/";
+				foreach (string entry in Shop.prefabs.Where(e => e.StartsWith(folder)))
+				{
+					string name = entry.Substring(folder.Length);
+					string plain = name.Replace("_", "").Replace("SmallClock", "Clock").Replace("DBox", "DifferentialBox")
+						.Replace("Engine", "Motor").Replace("Antiroll", "AntiRollBar");
+					VComponent id = plain.Contains("Tire") ? VComponent.Tire : ((VComponent[])Enum.GetValues(typeof(VComponent)))
+						.Where(v => plain.StartsWith(v.ToString(), StringComparison.OrdinalIgnoreCase)).OrderBy(v => -v.ToString().Length).FirstOrDefault();
+					VComp part;
+					if (id == VComponent.Tire)
+					{
+						Tire tire = TestCar.Prefab<Tire>(name, id, SubSystem.Drive, 0f, 9f);
+						TestCar.Field(tire, "type", name.StartsWith("Offroad") ? Tire.TireType.offroad : name.StartsWith("Slick") ? Tire.TireType.slick
+							: name.StartsWith("Drag") ? Tire.TireType.drag : Tire.TireType.street);
+						part = tire;
+					}
+					else if (id == VComponent.Rim)
+					{
+						Rim rim = TestCar.Prefab<Rim>(name, id, SubSystem.Drive, 0f, 7f, "TireMount");
+						rim.rimMaterial = name.StartsWith("Rim_") || char.IsDigit(name[3]) ? Rim.RimMaterial.steel : Rim.RimMaterial.alloy;
+						part = rim;
+					}
+					else
+					{
+						part = TestCar.Prefab<VComp>(name, id, SubSystem.None, 0f, 5f);
+					}
+					part.productID = string.Format("{0}{1}-{2}", folder[0], 50 + b, 100 + i);
+					part.price = 50f + i++;
+					part.requiredSpace = 2f;
+					TestCar.Register(part, brands[b]);
+				}
+			}
+		}
+
+		/// <summary>A child of parent named name, with a RectTransform of that size; inactive if a page template.</summary>
+		public static GameObject Child(GameObject parent, string name, float width = 400f, float height = 20f, bool active = true)
+		{
+			GameObject go = new GameObject(name, typeof(RectTransform));
+			go.SetActive(active);
+			go.transform.SetParent(parent.transform, false);
+			go.GetComponent<RectTransform>().sizeDelta = new Vector2(width, height);
+			return go;
+		}
+
+		static void Texts(GameObject parent, params string[] names)
+		{
+			foreach (string name in names)
+			{
+				Child(parent, name).AddComponent<Text>();
+			}
+		}
+
+		/// <summary>The shop window Prefabs/UI/ShopUI: the catalog with its page templates (category
+		/// selector, items page with its lines, search) and the shopping cart with its row template.</summary>
+		public static void ShopUI()
+		{
+			Asset("Prefabs/UI/ShopUI", "ShopUI", go =>
+			{
+				Catalog catalog = Wired<Catalog>(Child(go, "Catalog"));
+				GameObject templates = catalog.templates.gameObject;
+				GameObject selector = Child(templates, "CategorySelector", active: false);
+				selector.AddComponent<CatalogPageCategories>();
+				Child(selector, "CategorySelector_Item_First");
+				GameObject tile = Child(templates, "CategorySelector_Item", 100f, 100f);
+				tile.AddComponent<ButtonHelper>();
+				Child(tile, "Icon_Category").AddComponent<Image>();
+				Texts(tile, "Text_Name", "Text_PageNum");
+				GameObject items = Child(templates, "Items");
+				Wired<CatalogPageItems>(items).titleHeader = Child(items, "Title").AddComponent<LocalizedText>();
+				Child(items, "Items_Field", 400f, 5000f);
+				GameObject line = Child(templates, "LineItem");
+				line.AddComponent<ButtonHelper>();
+				Texts(line, "Text_ProductID", "Text_Name", "Text_Description", "Text_Weight", "Text_Unit", "Text_Price");
+				foreach (string header in new[] { "LineHeader", "LineHeaderWithIcons" })
+				{
+					GameObject h = Child(templates, header, 400f, 30f);
+					Child(h, "Text_Header").AddComponent<LocalizedText>();
+					Child(h, "Image_Parts").AddComponent<Image>();
+				}
+				Wired<CatalogPageSearch>(Child(templates, "Search", active: false));
+
+				ShoppingCart cart = Wired<ShoppingCart>(Child(go, "Cart"));
+				Child(cart.itemsContainter.gameObject, "Items_First");
+				Texts(Child(cart.templates.gameObject, "Item"), "SumItem_PieceNumber", "SumItem_Name", "SumItem_Price", "SumItem_Weight", "SumItem_Unit");
+			});
 		}
 
 		/// <summary>A prefab asset at that resource path, built as the engine loads one: its scripts

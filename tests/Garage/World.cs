@@ -55,6 +55,16 @@ namespace Tests.Garage
 				go.AddComponent<JALVIVIK.Avatar.LocoAvatar>().character = character;
 			});
 
+			// What the player carries on foot: a cargo bag and an empty 5 l petrol can.
+			Cargo bag = TestCar.Prefab<Cargo>("Cargo", VComponent.Cargo, SubSystem.None, 20f, 1f);
+			bag.cargoMassCapacity = 20f;
+			bag.cargoSpaceCapacity = 4f;
+			TestCar.Register(bag, Brand.None);
+			Fuel can = TestCar.Prefab<Fuel>("PetrolCan_5L", VComponent.Fuel, SubSystem.None, 10f, 0f);
+			can.maxAmount = 5f;
+			TestCar.Field(can, "amount", 0f);
+			TestCar.Register(can, Brand.None);
+
 			root = new GameObject("Game");
 			root.SetActive(false);
 			new GameObject("Humans").transform.SetParent(root.transform);

@@ -1,6 +1,7 @@
 using System.Linq;
 using CP.ProChart;
 using JALVIVIK.DirtyRace;
+using JALVIVIK.Vehicle;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -97,7 +98,8 @@ namespace Tests.Garage
 				ui.layoutCars = layout;
 				ui.layoutParts = layout;
 			});
-			World.UIPrefab("Dialog_Newspaper_Parts");
+			World.Window<NewspaperPartsDialog>("Dialog_Newspaper_Parts");
+			World.Window<NewspaperCarDialog>("Dialog_Newspaper_Car");
 
 			// The new-issue button's sheet: six issue covers, then their highlights.
 			Texture2D sheet = new Texture2D(768, 64, TextureFormat.RGB24, false);
@@ -198,6 +200,35 @@ namespace Tests.Garage
 			Paper.BuyItem(oilFilter);
 			Assert.Equal(Ad.Status.Sold, Paper.Get(oilFilter).status);
 			Assert.Contains("newspaper_buy_ad " + oilFilter, world.events);
+		}
+
+		[Fact]
+		public void BuyingAnAdInTheGaragePaysMarksItSoldAndBringsThePartToTheStoreAndTheCarToTheLift()
+		{
+			World.CarParts();
+			TestCar.Register(TestCar.Prefab<AirFilter>("AirFilter", VComponent.AirFilter, SubSystem.Power, 40f, 1f));
+			EngineLoop.Step(0.02f);
+			GM.Instance.Event(GameEventType.GAME, "Garage");
+			NewspaperWindow();
+			GM.Instance.Event(GameEventType.UI, "Show", "Newspaper");
+			NewspaperUI ui = GM.Instance.GetUI("Newspaper").GetComponent<NewspaperUI>();
+
+			ui.SelectItem(airFilter);                               // a click on the ad
+			GM.Instance.Event(GameEventType.UI, "answer_buy_ad");   // the dialog's answer
+			Assert.Equal(Ad.Status.Sold, Paper.Get(airFilter).status);
+			Assert.Equal(4970f, GM.Instance.Player.Balance);
+			VComp filter = world.garage.GetStoreItems().Single();
+			Assert.Equal("AirFilter", filter.name);
+			Assert.Equal(0.8f, filter.Modifier);
+
+			ui.SelectItem(usedCar);
+			GM.Instance.Event(GameEventType.UI, "answer_buy_ad");
+			Assert.Equal(3470f, GM.Instance.Player.Balance);
+			Assert.Equal("Walea_76", GM.Instance.Player.car.name);
+			Assert.Equal(new[] { "Walea_76" }, GM.Instance.Player.CarList);
+			Assert.Equal("Walea_76", ParkingManager.Instance.GetCarForPlace("garage_0"));
+			Assert.Equal(Ad.Status.Sold, Paper.Get(usedCar).status);
+			Assert.Contains("buy_car Walea_76", world.events);
 		}
 	}
 }

@@ -298,18 +298,23 @@ namespace Tests.Garage
 			});
 		}
 
-		/// <summary>The player's car, built from its blueprint, driven into the garage onto the lift.</summary>
-		public CarLogic CarInGarage(string name = "Walea_76")
+		/// <summary>The car part prefabs: the test car's, and the Walea 76's frame: the test car's
+		/// with its body mount inside a ChassisMount, where the paint shop looks for the body.</summary>
+		public static void CarParts()
 		{
 			TestCar.RegisterPrefabs();
-			// The Walea 76's frame: the test car's, its body mount inside a ChassisMount, where the
-			// paint shop looks for the body.
 			Frame frame = UnityEngine.Object.Instantiate(Resources.Load<GameObject>(VFactory.vcompPrefabPath + "Walea/Frame")).GetComponent<Frame>();
 			frame.name = "Frame76";
 			Transform chassis = new GameObject("ChassisMount").transform;
 			chassis.SetParent(frame.transform, false);
 			frame.transform.Find("BodyMount").SetParent(chassis, false);
 			TestCar.Register(frame);
+		}
+
+		/// <summary>The player's car, built from its blueprint, driven into the garage onto the lift.</summary>
+		public CarLogic CarInGarage(string name = "Walea_76")
+		{
+			CarParts();
 			EngineLoop.Step(0.02f);
 			CarLogic car = GM.Instance.Player.SetActiveCar(name);
 			GM.Instance.Event(GameEventType.GAME, "Garage");

@@ -37,8 +37,8 @@ namespace Tests.Garage
 			EngineLoop.Run(1f);
 			Assert.False(house.lights[0].activeSelf);
 			EngineLoop.Run(4f);
-			Assert.Equal(6f * GM.OneHour, Profile.time);
-			Assert.Equal(14f, GM.Instance.Clock);
+			// Up at 14:00; the clock has run on since, a second or so (units of 1/150 h).
+			Assert.InRange(Profile.time, 6f * GM.OneHour, 6f * GM.OneHour + 2f);
 			Assert.True(house.lights[0].activeSelf);
 
 			GM.Instance.Event(GameEventType.UI, "leave_home");
@@ -60,7 +60,7 @@ namespace Tests.Garage
 			GM.Instance.Event(GameEventType.UI, "sleep");
 			EngineLoop.Run(9f);
 
-			Assert.Equal(wakeUp, GM.Instance.Clock, 3);
+			Assert.InRange(GM.Instance.Clock, wakeUp, wakeUp + 0.05f);
 			Assert.Equal(day + days, Mathf.Floor(Profile.time / GM.OneDay + 1e-4f));
 		}
 	}

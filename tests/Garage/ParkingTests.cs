@@ -1,10 +1,11 @@
 using JALVIVIK.DirtyRace;
+using JALVIVIK.Vehicle;
 using UnityEngine;
 using Xunit;
 
 namespace Tests.Garage
 {
-	/// <summary>Job 21: parking houses, their places and buying one.</summary>
+	/// <summary>Job 21: parking houses: buying one, storing, picking and driving out cars, their places saved.</summary>
 	public class ParkingTests : WorldTest
 	{
 		readonly Parking small;
@@ -67,6 +68,87 @@ namespace Tests.Garage
 			Assert.Equal(5000f, GM.Instance.Player.Balance);
 			Assert.False(ParkingManager.Instance.IsParkingHouseAvailable("small_a"));
 			Assert.Equal(GameController.Mode.DRIVE, world.ctrl.ActiveMode);
+		}
+
+		/// <summary>A car the player owns, saved and parked in that house.</summary>
+		static void Parked(string name, string house)
+		{
+			GM.Instance.GetCar(name, "Walea_76", default(Vector3), default(Quaternion));
+			Profile.Instance.AddCar(name);
+			GM.Instance.RemoveCar(name, true);
+			ParkingManager.Instance.MoveCar(name, house);
+		}
+
+		/// <summary>The car stands on that place (its height is the car's ride height).</summary>
+		static void At(Transform place, CarLogic car)
+		{
+			Assert.Equal(new Vector2(place.position.x, place.position.z), new Vector2(car.transform.position.x, car.transform.position.z));
+		}
+
+		/// <summary>A click on a parked car (Parking.CheckCursor, which needs a physics raycast): it
+		/// opens the car's notepad.</summary>
+		void Click(string car)
+		{
+			World.Window<NotepadCarInfo>("NotepadCarInfo");
+			typeof(Parking).GetMethod("SelectCar", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+				.Invoke(small, new object[] { GM.Instance.GetCar(car) });
+		}
+
+		[Fact]
+		public void StoringWalkingInAndDrivingOutMoveTheCarsBetweenPlacesAndAreSaved()
+		{
+			World.CarParts();
+			ParkingManager.Instance.BuyParkingHouse("small_a");
+			Parked("Blue76", "small_a");
+			CarLogic red = GM.Instance.Player.SetActiveCar("Walea_76");
+
+			GM.Instance.Event(GameEventType.GAME, "EnteringParkhouse", "small_a");
+			Assert.Equal(GameController.Mode.PARKING, world.ctrl.ActiveMode);
+			At(small.carPosition, red);
+			EngineLoop.Step(0.02f);
+			At(small.positions[0], GM.Instance.GetCar("Blue76"));
+
+			GM.Instance.Event(GameEventType.UI, "walk");   // leave the red car here
+			Assert.Null(GM.Instance.Player.car);
+			Assert.Equal(GameController.Mode.DRIVE, world.ctrl.ActiveMode);
+			Assert.Equal("Walea_76", ParkingManager.Instance.GetCarForPlace("small_a_1"));
+			Profile.Instance.LoadProfile(1);
+			Assert.Equal("Blue76", ParkingManager.Instance.GetCarForPlace("small_a_0"));
+			Assert.Equal("Walea_76", ParkingManager.Instance.GetCarForPlace("small_a_1"));
+
+			GM.Instance.Event(GameEventType.GAME, "EnteringParkhouse", "small_a");
+			EngineLoop.Step(0.02f);
+			Click("Blue76");
+			GM.Instance.Event(GameEventType.UI, "drive_selected");
+			Assert.Equal("Blue76", GM.Instance.Player.car.name);
+			At(small.driveExitPosition, GM.Instance.Player.car);
+			Assert.Null(ParkingManager.Instance.GetCarForPlace("small_a_0"));
+			Assert.Equal(GameController.Mode.DRIVE, world.ctrl.ActiveMode);
+		}
+
+		[Fact]
+		public void DrivingInAndPickingAnotherCarSwapsThemAndGarageTakesThePickedCarToTheLift()
+		{
+			World.CarParts();
+			ParkingManager.Instance.BuyParkingHouse("small_a");
+			Parked("Blue76", "small_a");
+			GM.Instance.Player.SetActiveCar("Walea_76");
+			GM.Instance.Event(GameEventType.GAME, "EnteringParkhouse", "small_a");
+			EngineLoop.Step(0.02f);
+
+			Click("Blue76");
+			GM.Instance.Event(GameEventType.UI, "drive_selected");
+			Assert.Equal("Blue76", GM.Instance.Player.car.name);
+			Assert.Equal("Walea_76", ParkingManager.Instance.GetCarForPlace("small_a_0"));
+
+			GM.Instance.Event(GameEventType.GAME, "EnteringParkhouse", "small_a");
+			EngineLoop.Step(0.02f);
+			Click("Walea_76");
+			GM.Instance.Event(GameEventType.UI, "garage");
+			Assert.Equal(GameController.Mode.GARAGE, world.ctrl.ActiveMode);
+			Assert.Equal("Walea_76", GM.Instance.Player.car.name);
+			Assert.Equal("Walea_76", ParkingManager.Instance.GetCarForPlace("garage_0"));
+			Assert.Equal("Blue76", ParkingManager.Instance.GetCarForPlace("small_a_0"));
 		}
 	}
 }

@@ -13,8 +13,8 @@ namespace Tests.Garage
 {
 	/// <summary>
 	/// The part of the Redland scene the garage, shop, parking and home modes live in, as the engine
-	/// loads it: the game controller with its mode objects, the player controller and the camera
-	/// sets. A new profile is made first, as a new game does.
+	/// loads it: the boot object (Main, which runs GM), the game controller with its mode objects,
+	/// the player controller and the camera sets. A new profile is made first, as a new game does.
 	/// </summary>
 	sealed class World : IDisposable
 	{
@@ -34,6 +34,7 @@ namespace Tests.Garage
 		{
 			SceneManager.LoadScene("Redland");
 			EngineLoop.Step(0.02f);
+			new GameObject("Main").AddComponent<Main>();
 			Profile.Instance.CreateProfile(1);
 			Profile.Instance.Name = "Ace";
 			// Past the two intro missions, within the cooldown: the garage offers no mission.
@@ -339,6 +340,13 @@ namespace Tests.Garage
 		{
 			world.Dispose();
 			base.Dispose();
+			// GM outlives the test: its queue sends what it still holds (no script listens now), and
+			// its clock is left on another hour than the 08:00 a new profile starts at, as a fresh
+			// GM would raise "Time 8" again.
+			GM.Instance.Event(GameEventType.GAME, "ChangeGameMode", GameController.Mode.DRIVE.ToString());
+			GM.Instance.Update(10f);
+			Profile.time = 12f * GM.OneHour;
+			GM.Instance.Update(0f);
 		}
 	}
 }

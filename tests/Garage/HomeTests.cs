@@ -1,5 +1,7 @@
 using JALVIVIK.DirtyRace;
+using JALVIVIK.Vehicle;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Tests.Garage
@@ -12,12 +14,16 @@ namespace Tests.Garage
 		public HomeTests()
 		{
 			world.CameraSet("Home", "Home");
-			World.UIPrefab("HomeUI", "Image_Walk", "Image_Drive");
+			World.Asset("Prefabs/UI/HomeUI", "HomeUI", go =>
+			{
+				World.Child(go, "Image_Walk").AddComponent<Image>();
+				World.Child(go, "Image_Drive").AddComponent<Image>();
+			});
 			World.UIPrefab("ProgressSleep");
-			GameObject go = new GameObject("Home_Redland");
+			GameObject go = new GameObject("Motel");
 			go.transform.SetParent(world.home.transform);
 			house = go.AddComponent<Home>();
-			house.id = "home_redland";
+			house.id = "motel";
 			house.exitPosition = World.Place(go.transform, "Exit", new Vector3(5f, 0f, 5f));
 			house.cameraSleepPosition = World.Place(go.transform, "Bed", new Vector3(0f, 1f, 0f));
 			house.lights = new GameObject[] { new GameObject("Lamp") };
@@ -28,7 +34,7 @@ namespace Tests.Garage
 		[Fact]
 		public void HomeEventEntersThatHomeSleepingWakesAtTheHourHomeComputesLeavingDrives()
 		{
-			GM.Instance.Event(GameEventType.GAME, "HomeMode", "home_redland");
+			GM.Instance.Event(GameEventType.GAME, "HomeMode", "motel");
 			Assert.Equal(GameController.Mode.HOME, world.ctrl.ActiveMode);
 			Assert.NotNull(GM.Instance.GetUI("HomeUI"));
 
@@ -55,13 +61,30 @@ namespace Tests.Garage
 		{
 			Profile.time = ((bedtime - 8f + 24f) % 24f) * GM.OneHour;
 			float day = Mathf.Floor(Profile.time / GM.OneDay);
-			GM.Instance.Event(GameEventType.GAME, "HomeMode", "home_redland");
+			GM.Instance.Event(GameEventType.GAME, "HomeMode", "motel");
 
 			GM.Instance.Event(GameEventType.UI, "sleep");
 			EngineLoop.Run(9f);
 
 			Assert.InRange(GM.Instance.Clock, wakeUp, wakeUp + 0.05f);
 			Assert.Equal(day + days, Mathf.Floor(Profile.time / GM.OneDay + 1e-4f));
+		}
+
+		[Fact]
+		public void DrivingHomeParksTheCarOnTheHomesPlaceAndLeavingDrivesItOut()
+		{
+			World.CarParts();
+			CarLogic car = GM.Instance.Player.SetActiveCar("Walea_76");
+			GM.Instance.Event(GameEventType.GAME, "HomeMode", "motel");
+			Assert.Equal(AIMode.Parking, car.AiMode);
+			Assert.Equal("Walea_76", ParkingManager.Instance.GetCarForPlace("motel_0"));
+			Assert.True(GM.Instance.GetUI("HomeUI").transform.Find("Image_Drive").GetComponent<Image>().enabled);
+
+			GM.Instance.Event(GameEventType.UI, "leave_home");
+			Assert.Null(ParkingManager.Instance.GetCarForPlace("motel_0"));
+			Assert.Equal(new Vector2(5f, 5f), new Vector2(car.transform.position.x, car.transform.position.z));
+			Assert.Equal(AIMode.Player, car.AiMode);
+			Assert.Equal(GameController.Mode.DRIVE, world.ctrl.ActiveMode);
 		}
 	}
 }

@@ -68,6 +68,7 @@ namespace Tests.Garage
 			NotepadIteminfo info = Open(filter);
 			Assert.Equal(new[] { "vcomp.name.OilFilter".i18n(), "vcomp.id.OilFilter".i18n(), "Walea", "100%", "$0.00", "$16.20", "1.00 kg" },
 				new[] { info.titleLabel, info.typeText, info.brandText, info.statusText, info.fixingPriceText, info.sellPriceText, info.weightLabel }.Select(t => t.text));
+			Assert.Equal("OilFilter", GM.Instance.GetVCompData("id", filter));   // a sub-part row's type label
 			Assert.True(info.sellUI.activeSelf);
 			Assert.False(info.removeLine.gameObject.activeSelf);
 

@@ -17,14 +17,14 @@ namespace Tests
 			try
 			{
 				float gameTime = GM.Instance.Time;
-				Profile.time = 0f;
+				Profile.time = GM.OneHour - 1f;
 
 				new GameObject("Main").AddComponent<Main>();
 				EngineLoop.Run(3f);
 
 				Assert.InRange(GM.Instance.Time - gameTime, 2.9f, 3.05f);
-				Assert.InRange(GM.Instance.Clock, 8.01f, 8.03f);
-				Assert.Contains("Time 8", events);
+				Assert.InRange(GM.Instance.Clock, 9.01f, 9.02f);
+				Assert.Contains("Time 9", events);
 			}
 			finally
 			{

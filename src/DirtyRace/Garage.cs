@@ -435,7 +435,7 @@ namespace JALVIVIK.DirtyRace
                     if (player.Balance >= 10)
                     {
                         player.Balance -= 10;
-                        Profile.Instance.petrolInCan += 5;
+                        ParkingManager.Instance.AddFuel(parkingId, 5);
                         GM.Instance.Dialog("Charlie", "charlie_fuel_filled");
                     }
                     else
@@ -905,7 +905,7 @@ namespace JALVIVIK.DirtyRace
         {
             if (player.car != null)
             {
-                GM.Instance.Event(GameEventType.UI, "car_lift_up");
+                GM.Instance.Event(GameEventType.UI, "carlift_up");
             }
         }
 
@@ -916,7 +916,7 @@ namespace JALVIVIK.DirtyRace
         {
             if (player.car != null)
             {
-                GM.Instance.Event(GameEventType.UI, "car_lift_down");
+                GM.Instance.Event(GameEventType.UI, "carlift_down");
             }
         }
 

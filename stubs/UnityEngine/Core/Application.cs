@@ -121,7 +121,7 @@ namespace UnityEngine
 		/// <summary>Stand-in only: the host supplies an asset of the resource folder that is not a
 		/// file here, such as a prefab built in code. A game object given here leaves the scene, as a
 		/// prefab asset is not in it (its scripts get no more messages); Instantiate copies it into the
-		/// scene.</summary>
+		/// scene. Null takes the asset away again.</summary>
 		public static void AddAsset(string path, Object asset)
 		{
 			GameObject go = asset as GameObject;
@@ -131,7 +131,8 @@ namespace UnityEngine
 				go.isAsset = true;
 				EngineLoop.Unregister(go);
 			}
-			assets[path] = asset;
+			if (asset == null) assets.Remove(path);
+			else assets[path] = asset;
 		}
 
 		public static Object Load(string path)

@@ -306,6 +306,7 @@ namespace JALVIVIK.Vehicle {
 				if(!this.parts.ContainsKey(serial)) {
 					break;
 				}
+				serial = 0;
 			}
 			
 			if(serial == 0) {

@@ -234,7 +234,7 @@ namespace JALVIVIK.Vehicle
                     this.mode = value;
                     // The new mode is stored before the event is sent, so listeners read the
                     // updated value.
-                    car.Event(UpdateCommand.InternalCommand, 10f, (int)this.mode, VComponent.All, SubSystem.None);
+                    car.Event(UpdateCommand.InternalCommand, 10f, 0f, VComponent.All, SubSystem.None);
                 }
             }
         }

@@ -1308,8 +1308,16 @@ namespace JALVIVIK.Vehicle
                       VComponent component = VComponent.All,
                       SubSystem subsystem = SubSystem.None)
     {
-      if (OnUpdateEvent != null)
+      if (delay > 0f)
+        StartCoroutine(DelayedEvent(command, value, delay, component, subsystem));
+      else if (OnUpdateEvent != null)
         OnUpdateEvent(id, command, value, component, subsystem);
+    }
+
+    private System.Collections.IEnumerator DelayedEvent(UpdateCommand command, float value, float delay, VComponent component, SubSystem subsystem)
+    {
+      yield return new WaitForSeconds(delay);
+      Event(command, value, 0f, component, subsystem);
     }
     #endregion
 

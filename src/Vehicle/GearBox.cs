@@ -198,7 +198,7 @@ namespace JALVIVIK.Vehicle
 
         private void Update()
         {
-            if (inited && (shifter != null) && (gearsRot != null))
+            if (inited && (shifter != null) && (gearsRot != null) && gear < gearsRot.Length)
             {
                 shifter.transform.localRotation = gearsRot[gear];
             }
@@ -289,7 +289,7 @@ namespace JALVIVIK.Vehicle
             ratio = gearRatios[gear];
             shiftingTime = 0;
 
-            if (car.AiMode != AIMode.Player || car.AiMode != AIMode.Ready || VFactory.useAutoClutch)
+            if (car.AiMode != AIMode.Player && car.AiMode != AIMode.Ready || VFactory.useAutoClutch)
             {
                 car.clutch = 0;
             }

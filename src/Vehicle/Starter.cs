@@ -168,7 +168,7 @@ namespace JALVIVIK.Vehicle
 			}
 			// Gives a ripple factor between 0 and 1. The clamp keeps the current between half and
 			// all of requiredAmper.
-			float num2 = (Mathf.Sin((float)this.curve) + 1f) / 2f;
+			float num2 = (Mathf.Sin(this.curve * Mathf.Deg2Rad) + 1f) / 2f;
 			this.amp = Mathf.Clamp(this.requiredAmper * num2, this.requiredAmper / 2f, this.requiredAmper);
 			// A worn starter below 0.7 condition draws extra current. For example, at 0.5
 			// condition the draw is 1.5 times the current.

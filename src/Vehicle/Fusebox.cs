@@ -101,7 +101,7 @@ namespace JALVIVIK.Vehicle
 
         /// <summary>
         /// A value above -1 sets every fuse at once: intact when it beats maxRepairDamage + 0.1,
-        /// burnt otherwise. The return is 7 / intact count: 1 when all are good, 7 with one left, 0
+        /// burnt otherwise. The return is the intact share: 1 when all are good, 1/7 with one left, 0
         /// with none.
         /// </summary>
         public override float InternalState(float value = -1)
@@ -125,7 +125,7 @@ namespace JALVIVIK.Vehicle
             retval += HornFuse ? 1 : 0; 
             retval += FanFuse ? 1 : 0; 
             retval += DashFuse ? 1 : 0;
-            return retval > 0f ? (7f / retval) : 0f ;
+            return retval > 0f ? (retval / 7f) : 0f ;
         }
 
         public override void SetProp(VProp newProp)

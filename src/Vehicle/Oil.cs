@@ -72,9 +72,9 @@ namespace JALVIVIK.Vehicle
 				{
 					modifier = 0f;
 				}
-				else if (Single.IsNaN(amount))
+				else if (Single.IsNaN(value))
 				{
-					this.amount = this.MaxAmount;
+					value = this.MaxAmount;
 				}
 				// The stored amount always stays between 0 and MaxAmount.
 				this.amount = Mathf.Clamp(value, 0f, this.MaxAmount);

@@ -45,8 +45,8 @@ namespace JALVIVIK.Vehicle
 			{
 				if (radiator != null)
 				{
-					if (float.IsNaN(this.amount))
-						this.amount = this.maxAmount;
+					if (float.IsNaN(value))
+						value = this.maxAmount;
 
 					this.amount = Mathf.Clamp(value, 0, this.maxAmount);
 				}

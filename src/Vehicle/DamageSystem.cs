@@ -199,7 +199,8 @@ namespace JALVIVIK.Vehicle
 			
 			if (vcomp.visualDamage)
 			{
-				GameObject gameObject = VFactory.FindChild(vcomp.transform, "3D").gameObject;
+				Transform model = VFactory.FindChild(vcomp.transform, "3D");
+				GameObject gameObject = model != null ? model.gameObject : null;
 		
 				if (gameObject != null)
 				{

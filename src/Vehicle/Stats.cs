@@ -145,7 +145,7 @@ namespace JALVIVIK.Vehicle
 			}
 			// Distance travelled this step, in kilometres when velocity is in metres per second.
 			float num = this.car.RigidBody.velocity.magnitude * Time.deltaTime * 0.001f;
-			if (this.car.AiMode != AIMode.Stop || this.car.AiMode != AIMode.Parking)
+			if (this.car.AiMode != AIMode.Stop && this.car.AiMode != AIMode.Parking)
 			{
 				this.mileage += num;
 				// Loose surfaces dirty the car the most, gravel less, and everything else a fifth

@@ -709,11 +709,11 @@ namespace JALVIVIK.Vehicle
                 Vector3 nextResetPoint = driver.nextMidPoint + offset;
 
 
-                bool wrongDir = false;
+                bool wrongDir = true;
                 Vector3 teleportDireciton = (nextResetPoint - resetPoint).normalized * carLength;
                 while (wrongDir)
                 {
-                    wrongDir = true;
+                    wrongDir = false;
                     foreach (Driver opponent in race.drivers)
                     {
                         if (opponent != driver)
@@ -721,7 +721,7 @@ namespace JALVIVIK.Vehicle
                             if ((opponent.car.transform.position - resetPoint).magnitude < carLength * 1.5f)
                             {
                                 resetPoint -= teleportDireciton;
-                                wrongDir = false;
+                                wrongDir = true;
                                 break;
                             }
                         }

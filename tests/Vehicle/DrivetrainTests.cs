@@ -55,6 +55,7 @@ namespace Tests
 
 			car.acceleration = 0f;
 			car.brake = 1f;
+			float sensitivity = Steering.globalSensitivity;
 			Steering.globalSensitivity = 1f;
 			try
 			{
@@ -63,7 +64,7 @@ namespace Tests
 			}
 			finally
 			{
-				Steering.globalSensitivity = 0f;
+				Steering.globalSensitivity = sensitivity;
 			}
 			Assert.Equal(625f, car.tires[0].WheelC.brakeTorque);
 			Assert.Equal(600f, car.tires[2].WheelC.brakeTorque);
@@ -86,6 +87,7 @@ namespace Tests
 		public void AutoShifterShiftsUpWithTheRevsAndDownAsTheyFall()
 		{
 			CarLogic car = PlayerCar();
+			bool autoShifter = Profile.Instance.autoShifter;
 			Profile.Instance.autoShifter = true;
 			try
 			{
@@ -104,7 +106,7 @@ namespace Tests
 			}
 			finally
 			{
-				Profile.Instance.autoShifter = false;
+				Profile.Instance.autoShifter = autoShifter;
 			}
 		}
 

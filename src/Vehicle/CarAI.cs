@@ -234,7 +234,7 @@ namespace JALVIVIK.Vehicle
                     this.mode = value;
                     // The new mode is stored before the event is sent, so listeners read the
                     // updated value.
-                    car.Event(UpdateCommand.InternalCommand, 10f, (int)this.mode, VComponent.All, SubSystem.None);
+                    car.Event(UpdateCommand.InternalCommand, 10f, 0f, VComponent.All, SubSystem.None);
                 }
             }
         }
@@ -709,11 +709,11 @@ namespace JALVIVIK.Vehicle
                 Vector3 nextResetPoint = driver.nextMidPoint + offset;
 
 
-                bool wrongDir = false;
+                bool wrongDir = true;
                 Vector3 teleportDireciton = (nextResetPoint - resetPoint).normalized * carLength;
                 while (wrongDir)
                 {
-                    wrongDir = true;
+                    wrongDir = false;
                     foreach (Driver opponent in race.drivers)
                     {
                         if (opponent != driver)
@@ -721,7 +721,7 @@ namespace JALVIVIK.Vehicle
                             if ((opponent.car.transform.position - resetPoint).magnitude < carLength * 1.5f)
                             {
                                 resetPoint -= teleportDireciton;
-                                wrongDir = false;
+                                wrongDir = true;
                                 break;
                             }
                         }

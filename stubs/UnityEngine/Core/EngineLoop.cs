@@ -86,7 +86,8 @@ namespace UnityEngine
 			EndOfFrame();
 		}
 
-		/// <summary>Destroys every object and sets the clock back to zero (a fresh start for a test).</summary>
+		/// <summary>Destroys every object, sets the clock back to zero and restarts the random sequence
+		/// (a fresh start for a test).</summary>
 		public static void Reset()
 		{
 			foreach (GameObject go in gameObjects.ToArray())
@@ -99,6 +100,7 @@ namespace UnityEngine
 			pendingSceneOperation = null;
 			fixedAccumulator = 0f;
 			Time.ResetClock();
+			Random.Reseed(0);
 		}
 
 		static List<MonoBehaviour> LiveBehaviours()

@@ -40,6 +40,9 @@ namespace UnityEngine
 			timeValue = deltaTimeValue = fixedTime = unscaledTime = unscaledDeltaTime = realtimeSinceStartup = 0f;
 			frameCount = 0;
 			timeScale = 1f;
+			fixedDeltaTime = 0.02f;
+			maximumDeltaTime = 0.3333333f;
+			maximumParticleDeltaTime = 0.03f;
 			inFixedStep = false;
 		}
 	}

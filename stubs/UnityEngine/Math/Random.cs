@@ -5,7 +5,13 @@ namespace UnityEngine
 {
 	public static class Random
 	{
-		private static readonly System.Random generator = new System.Random();
+		private static System.Random generator = new System.Random();
+
+		// EngineLoop.Reset starts the sequence again, so a test's rolls do not depend on the tests before it.
+		internal static void Reseed(int seed)
+		{
+			generator = new System.Random(seed);
+		}
 
 		// 0..1, both ends included.
 		public static float value

@@ -1,0 +1,35 @@
+using JALVIVIK.DirtyRace;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Tests.Races
+{
+	/// <summary>Job 24: the race lobby and travel between tracks.</summary>
+	public class LobbyTests : RaceTest
+	{
+		[Fact]
+		public void LoadTrackLoadsTheTracksSceneOnceAndSetsTheTravelFields()
+		{
+			RaceManager rm = RaceManager.Instance;
+			Assert.True(rm.LoadTrack("Gutta"));
+			EngineLoop.Step(0.02f);
+			Assert.Equal("Gutta", SceneManager.GetActiveScene().name);
+
+			// A race track of the Boodja scene: the scene starts that race when loaded.
+			Assert.True(rm.LoadTrack("DoogaMine"));
+			Assert.Equal(GameController.Mode.RACE, GM.Instance.travelToGameMode);
+			Assert.Equal("DoogaMine", GM.Instance.travelToTrack);
+			EngineLoop.Step(0.02f);
+			Assert.Equal("Boodja", SceneManager.GetActiveScene().name);
+
+			// Another track in the loaded scene: no reload, the travel fields stay.
+			Assert.True(rm.LoadTrack("BulletRun"));
+			Assert.Equal("BulletRun", rm.TrackID);
+			Assert.Equal("DoogaMine", GM.Instance.travelToTrack);
+
+			Assert.False(rm.LoadTrack("Atlantis"));
+			Assert.Equal(string.Empty, rm.TrackID);
+		}
+	}
+}

@@ -122,7 +122,18 @@ namespace UnityEngine
 			{
 				if (m.started) continue;
 				m.started = true;
-				object r = Invoke(m, "Start", null);
+				// A script without Start is skipped; what Start throws is logged, as for the other messages.
+				MethodInfo mi = Find(m.GetType(), "Start", null);
+				if (mi == null) continue;
+				object r = null;
+				try
+				{
+					r = mi.Invoke(m, null);
+				}
+				catch (TargetInvocationException e)
+				{
+					Debug.LogException(e.InnerException);
+				}
 				if (r is IEnumerator) StartCoroutine(m, (IEnumerator)r, null);
 			}
 		}

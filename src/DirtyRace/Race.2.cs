@@ -634,8 +634,6 @@ namespace JALVIVIK.DirtyRace {
 						if(driver.isPlayer) RaceManager.Instance.ActiveCar = driver.car;
 					}
 				}
-
-				StartCountDown();
 				break;
 
 			case "Start":

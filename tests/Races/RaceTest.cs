@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using JALVIVIK.DirtyRace;
+using JALVIVIK.Vehicle;
 using UnityEngine;
 
 namespace Tests.Races
@@ -23,8 +25,89 @@ namespace Tests.Races
 			Profile.Instance.Name = "Ace";
 			GM.Instance.StartNewGame();
 			Profile.Instance.Apply();
+			// The clock of day is no part of the races: it stands still, as in the menus.
+			GM.Instance.StopTime();
 			GM.OnRaceEvent += RecordRace;
 			GM.OnUIEvent += RecordUI;
+			// The rivals' cars (drivers.<id>.car_*): their blueprints are engine data not in the
+			// sources; each is the test car's.
+			TestCar.RegisterPrefabs();
+			TextAsset blueprint = Resources.Load<TextAsset>("Configs/Blueprints/" + TestCar.Blueprint);
+			foreach (string model in new[] { "Walea_Kombi", "Jingu_Sprinter", "Magura_GT", "Narnoo_V8" })
+			{
+				Resources.AddAsset("Configs/Blueprints/" + model, blueprint);
+			}
+			// The races' HUD windows (what they show is not part of the races).
+			foreach (string hud in new[] { "RaceInfo", "TimeLapInfo", "SpeedRaceInfo", "StreetRaceInfo" })
+			{
+				Track.Prefab("Prefabs/UI/" + hud, go => { });
+			}
+		}
+
+		/// <summary>
+		/// The player's car, bought and driven as in the garage, with the camera on it as the
+		/// racing mode sets it (the body's camera mounts are part of the game's body prefab).
+		/// </summary>
+		protected CarLogic GiveCar(string name = "Ace.TestCar")
+		{
+			CarLogic car = TestCar.Build(name);
+			((Body)car.Get("Body", "Root")).cameraMounts = car.transform;
+			Player.SetActiveCar(name);
+			CameraManager.Instance.Car = car;
+			return car;
+		}
+
+		/// <summary>
+		/// On the track (its scene loaded) with the player's car, the race prefab T (built by
+		/// Track.Add, set changing its fields) added as the lobby or drive mode adds it.
+		/// </summary>
+		protected T Enter<T>(string race, Action<T> set = null, string track = "Redland") where T : Race
+		{
+			RaceManager.Instance.LoadTrack(track);
+			EngineLoop.Step(0.02f);
+			GiveCar();
+			Track.Add(track, race, set);
+			return (T)RaceManager.Instance.AddRace(race);
+		}
+
+		/// <summary>
+		/// GM's time passing as Main's fixed steps pass it, a frame each 0.1 s (the cars' physics
+		/// steps are left out: no solver moves them).
+		/// </summary>
+		protected static void Wait(float seconds)
+		{
+			for (int i = 0; i < Mathf.RoundToInt(seconds / 0.1f); i++)
+			{
+				GM.Instance.Update(0.1f);
+				EngineLoop.Step(0f);
+			}
+		}
+
+		/// <summary>
+		/// The driver's car runs through the named checkpoints of the race: the engine reports the
+		/// car's body collider entering and leaving each trigger.
+		/// </summary>
+		protected static void Cross(Race race, Driver driver, params string[] checkpoints)
+		{
+			Transform body = driver.car.transform.Find("body");
+			if (body == null)
+			{
+				body = new GameObject("body").transform;
+				body.SetParent(driver.car.transform, false);
+				body.gameObject.AddComponent<BoxCollider>();
+			}
+			foreach (string name in checkpoints)
+			{
+				GameObject cp = race.transform.Find("Checkpoints/" + name).gameObject;
+				cp.SendMessage("OnTriggerEnter", body.GetComponent<Collider>());
+				cp.SendMessage("OnTriggerExit", body.GetComponent<Collider>());
+			}
+		}
+
+		/// <summary>A full lap from the start line: the three checkpoints, then the line.</summary>
+		protected static void Lap(Race race, Driver driver)
+		{
+			Cross(race, driver, "CP1", "CP2", "CP3", "Start");
 		}
 
 		void RecordRace(string name, string data)

@@ -1,3 +1,4 @@
+using System.Linq;
 using JALVIVIK.DirtyRace;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -8,6 +9,32 @@ namespace Tests.Races
 	/// <summary>Job 24: the race lobby and travel between tracks.</summary>
 	public class LobbyTests : RaceTest
 	{
+		[Fact]
+		public void LobbyListsTheTracksEventsAndOnlyAnUnlockedOneAddsItsRace()
+		{
+			RaceManager.Instance.LoadTrack("Redland");
+			EngineLoop.Step(0.02f);
+			GiveCar();
+			Ui.AddLobby("Redland");
+			Track.Add<TimeLap>("Redland", "TimeLap");
+			Track.Add<RaceLap>("Redland", "Race");
+
+			GM.Instance.Event(GameEventType.RACE, "Lobby");
+			RaceLobby lobby = GM.Instance.GetUI("RaceLobby").GetComponent<RaceLobby>();
+			EventCard[] cards = lobby.cardsGroup.GetComponentsInChildren<EventCard>(true);
+			EventCard timeTrial = cards.Single(c => c.eventID == "Redland_TimeLap");
+			EventCard cup = cards.Single(c => c.eventID == "Redland_Race");
+			Assert.Equal("Redland Time Trial", timeTrial.title.text);
+			Assert.False(timeTrial.locked);
+			Assert.True(cup.locked);
+
+			lobby.OnClick(cup);
+			Assert.True(RaceManager.Instance.Race == null);
+			lobby.OnClick(timeTrial);
+			Assert.Equal("TimeLap", RaceManager.Instance.Race.name);
+			Assert.Contains("Dialog Charlie,Redland.timetrial_select", uiEvents);
+		}
+
 		[Fact]
 		public void LoadTrackLoadsTheTracksSceneOnceAndSetsTheTravelFields()
 		{

@@ -22,7 +22,7 @@ namespace Tests.Races
 			Assert.Equal(new[] { 2, 1 }, new[] { Player.StartPosition, rival.StartPosition });
 			Wait(2.9f);
 			Assert.DoesNotContain("Start", raceEvents);
-			Wait(0.3f);
+			WaitFor("Start");
 			Assert.Equal(new[] { "Countdown 3", "Countdown 2", "Countdown 1", "Countdown 0" }, raceEvents.Where(e => e.StartsWith("Countdown")));
 			Assert.Single(raceEvents, "Start");
 			Assert.True(race.Running);

@@ -83,6 +83,12 @@ namespace Tests.Races
 			}
 		}
 
+		/// <summary>Waits (at most 2 s) until the race event is raised.</summary>
+		protected void WaitFor(string raceEvent)
+		{
+			for (int i = 0; i < 20 && !raceEvents.Contains(raceEvent); i++) Wait(0.1f);
+		}
+
 		/// <summary>
 		/// The driver's car runs through the named checkpoints of the race: the engine reports the
 		/// car's body collider entering and leaving each trigger.

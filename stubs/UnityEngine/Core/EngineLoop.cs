@@ -253,7 +253,12 @@ namespace UnityEngine
 			GameObject go = obj as GameObject;
 			if (go != null)
 			{
-				if (go.activeInHierarchy) ActiveChanged(go, false);
+				if (go.activeInHierarchy)
+				{
+					// Out of the hierarchy first, so every script of the tree gets OnDisable.
+					go.activeSelfValue = false;
+					ActiveChanged(go, false);
+				}
 				DestroyTree(go);
 				if (go.transform.parentValue != null) go.transform.parentValue.children.Remove(go.transform);
 				return;

@@ -938,7 +938,7 @@ namespace JALVIVIK.DirtyRace {
 		/// is dropped.
 		/// </summary>
 		protected bool IsRaceMission() {
-			RaceMission rm = (RaceMission)MissionControl.Instance.Mission;
+			RaceMission rm = MissionControl.Instance.Mission as RaceMission;
 			if(rm == null || (rm != null && rm.race != string.Format("{0}_{1}", folderName, this.name.Split('(')[0]))) {
 				return false;
 			}

@@ -124,12 +124,12 @@ namespace JALVIVIK
 							player.result.bet = bet;
 							// toplam ödül
 
-							float totalPrize = bet * numberOfRacers;
+							float totalPrize = bet * drivers.Count;
 							// para dağıtım
 							float moneyFirst = 0f;
 							float moneySecond = 0f;
 							float moneyThird = 0f;
-							if (numberOfRacers >= 5)
+							if (drivers.Count >= 5)
 							{
 								// With a bet of 100 and five racers, first gets 400 * 0.625 = 250,
 								// second 400 * 0.375 = 150 and third gets the bet back, 100.
@@ -137,7 +137,7 @@ namespace JALVIVIK
 								moneySecond = (totalPrize - bet)*0.375f;
 								moneyThird = bet;
 							}
-							else if (numberOfRacers == 2)
+							else if (drivers.Count == 2)
 							{
 								// With two racers the winner takes the whole pot; any other count
 								// below five pays nothing, so money stays at 0.

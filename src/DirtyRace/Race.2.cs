@@ -706,8 +706,8 @@ namespace JALVIVIK.DirtyRace {
 
 			switch(eventName) {
 			case "accept_race":
-				GM.Instance.Event(GameEventType.RACE, "Accepted");
 				GM.Instance.Event(GameEventType.RACE, "Ready");
+				GM.Instance.Event(GameEventType.RACE, "Accepted");
 				RaceReady();
 				break;
 

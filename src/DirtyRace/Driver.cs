@@ -1002,7 +1002,7 @@ namespace JALVIVIK.DirtyRace
                     Balance += result.money;
                     // A speed race against one rival only scores a win. With no rival, points
                     // depend on position.
-                    if (result.otherDriver != null)
+                    if (!string.IsNullOrEmpty(result.otherDriver))
                     {
                         if (result.position == 1)
                         {

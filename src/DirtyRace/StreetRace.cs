@@ -72,7 +72,7 @@ namespace JALVIVIK.DirtyRace {
 
 					if (driver != null) {
 						// only use certain bosses if they havn't been beaten up yet...
-						if (!GM.Instance.trackBosses.Contains(driverId) || GM.Instance.trackBosses.Contains(driverId) && Profile.Instance.beatenUpRacers.Contains("drivers." + driverId + ".name")) {
+						if (!GM.Instance.trackBosses.Contains(driverId) || GM.Instance.trackBosses.Contains(driverId) && Profile.Instance.beatenUpRacers.Contains(driverId)) {
 							if (ValidateCar(driver)) {
 								return driver;
 							}
@@ -89,7 +89,7 @@ namespace JALVIVIK.DirtyRace {
 				string[] drivers = GM.Instance.GetDriverNames(1, driverSkill);
 				driver = GM.Instance.GetDriver(carType, drivers[0], false);
 
-				if (!ValidateCar(driver) || driver.Skill == Driver.Skills.REVHEAD && !Profile.Instance.beatenUpRacers.Contains("drivers." + drivers[0] + ".name")) {
+				if (!ValidateCar(driver) || driver.Skill == Driver.Skills.REVHEAD && !Profile.Instance.beatenUpRacers.Contains(drivers[0])) {
 					driver = null;
 				}
 			}

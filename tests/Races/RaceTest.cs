@@ -63,11 +63,17 @@ namespace Tests.Races
 		/// </summary>
 		protected T Enter<T>(string race, Action<T> set = null, string track = "Redland") where T : Race
 		{
+			OnTrack(race, set, track);
+			return (T)RaceManager.Instance.AddRace(race);
+		}
+
+		/// <summary>On the track with the player's car, the race prefab built but not added.</summary>
+		protected void OnTrack<T>(string race, Action<T> set = null, string track = "Redland") where T : Race
+		{
 			RaceManager.Instance.LoadTrack(track);
 			EngineLoop.Step(0.02f);
 			GiveCar();
 			Track.Add(track, race, set);
-			return (T)RaceManager.Instance.AddRace(race);
 		}
 
 		/// <summary>
@@ -91,7 +97,7 @@ namespace Tests.Races
 
 		/// <summary>
 		/// The driver's car runs through the named checkpoints of the race: the engine reports the
-		/// car's body collider entering and leaving each trigger.
+		/// car's body collider entering and leaving each trigger that is active and enabled.
 		/// </summary>
 		protected static void Cross(Race race, Driver driver, params string[] checkpoints)
 		{
@@ -105,6 +111,7 @@ namespace Tests.Races
 			foreach (string name in checkpoints)
 			{
 				GameObject cp = race.transform.Find("Checkpoints/" + name).gameObject;
+				if (!cp.activeInHierarchy || !cp.GetComponent<BoxCollider>().enabled) continue;
 				cp.SendMessage("OnTriggerEnter", body.GetComponent<Collider>());
 				cp.SendMessage("OnTriggerExit", body.GetComponent<Collider>());
 			}

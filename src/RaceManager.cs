@@ -892,7 +892,7 @@ namespace JALVIVIK
 						// boss-list drivers may be picked at once.
 						if (GM.Instance.trackBosses.Contains(d) &&
 						    !(GM.Instance.trackBosses.Contains(d) &&
-						      Profile.Instance.beatenUpRacers.Contains("drivers." + d + ".name")))
+						      Profile.Instance.beatenUpRacers.Contains(d)))
 						{
 							continue;
 						}
@@ -919,8 +919,7 @@ namespace JALVIVIK
 					// Revhead drivers appear only after the player has beaten them; like above,
 					// this loop never ends if no driver qualifies.
 					if (!ValidateCar(opponent) || (opponent.Skill == Driver.Skills.REVHEAD &&
-					                               !Profile.Instance.beatenUpRacers.Contains("drivers." + drivers[0] +
-					                                                                         ".name")))
+					                               !Profile.Instance.beatenUpRacers.Contains(drivers[0])))
 					{
 						opponent = null;
 					}

@@ -166,7 +166,7 @@ namespace JALVIVIK.DirtyRace
 						player.result.money = (float.Parse(prize.Replace("%", string.Empty)) / 100f) * drivers[0].car.SellPrice;
 					} else {
 						// Any other prize text must be a plain number, or float.Parse throws.
-						player.result.money = float.Parse(prize);
+						player.result.money = float.Parse(prize, CultureInfo.InvariantCulture);
 					}
 
 				} else if (driver == npc && player.AI != AIMode.Finish) {

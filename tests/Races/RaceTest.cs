@@ -35,7 +35,7 @@ namespace Tests.Races
 			TextAsset blueprint = Resources.Load<TextAsset>("Configs/Blueprints/" + TestCar.Blueprint);
 			foreach (string model in new[] { "Walea_Kombi", "Jingu_Sprinter", "Magura_GT", "Narnoo_V8" })
 			{
-				Resources.AddAsset("Configs/Blueprints/" + model, blueprint);
+				Track.Asset("Configs/Blueprints/" + model, blueprint);
 			}
 			// The races' HUD windows (what they show is not part of the races).
 			foreach (string hud in new[] { "RaceInfo", "TimeLapInfo", "SpeedRaceInfo", "StreetRaceInfo" })
@@ -138,6 +138,7 @@ namespace Tests.Races
 			GM.OnRaceEvent -= RecordRace;
 			GM.OnUIEvent -= RecordUI;
 			base.Dispose();
+			Track.Forget();
 			// Send what this test left queued (countdowns, delayed stops) with no race left to
 			// hear it, so it does not reach the next test.
 			for (int i = 0; i < 10; i++) GM.Instance.Update(1f);

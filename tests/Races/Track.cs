@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using JALVIVIK.DirtyRace;
 using JALVIVIK.Vehicle;
 using UnityEngine;
@@ -23,15 +24,31 @@ namespace Tests.Races
 			return new Vector3(x, 0f, z);
 		}
 
+		static readonly List<string> assets = new List<string>();
+
 		/// <summary>A prefab asset: built inactive so its scripts get no messages, as in the engine.</summary>
 		public static GameObject Prefab(string path, Action<GameObject> build)
 		{
 			GameObject go = new GameObject(path.Substring(path.LastIndexOf('/') + 1));
 			go.SetActive(false);
 			build(go);
-			Resources.AddAsset(path, go);
+			Asset(path, go);
 			go.SetActive(true);
 			return go;
+		}
+
+		/// <summary>An asset supplied for this test only (Forget takes it away).</summary>
+		public static void Asset(string path, UnityEngine.Object asset)
+		{
+			Resources.AddAsset(path, asset);
+			assets.Add(path);
+		}
+
+		/// <summary>The supplied assets are missing again, as they are from the game's sources.</summary>
+		public static void Forget()
+		{
+			foreach (string path in assets) Resources.AddAsset(path, null);
+			assets.Clear();
 		}
 
 		static void Points(string path, Vector3[] points, Action<GameObject> each = null)

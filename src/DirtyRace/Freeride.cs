@@ -93,6 +93,7 @@ namespace JALVIVIK.DirtyRace
 			// no lap is recorded.
 			if (!running) {
 				GM.Instance.Event(GameEventType.RACE, "Start", string.Empty);
+				running = true;
 				driver.laptimeStart = Time.time;
 				return;
 			}

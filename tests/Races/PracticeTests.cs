@@ -1,0 +1,56 @@
+using System.Linq;
+using JALVIVIK.DirtyRace;
+using UnityEngine;
+using Xunit;
+
+namespace Tests.Races
+{
+	/// <summary>Job 31: laps of practice and of the free ride.</summary>
+	public class PracticeTests : RaceTest
+	{
+		int Shown(string message)
+		{
+			return uiEvents.Count(e => e.StartsWith("Message " + message.i18n()));
+		}
+
+		[Fact]
+		public void PracticeLapsAreTimedFromTheLineAndTheirCheckpointsShown()
+		{
+			// The practice event is open (unlocked) to the player.
+			RaceManager.Instance.UnlockRace(Race.Mode.PRACTICE, "Redland", "Practice");
+			Practice race = Enter<Practice>("Practice", r => r.numberOfLaps = 2);
+			GM.Instance.Event(GameEventType.UI, "accept_race_prize");
+			Wait(2.9f);
+			WaitFor("Start");
+			Cross(race, Player, "Start");
+			for (int lap = 1; lap <= 2; lap++)
+			{
+				Wait(30f);
+				Lap(race, Player);
+			}
+			Assert.Equal(new[] { 30f, 30f }, Player.result.laps.Select(t => Mathf.Round(t)));
+			Assert.Equal(6, Shown("message.checkpoint_time"));
+			Assert.Equal(0, Shown("message.checkpoint_missed"));
+			Assert.Contains("Stop", raceEvents);
+		}
+
+		[Fact]
+		public void FreerideRecordsALapAtEachCrossingOfTheLineAfterTheFirst()
+		{
+			Freeride race = Enter<Freeride>("Freeride", r =>
+			{
+				r.startPos = new GameObject("StartPos");
+				r.startPos.transform.SetParent(r.transform, false);
+			});
+			GM.Instance.Event(GameEventType.UI, "accept_race");
+			Cross(race, Player, "Start");
+			Wait(40f);
+			Lap(race, Player);
+			Wait(35f);
+			Lap(race, Player);
+			// Free ride times laps on the engine's clock, which restarts for each test while GM's
+			// does not: their number is checked, not their length.
+			Assert.Equal(2, Player.result.laps.Count);
+		}
+	}
+}

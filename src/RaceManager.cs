@@ -219,7 +219,9 @@ namespace JALVIVIK
 
 						if (race != null)
 						{
-							if (race.updateResults)
+							// A result left unfinished was applied when the race was stopped or
+							// the player disqualified.
+							if (race.updateResults && player.result.finished)
 							{
 								player.ApplyLastResult();
 							}

@@ -20,7 +20,7 @@ namespace Tests.Races
 		}
 
 		/// <summary>Accepted (with the bet answer given), started and won by the player.</summary>
-		Challenge Won(Challenge race, string accept)
+		void Won(Challenge race, string accept)
 		{
 			GM.Instance.Event(GameEventType.UI, accept);
 			Wait(2.9f);
@@ -28,7 +28,6 @@ namespace Tests.Races
 			Cross(race, Player, "Start");
 			Lap(race, Player);
 			WaitFor("Stop");
-			return race;
 		}
 
 		[Fact]

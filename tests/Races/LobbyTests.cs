@@ -12,12 +12,9 @@ namespace Tests.Races
 		[Fact]
 		public void LobbyListsTheTracksEventsAndOnlyAnUnlockedOneAddsItsRace()
 		{
-			RaceManager.Instance.LoadTrack("Redland");
-			EngineLoop.Step(0.02f);
-			GiveCar();
-			Ui.AddLobby("Redland");
-			Track.Add<TimeLap>("Redland", "TimeLap");
+			OnTrack<TimeLap>("TimeLap");
 			Track.Add<RaceLap>("Redland", "Race");
+			Ui.AddLobby("Redland");
 
 			GM.Instance.Event(GameEventType.RACE, "Lobby");
 			RaceLobby lobby = GM.Instance.GetUI("RaceLobby").GetComponent<RaceLobby>();

@@ -25,7 +25,8 @@ namespace Tests.Races
 			Profile.Instance.Name = "Ace";
 			GM.Instance.StartNewGame();
 			Profile.Instance.Apply();
-			// The clock of day is no part of the races: it stands still, as in the menus.
+			// The clock of day is no part of the races: it stands still, as in the menus (Dispose
+			// starts it again).
 			GM.Instance.StopTime();
 			GM.OnRaceEvent += RecordRace;
 			GM.OnUIEvent += RecordUI;
@@ -48,13 +49,12 @@ namespace Tests.Races
 		/// The player's car, bought and driven as in the garage, with the camera on it as the
 		/// racing mode sets it (the body's camera mounts are part of the game's body prefab).
 		/// </summary>
-		protected CarLogic GiveCar(string name = "Ace.TestCar")
+		protected void GiveCar()
 		{
-			CarLogic car = TestCar.Build(name);
+			CarLogic car = TestCar.Build("Ace.TestCar");
 			((Body)car.Get("Body", "Root")).cameraMounts = car.transform;
-			Player.SetActiveCar(name);
+			Player.SetActiveCar(car.name);
 			CameraManager.Instance.Car = car;
-			return car;
 		}
 
 		/// <summary>
@@ -97,7 +97,8 @@ namespace Tests.Races
 
 		/// <summary>
 		/// The driver's car runs through the named checkpoints of the race: the engine reports the
-		/// car's body collider entering and leaving each trigger that is active and enabled.
+		/// car's body collider (a child "body", as the game's body prefab has it) entering and
+		/// leaving each trigger that is active and enabled.
 		/// </summary>
 		protected static void Cross(Race race, Driver driver, params string[] checkpoints)
 		{
@@ -142,6 +143,7 @@ namespace Tests.Races
 			// Send what this test left queued (countdowns, delayed stops) with no race left to
 			// hear it, so it does not reach the next test.
 			for (int i = 0; i < 10; i++) GM.Instance.Update(1f);
+			GM.Instance.Start();
 		}
 	}
 }

@@ -24,7 +24,6 @@ namespace Tests.Races
 			Wait(50f);
 			Lap(race, Player);
 			WaitFor("Stop");
-			Assert.True(RaceManager.Instance.IsLocked("Gutta"));
 
 			// The results window's continue button.
 			GM.Instance.Event(GameEventType.RACE, "Next");

@@ -219,7 +219,9 @@ namespace JALVIVIK
 
 						if (race != null)
 						{
-							if (race.updateResults)
+							// A result left unfinished was applied when the race was stopped or
+							// the player disqualified.
+							if (race.updateResults && player.result.finished)
 							{
 								player.ApplyLastResult();
 							}
@@ -892,7 +894,7 @@ namespace JALVIVIK
 						// boss-list drivers may be picked at once.
 						if (GM.Instance.trackBosses.Contains(d) &&
 						    !(GM.Instance.trackBosses.Contains(d) &&
-						      Profile.Instance.beatenUpRacers.Contains("drivers." + d + ".name")))
+						      Profile.Instance.beatenUpRacers.Contains(d)))
 						{
 							continue;
 						}
@@ -919,8 +921,7 @@ namespace JALVIVIK
 					// Revhead drivers appear only after the player has beaten them; like above,
 					// this loop never ends if no driver qualifies.
 					if (!ValidateCar(opponent) || (opponent.Skill == Driver.Skills.REVHEAD &&
-					                               !Profile.Instance.beatenUpRacers.Contains("drivers." + drivers[0] +
-					                                                                         ".name")))
+					                               !Profile.Instance.beatenUpRacers.Contains(drivers[0])))
 					{
 						opponent = null;
 					}

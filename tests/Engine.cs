@@ -23,9 +23,10 @@ namespace Tests
 			Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dataPath);
 			EngineLoop.Reset();
 			ForgetDestroyedHandlers();
-			// 08:00 of a new profile's first day, no race running and nothing left for the next
-			// scene by an earlier test.
+			// 08:00 of a new profile's first day, no race running, and nothing left by an earlier
+			// test for the next scene or queued with a delay.
 			Profile.time = 0f;
+			((System.Collections.IList)QueuedEvents.GetValue(GM.Instance)).Clear();
 			GM.Instance.travelToGameMode = GameController.Mode.NONE;
 			GM.Instance.travelToTrack = string.Empty;
 			GM.Instance.travelToCarPosition = string.Empty;
@@ -34,6 +35,7 @@ namespace Tests
 			JALVIVIK.Vehicle.VFactory.Instance.Reset();
 		}
 
+		static readonly FieldInfo QueuedEvents = typeof(GM).GetField("events", BindingFlags.Instance | BindingFlags.NonPublic);
 		static readonly FieldInfo MissionOfState = typeof(MissionState).GetField("mission", BindingFlags.Instance | BindingFlags.NonPublic);
 
 		/// <summary>

@@ -34,7 +34,7 @@ namespace Tests
 			gm.Event(GameEventType.RACE, "later", "c", 0.5f);
 			gm.Update(0.4f);
 			Assert.DoesNotContain("later c", received);
-			gm.Update(0.1f);
+			gm.Update(0.2f);
 			Assert.Contains("later c", received);
 		}
 

@@ -634,8 +634,6 @@ namespace JALVIVIK.DirtyRace {
 						if(driver.isPlayer) RaceManager.Instance.ActiveCar = driver.car;
 					}
 				}
-
-				StartCountDown();
 				break;
 
 			case "Start":
@@ -708,8 +706,8 @@ namespace JALVIVIK.DirtyRace {
 
 			switch(eventName) {
 			case "accept_race":
-				GM.Instance.Event(GameEventType.RACE, "Accepted");
 				GM.Instance.Event(GameEventType.RACE, "Ready");
+				GM.Instance.Event(GameEventType.RACE, "Accepted");
 				RaceReady();
 				break;
 
@@ -940,7 +938,7 @@ namespace JALVIVIK.DirtyRace {
 		/// is dropped.
 		/// </summary>
 		protected bool IsRaceMission() {
-			RaceMission rm = (RaceMission)MissionControl.Instance.Mission;
+			RaceMission rm = MissionControl.Instance.Mission as RaceMission;
 			if(rm == null || (rm != null && rm.race != string.Format("{0}_{1}", folderName, this.name.Split('(')[0]))) {
 				return false;
 			}

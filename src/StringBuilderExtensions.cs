@@ -21,11 +21,17 @@ public static class StringBuilderExtensions
 
     public static void AppendTime(this StringBuilder builder, float time, bool withHundredths = true)
     {
+        // AppendTime resets the builder, so it cannot append after existing text despite its name.
+        builder.Length = 0;
+        // A negative time is written as its size with a minus sign: -5.5 s gives -00:05.50.
+        if (time < 0)
+        {
+            builder.Append('-');
+            time = -time;
+        }
         // Example: 125.37 s gives minute 2 and second 5, written as 02:05.37.
         float minute = Mathf.Floor(time / 60);
         float second = Mathf.Floor(time - minute * 60);
-        // AppendTime resets the builder, so it cannot append after existing text despite its name.
-        builder.Length = 0;
         builder.Concat((int)minute, 2);
         builder.Append(':');
         builder.Concat((int)second, 2);

@@ -122,7 +122,16 @@ namespace UnityEngine
 			{
 				if (m.started) continue;
 				m.started = true;
-				object r = Invoke(m, "Start", null);
+				object r;
+				try
+				{
+					r = Find(m.GetType(), "Start", null) == null ? null : Invoke(m, "Start", null);
+				}
+				catch (Exception e)
+				{
+					Debug.LogException(e);
+					continue;
+				}
 				if (r is IEnumerator) StartCoroutine(m, (IEnumerator)r, null);
 			}
 		}

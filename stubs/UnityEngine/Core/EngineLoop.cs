@@ -122,15 +122,17 @@ namespace UnityEngine
 			{
 				if (m.started) continue;
 				m.started = true;
-				object r;
+				// A script without Start is skipped; what Start throws is logged, as for the other messages.
+				MethodInfo mi = Find(m.GetType(), "Start", null);
+				if (mi == null) continue;
+				object r = null;
 				try
 				{
-					r = Find(m.GetType(), "Start", null) == null ? null : Invoke(m, "Start", null);
+					r = mi.Invoke(m, null);
 				}
-				catch (Exception e)
+				catch (TargetInvocationException e)
 				{
-					Debug.LogException(e);
-					continue;
+					Debug.LogException(e.InnerException);
 				}
 				if (r is IEnumerator) StartCoroutine(m, (IEnumerator)r, null);
 			}

@@ -88,14 +88,26 @@ namespace UnityEngine
 			return (T)AddComponent(typeof(T));
 		}
 
+		/// <summary>The types whose required components are being added: two scripts that require
+		/// each other (Body and BodyPaint) are each added once, as in the engine.</summary>
+		static readonly List<Type> requiring = new List<Type>();
+
 		public Component AddComponent(Type componentType)
 		{
-			foreach (RequireComponent rc in componentType.GetCustomAttributes(typeof(RequireComponent), true))
+			requiring.Add(componentType);
+			try
 			{
-				foreach (Type t in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
+				foreach (RequireComponent rc in componentType.GetCustomAttributes(typeof(RequireComponent), true))
 				{
-					if (t != null && t != componentType && GetComponent(t) == null) AddComponent(t);
+					foreach (Type t in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
+					{
+						if (t != null && !requiring.Contains(t) && GetComponent(t) == null) AddComponent(t);
+					}
 				}
+			}
+			finally
+			{
+				requiring.RemoveAt(requiring.Count - 1);
 			}
 			if (typeof(Transform).IsAssignableFrom(componentType))
 			{

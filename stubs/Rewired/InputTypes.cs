@@ -85,7 +85,8 @@ namespace Rewired
 
 	/// <summary>
 	/// One input value with the value it had before the current frame (Time.frameCount), so a press
-	/// or release can be told apart from a held state.
+	/// or release can be told apart from a held state. A device changes between frames: a value set
+	/// now is a press or release of the next frame, as with UnityEngine.Input.
 	/// </summary>
 	internal sealed class InputCell
 	{
@@ -107,10 +108,10 @@ namespace Rewired
 		{
 			if (newValue == value)
 				return;
-			if (frame != Time.frameCount)
+			if (frame != Time.frameCount + 1)
 			{
 				previous = value;
-				frame = Time.frameCount;
+				frame = Time.frameCount + 1;
 			}
 			value = newValue;
 		}

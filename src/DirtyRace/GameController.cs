@@ -627,7 +627,6 @@ namespace JALVIVIK.DirtyRace {
 						maxValue = avgValue;
 						fpsList[i] = 0f;			// exclude in final calculation
 					}
-					else
 					if (avgValue <= minValue) {
 						minValue = avgValue;
 						fpsList[i] = 0f;			// exclude in final calculation

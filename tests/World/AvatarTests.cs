@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using JALVIVIK.Avatar;
+using JALVIVIK.DirtyRace;
 using JALVIVIK.Avatar.Animation;
 using UnityEngine;
 using Xunit;
@@ -16,16 +17,16 @@ namespace Tests.World
 			// Avatar animators instantiate their controller asset in Awake.
 			Resources.AddAsset("Avatar/Animation/AvatarMale", new RuntimeAnimatorController());
 			Resources.AddAsset("Avatar/Animation/AvatarFemale", new RuntimeAnimatorController());
-			Resources.AddAsset("Avatar/Animation/MechanicMale", new RuntimeAnimatorController());
+			Resources.AddAsset("Avatar/Mechanic/MechanicMale", new RuntimeAnimatorController());
 			nodes = new GameObject("Nodes");
 			edges = new GameObject("Edges");
 			temp = new GameObject("Temp");
 		}
 
-		Node AddNode(string name, float x, float z)
+		Node AddNode(string name, float x, float z, GameObject parent = null)
 		{
 			GameObject go = new GameObject(name);
-			go.transform.SetParent(nodes.transform);
+			go.transform.SetParent((parent ?? nodes).transform);
 			go.transform.position = new Vector3(x, 0, z);
 			return go.AddComponent<Node>();
 		}
@@ -142,6 +143,83 @@ namespace Tests.World
 			StandAt(twoWay, w2);
 			Assert.True(avatar.Direction < 0f);
 			Assert.True(avatar.Speed > 0f);
+		}
+	
+		/// <summary>A repair job starting in the frame the mechanic comes in: the car's fixing nodes
+		/// join the graph before the mechanic takes its first command.</summary>
+		class JobStart : MonoBehaviour
+		{
+			void Start()
+			{
+				GM.Instance.Event(GameEventType.CAR, "Changed");
+			}
+		}
+
+		[Fact]
+		public void MechanicWalksToTheCarAlongTheRoadGraphAndFixesIt()
+		{
+			// The garage's road nodes, and the fixing nodes by the player's car, each linked to a
+			// road node.
+			Node tools = AddNode("Tools", 0, 0);
+			Node door = AddNode("Door", 6, 0);
+			Node bench = AddNode("Bench", 6, 6);
+			AddEdge(tools, door);
+			AddEdge(door, bench);
+			AddEdge(tools, bench);
+			GameObject fixing = new GameObject("FixingNodes");
+			AddNode("RRWheel", 9, 2, fixing).connection = "Door";
+			AddNode("Motor", 9, 8, fixing).connection = "Bench";
+			AddNode("Trunk", 3, 9, fixing).connection = "Bench";
+			Profile.Instance.CreateProfile(1);
+			TestCar.Build("GarageCar");
+			GM.Instance.Player.SetActiveCar("GarageCar");
+
+			GameObject root = new GameObject("Mechanic");
+			root.SetActive(false);
+			GameObject body = new GameObject("MechanicBody");
+			Animator animator = body.AddComponent<Animator>();
+			MechanicAvatar npc = root.AddComponent<MechanicAvatar>();
+			npc.aiType = CPAvatar.AIType.NPC;
+			npc.character = body;
+			MechanicAI ai = root.AddComponent<MechanicAI>();
+			ai.nodes = nodes;
+			ai.edges = edges;
+			ai.temp = temp;
+			root.SetActive(true);
+			new GameObject("Job").AddComponent<JobStart>();
+
+			// The animation would carry the figure: the test turns it toward the node it heads
+			// for, then puts it there, and turns it as the last node faces.
+			List<string> visited = new List<string>();
+			bool fixedWheel = false;
+			for (int i = 0; i < 1200 && visited.Count < 4; i++)
+			{
+				Node next = null;
+				foreach (Node n in Object.FindObjectsOfType<Node>()) if (n.next) next = n;
+				Vector3 at = body.transform.position;
+				if (next != null)
+				{
+					Vector3 to = next.transform.position - at;
+					to.y = 0;
+					if (to.magnitude > 0.1f && Vector3.Angle(body.transform.forward, to) > 1f)
+					{
+						body.transform.rotation = Quaternion.LookRotation(to);
+					}
+					else if (to.magnitude > 0.1f)
+					{
+						body.transform.position = next.transform.position;
+						if (visited.Count == 0 || visited[visited.Count - 1] != next.name) visited.Add(next.name);
+					}
+					else
+					{
+						body.transform.rotation = next.transform.rotation;
+					}
+				}
+				fixedWheel |= npc.Mode == MechanicAvatar.Modes.MECHANIC && animator.GetInteger("AnimType") == (int)MechanicAnimator.AnimType.RRWheel;
+				EngineLoop.Step(0.1f);
+			}
+			Assert.Equal(new[] { "Door", "RRWheel", "Door", "Tools" }, visited);
+			Assert.True(fixedWheel);
 		}
 	}
 }

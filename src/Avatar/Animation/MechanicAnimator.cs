@@ -91,12 +91,6 @@ namespace JALVIVIK.Avatar.Animation
 		}
 
 
-		// Use this for initialization
-		void Start ()
-		{
-			idle = true;
-			animType = AnimType.Idle;
-		}
 		public override void Reset()
 		{
 			animType = AnimType.Idle;

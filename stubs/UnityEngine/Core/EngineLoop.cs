@@ -253,7 +253,12 @@ namespace UnityEngine
 			GameObject go = obj as GameObject;
 			if (go != null)
 			{
-				if (go.activeInHierarchy) ActiveChanged(go, false);
+				if (go.activeInHierarchy)
+				{
+					// Its scripts, and its children's, get OnDisable as the object goes.
+					go.activeSelfValue = false;
+					ActiveChanged(go, false);
+				}
 				DestroyTree(go);
 				if (go.transform.parentValue != null) go.transform.parentValue.children.Remove(go.transform);
 				return;

@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine's audio: sources, clips, the listener and the distortion filter. No
 // sound is made: a source holds its settings, Play starts it and Stop ends it, and a source that does
-// not loop stops by itself once its clip has run (clip length over pitch, in game time).
+// not loop stops by itself once its clip has run (clip length over pitch, in game time). A one-shot
+// of a clip keeps the source playing while it runs; a one-shot of no clip plays nothing.
 namespace UnityEngine
 {
 	public enum AudioRolloffMode
@@ -28,6 +29,7 @@ namespace UnityEngine
 	{
 		bool playing;
 		float playStart;
+		float oneShotEnd;
 
 		public AudioClip clip;
 		public float volume = 1f;
@@ -44,7 +46,7 @@ namespace UnityEngine
 			get
 			{
 				if (playing && !loop && clip != null && clip.length > 0f && pitch != 0f && Time.time - playStart >= clip.length / Mathf.Abs(pitch)) playing = false;
-				return playing;
+				return playing || Time.time < oneShotEnd;
 			}
 		}
 
@@ -57,14 +59,17 @@ namespace UnityEngine
 		public void Stop()
 		{
 			playing = false;
+			oneShotEnd = 0f;
 		}
 
 		public void PlayOneShot(AudioClip clip)
 		{
+			PlayOneShot(clip, 1f);
 		}
 
 		public void PlayOneShot(AudioClip clip, float volumeScale)
 		{
+			if (clip != null && pitch != 0f) oneShotEnd = Mathf.Max(oneShotEnd, Time.time + clip.length / Mathf.Abs(pitch));
 		}
 	}
 

@@ -201,9 +201,11 @@ namespace JALVIVIK.DirtyRace {
 				
 				if (mission != null && !string.IsNullOrEmpty(missionPlace)) {
 					// find the map
-					string whereMap = "id";
+					string whereMap = "Redland";
 					switch (missionPlace) {
 						case "YanaginForest":
+						case "Yanagin":
+						case "MountYanagin":
 							whereMap = "Yanagin";
 							break;
 

@@ -24,6 +24,9 @@ namespace Tests.World
 
 		public GameModeTests()
 		{
+			// No travel is pending from another scene: the controller starts in its start mode.
+			GM.Instance.travelToGameMode = GameController.Mode.NONE;
+			GM.Instance.travelToCarPosition = string.Empty;
 			Profile.Instance.CreateProfile(1);
 			CarLogic car = TestCar.Build("PlayerCar");
 			Profile.Instance.ActiveCar = "PlayerCar";
@@ -103,7 +106,8 @@ namespace Tests.World
 		[Fact]
 		public void TheFrameRateMeasuredAfterASwitchCapsFrameAndLogicRates()
 		{
-			// GM runs the delayed LockFPS, as in the game.
+			// GM runs the delayed LockFPS, as in the game (its clock at noon).
+			Profile.time = 4 * GM.OneHour;
 			new GameObject("Main").AddComponent<Main>();
 			EngineLoop.Step(0.02f);
 			Assert.Equal(80, Application.targetFrameRate);

@@ -33,8 +33,14 @@ namespace Tests.World
 
 		public override void Dispose()
 		{
+			foreach (string path in new[] { "Prefabs/UI/Map", "Prefabs/Missions/MountainRace", "Prefabs/Missions/ImalonaRace" })
+			{
+				Resources.AddAsset(path, null);
+			}
 			MissionControl.Instance.MissionName = string.Empty;
 			RaceManager.Instance.Init(GM.Instance.Player);
+			GM.Instance.travelToGameMode = GameController.Mode.NONE;
+			GM.Instance.travelToTrack = string.Empty;
 			SceneManager.LoadScene(scene);
 			EngineLoop.Step(0.02f);
 			base.Dispose();

@@ -105,7 +105,7 @@ namespace Tests.World
 			ShopBoardToggle open = Board(shops, ShopBoardToggle.BoardType.Open, "Gone");
 			ShopBoardToggle closed = Board(shops, ShopBoardToggle.BoardType.Closed, "Gone");
 
-			RunFrom(17.99f);
+			RunFrom(19.99f);
 			Assert.False(car.lightSwitch);
 			Assert.False(open.mesh.activeSelf);
 			Assert.True(closed.mesh.activeSelf);

@@ -98,7 +98,7 @@ namespace Tests.World
 		}
 
 		[Fact]
-		public void TheRaceHudShowsLapsPlacesTimesAndStandings()
+		public void TheRaceHudAndMinimapShowLapsPlacesTimesStandingsAndCars()
 		{
 			Profile.Instance.CreateProfile(1);
 			Profile.Instance.Apply();
@@ -128,12 +128,24 @@ namespace Tests.World
 				lap.centerLineName = "CenterLine";
 				lap.checkpointsName = "Checkpoints";
 				lap.numberOfLaps = 3;
+				lap.minimapName = "Redland";
+			});
+			// The track's minimap: a 200 x 200 plan of x and z from 0 to 100, with its icons.
+			Prefab("Prefabs/UI/Minimaps/Redland", go =>
+			{
+				go.AddComponent<RectTransform>().sizeDelta = new Vector2(200, 200);
+				Minimap plan = go.AddComponent<Minimap>();
+				plan.maxPos = new Vector2(100, 100);
+				plan.player = Add<Image>(go.transform, "Player").gameObject;
+				plan.enemy = Add<Image>(go.transform, "Enemy").gameObject;
+				plan.finishLine = Add<Image>(go.transform, "Finish").gameObject;
 			});
 			Driver player = GM.Instance.Player;
 			TestCar.Build("PlayerCar");
 			player.SetActiveCar("PlayerCar");
 			Driver rival = new Driver("Rival");
 			rival.car = TestCar.Build("RivalCar");
+			rival.car.Driver = rival;
 			Race race = RaceManager.Instance.AddRace("Lap", false);
 			race.AddDriver(player);
 			race.AddDriver(rival);
@@ -174,6 +186,18 @@ namespace Tests.World
 			Assert.Equal(player.Name, first.Find("Name").GetComponent<Text>().text);
 			Assert.Equal(Color.red, first.Find("CarColor").GetComponent<Image>().color);
 			Assert.Equal(rival.Name, hud.positionsSection.Find("Position1/Name").GetComponent<Text>().text);
+
+			// The minimap the race shows when it gets ready, with its cars and finish line.
+			Minimap minimap = RaceManager.Instance.GetMinimap();
+			player.car.transform.position = new Vector3(75, 0, 25);
+			rival.car.transform.position = new Vector3(20, 0, 80);
+			minimap.AddCar(player.car);
+			minimap.AddCar(rival.car);
+			minimap.AddFinishLine(Vector3.zero, new Vector3(100, 0, 0));
+			EngineLoop.Step(0.02f);
+			Assert.True(new Vector2(50, -50) == minimap.transform.Find("PlayerCar").GetComponent<RectTransform>().anchoredPosition);
+			Assert.True(new Vector2(-60, 60) == minimap.transform.Find("RivalCar").GetComponent<RectTransform>().anchoredPosition);
+			Assert.True(new Vector2(-100, -100) == minimap.finishLine.GetComponent<RectTransform>().anchoredPosition);
 
 			// A checkpoint time pops up for 4 s.
 			GM.Instance.Event(GameEventType.UI, "checkpoint_time", "01:02.37");

@@ -82,13 +82,6 @@ namespace UnityEngine
 		internal readonly List<Coroutine> coroutines = new List<Coroutine>();
 		internal readonly List<EngineLoop.Invocation> invocations = new List<EngineLoop.Invocation>();
 
-		public bool useGUILayout = true;
-
-		public static void print(object message)
-		{
-			Debug.Log(message);
-		}
-
 		public Coroutine StartCoroutine(IEnumerator routine)
 		{
 			return EngineLoop.StartCoroutine(this, routine, null);
@@ -120,11 +113,6 @@ namespace UnityEngine
 			{
 				if (c.methodName == methodName) c.stopped = true;
 			}
-		}
-
-		public void StopAllCoroutines()
-		{
-			foreach (Coroutine c in coroutines) c.stopped = true;
 		}
 
 		public void Invoke(string methodName, float time)

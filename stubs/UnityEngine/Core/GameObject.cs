@@ -18,7 +18,6 @@ namespace UnityEngine
 
 		public int layer;
 		public string tag = "Untagged";
-		public bool isStatic;
 
 		public GameObject() : this("New Game Object")
 		{
@@ -324,11 +323,6 @@ namespace UnityEngine
 				}
 			}
 			return null;
-		}
-
-		public static GameObject FindWithTag(string tag)
-		{
-			return FindGameObjectWithTag(tag);
 		}
 
 		public static GameObject FindGameObjectWithTag(string tag)

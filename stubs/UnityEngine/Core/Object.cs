@@ -5,16 +5,12 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
-
 	public class Object
 	{
 		static int nextInstanceID;
 		readonly int instanceID = ++nextInstanceID;
 		string objectName = string.Empty;
 		internal bool destroyed;
-
-		public HideFlags hideFlags;
 
 		public virtual string name
 		{

@@ -20,28 +20,12 @@ namespace UnityEngine.SceneManagement
 
 		public string name { get { return sceneName; } }
 		public int buildIndex { get { return index; } }
-		public bool isLoaded { get { return sceneName != null; } }
 		public bool IsValid() { return sceneName != null; }
-
-		public GameObject[] GetRootGameObjects()
-		{
-			List<GameObject> list = new List<GameObject>();
-			foreach (GameObject go in EngineLoop.AllGameObjects())
-			{
-				if (go.transform.parentValue == null && !go.keepOnLoad) list.Add(go);
-			}
-			return list.ToArray();
-		}
 	}
 
 	public static class SceneManager
 	{
 		static Scene active = new Scene("Main", 0);
-		internal static float loadTime;
-
-		public static event UnityEngine.Events.UnityAction<Scene, LoadSceneMode> sceneLoaded;
-
-		public static int sceneCount { get { return 1; } }
 
 		public static Scene GetActiveScene()
 		{
@@ -76,9 +60,7 @@ namespace UnityEngine.SceneManagement
 				if (!go.destroyed && go.transform.parentValue == null && !go.keepOnLoad) Object.DestroyImmediate(go);
 			}
 			active = new Scene(sceneName, active.buildIndex + 1);
-			loadTime = Time.time;
 			op.isDone = true;
-			if (sceneLoaded != null) sceneLoaded(active, LoadSceneMode.Single);
 		}
 	}
 }

@@ -31,10 +31,6 @@ namespace UnityEngine
 			internal set { deltaTimeValue = value; }
 		}
 
-		public static float smoothDeltaTime { get { return deltaTime; } }
-
-		public static float timeSinceLevelLoad { get { return timeValue - SceneManagement.SceneManager.loadTime; } }
-
 		internal static void ResetClock()
 		{
 			timeValue = deltaTimeValue = fixedTime = unscaledTime = unscaledDeltaTime = realtimeSinceStartup = 0f;
@@ -101,7 +97,5 @@ namespace UnityEngine
 	{
 		public bool isDone { get; internal set; }
 		public float progress { get { return isDone ? 1f : 0f; } }
-		public bool allowSceneActivation = true;
-		public int priority;
 	}
 }

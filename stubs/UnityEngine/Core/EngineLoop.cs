@@ -136,7 +136,7 @@ namespace UnityEngine
 				{
 					Debug.LogException(e.InnerException);
 				}
-				if (r is IEnumerator) StartCoroutine(m, (IEnumerator)r, null);
+				if (r is IEnumerator) StartCoroutine(m, (IEnumerator)r);
 			}
 		}
 
@@ -167,14 +167,14 @@ namespace UnityEngine
 			}
 		}
 
-		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
+		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
 		{
 			if (!owner.gameObject.activeInHierarchy)
 			{
 				Debug.LogError("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
 				return null;
 			}
-			Coroutine c = new Coroutine { owner = owner, routine = routine, methodName = methodName };
+			Coroutine c = new Coroutine { owner = owner, routine = routine };
 			owner.coroutines.Add(c);
 			Advance(c);
 			return c;
@@ -190,9 +190,9 @@ namespace UnityEngine
 					if (m == null || m.coroutines.Count == 0) continue;
 					foreach (Coroutine c in m.coroutines.ToArray())
 					{
-						if (!c.stopped && !c.done && Ready(c.waitingFor)) Advance(c);
+						if (!c.done && Ready(c.waitingFor)) Advance(c);
 					}
-					m.coroutines.RemoveAll(c => c.stopped || c.done);
+					m.coroutines.RemoveAll(c => c.done);
 				}
 			}
 		}
@@ -202,7 +202,7 @@ namespace UnityEngine
 			if (wait == null) return true;
 			if (wait is WaitForSeconds) return Time.time >= ((WaitForSeconds)wait).until;
 			if (wait is AsyncOperation) return ((AsyncOperation)wait).isDone;
-			if (wait is Coroutine) return ((Coroutine)wait).done || ((Coroutine)wait).stopped;
+			if (wait is Coroutine) return ((Coroutine)wait).done;
 			if (wait is CustomYieldInstruction) return !((CustomYieldInstruction)wait).keepWaiting;
 			return true;
 		}
@@ -227,7 +227,7 @@ namespace UnityEngine
 			}
 			object y = c.routine.Current;
 			if (y is WaitForSeconds) ((WaitForSeconds)y).until = Time.time + ((WaitForSeconds)y).seconds;
-			if (y is IEnumerator) y = StartCoroutine(c.owner, (IEnumerator)y, null);
+			if (y is IEnumerator) y = StartCoroutine(c.owner, (IEnumerator)y);
 			c.waitingFor = y;
 		}
 

@@ -5,11 +5,9 @@ namespace UnityEngine.Events
 {
 	public delegate void UnityAction();
 	public delegate void UnityAction<T0>(T0 arg0);
-	public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
 	public abstract class UnityEventBase
 	{
-		public abstract void RemoveAllListeners();
 	}
 
 	public class UnityEvent : UnityEventBase
@@ -18,7 +16,6 @@ namespace UnityEngine.Events
 
 		public void AddListener(UnityAction call) { listeners.Add(call); }
 		public void RemoveListener(UnityAction call) { listeners.Remove(call); }
-		public override void RemoveAllListeners() { listeners.Clear(); }
 
 		public void Invoke()
 		{
@@ -31,26 +28,10 @@ namespace UnityEngine.Events
 		readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
 
 		public void AddListener(UnityAction<T0> call) { listeners.Add(call); }
-		public void RemoveListener(UnityAction<T0> call) { listeners.Remove(call); }
-		public override void RemoveAllListeners() { listeners.Clear(); }
 
 		public void Invoke(T0 arg0)
 		{
 			foreach (UnityAction<T0> a in listeners.ToArray()) a(arg0);
-		}
-	}
-
-	public class UnityEvent<T0, T1> : UnityEventBase
-	{
-		readonly List<UnityAction<T0, T1>> listeners = new List<UnityAction<T0, T1>>();
-
-		public void AddListener(UnityAction<T0, T1> call) { listeners.Add(call); }
-		public void RemoveListener(UnityAction<T0, T1> call) { listeners.Remove(call); }
-		public override void RemoveAllListeners() { listeners.Clear(); }
-
-		public void Invoke(T0 arg0, T1 arg1)
-		{
-			foreach (UnityAction<T0, T1> a in listeners.ToArray()) a(arg0, arg1);
 		}
 	}
 }

@@ -67,7 +67,6 @@ namespace UnityEngine
 		}
 
 		public static bool GetKey(KeyCode key) { return Get(Name(key)).held; }
-		public static bool GetKey(string name) { return Get(name).held; }
 		public static bool GetKeyDown(KeyCode key) { return GetKeyDown(Name(key)); }
 		public static bool GetKeyUp(KeyCode key) { return GetKeyUp(Name(key)); }
 

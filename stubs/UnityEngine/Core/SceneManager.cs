@@ -37,11 +37,6 @@ namespace UnityEngine.SceneManagement
 			LoadSceneAsync(sceneName);
 		}
 
-		public static void LoadScene(int sceneBuildIndex)
-		{
-			LoadSceneAsync(sceneBuildIndex.ToString());
-		}
-
 		public static AsyncOperation LoadSceneAsync(string sceneName)
 		{
 			EngineLoop.pendingScene = sceneName;

@@ -51,9 +51,7 @@ namespace UnityEngine
 	{
 		internal MonoBehaviour owner;
 		internal IEnumerator routine;
-		internal string methodName;
 		internal object waitingFor;
-		internal bool stopped;
 		internal bool done;
 	}
 

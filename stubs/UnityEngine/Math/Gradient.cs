@@ -45,16 +45,6 @@ namespace UnityEngine
 			}
 		}
 
-		public GradientAlphaKey[] alphaKeys
-		{
-			get { return (GradientAlphaKey[])m_AlphaKeys.Clone(); }
-			set
-			{
-				m_AlphaKeys = (GradientAlphaKey[])value.Clone();
-				Array.Sort(m_AlphaKeys, (p, q) => p.time.CompareTo(q.time));
-			}
-		}
-
 		public Color Evaluate(float time)
 		{
 			time = Mathf.Clamp01(time);

@@ -14,16 +14,6 @@ namespace UnityEngine.UI
 		private List<Vector2> uv0s = new List<Vector2>();
 		private List<int> indices = new List<int>();
 
-		public int currentVertCount
-		{
-			get { return positions.Count; }
-		}
-
-		public int currentIndexCount
-		{
-			get { return indices.Count; }
-		}
-
 		public void Clear()
 		{
 			positions.Clear();

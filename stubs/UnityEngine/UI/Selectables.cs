@@ -232,11 +232,6 @@ namespace UnityEngine.UI
 
 		public OnValidateInput onValidateInput { get; set; }
 
-		public bool isFocused
-		{
-			get { return m_Focused; }
-		}
-
 		/// <summary>
 		/// With a validator each character passes through it as if typed ('\0' drops it), and
 		/// meanwhile text reads what it has accepted so far. A new value invokes onValueChanged

@@ -1,5 +1,6 @@
 using JALVIVIK.DirtyRace;
 using JALVIVIK.Vehicle;
+using UnityEngine;
 using Xunit;
 
 namespace Tests.Missions
@@ -31,6 +32,18 @@ namespace Tests.Missions
 			return car;
 		}
 
+		/// <summary>What buying the part's ad and fitting it on the mount do (Garage.BuyItem, then
+		/// InstallItemToCar): the purchase told, the part made from its prefab and attached, the car
+		/// inited again and the install told.</summary>
+		void Fit(string ad, string type, string prefab, VComp parent, string mount)
+		{
+			UI("newspaper_ad_bought", "newspaper_walea." + ad);
+			VComp part = VFactory.Instance.CreatePart(type, prefab, "Walea");
+			part.Attach(parent.serial, mount);
+			parent.Car.Init();
+			UI("install_component", part.serial.ToString());
+		}
+
 		void UI(string name, string data = "") { gm.Event(GameEventType.UI, name, data); }
 		void Car(string name, string data = "") { gm.Event(GameEventType.CAR, name, data); }
 
@@ -43,6 +56,8 @@ namespace Tests.Missions
 			Tick();
 
 			CarLogic car = BuyCar("TutorialCar");
+			VComp oldFilter = car.Get("OilFilter");
+			oldFilter.Modifier = 0.5f; // worn: the filters step replaces it
 			UI("car_info");
 			UI("tutorial_carinfo_done");
 			UI("missioninfo_close");
@@ -54,8 +69,27 @@ namespace Tests.Missions
 
 			Motor motor = (Motor)car.Get("Motor", "Root");
 			motor.distribution = Motor.Distributions.V6;
+			motor.idleSFX = motor.gameObject.AddComponent<AudioSource>(); // the V6's idle sound, which the manifold's outlet plays
 			UI("install_component", motor.serial.ToString());
 			UI("ComponentChanged", "Motor");
+			ExhaustManifold manifold = TestCar.Prefab<ExhaustManifold>("ExhaustManifold_V6", VComponent.ExhaustManifold, SubSystem.Power, 200f, 12f, "Tip");
+			manifold.distribution = Motor.Distributions.V6;
+			manifold.TipPositionR = manifold.transform.Find("Tip");
+			manifold.smokeR = manifold.backfireR = manifold.TipPositionR.gameObject.AddComponent<ParticleSystem>();
+			manifold.idleSFXR = manifold.TipPositionR.gameObject.AddComponent<AudioSource>();
+			TestCar.Register(manifold);
+			ExhaustMidpipe midpipe = TestCar.Prefab<ExhaustMidpipe>("Exhaust_V_single", VComponent.ExhaustMidpipe, SubSystem.Power, 150f, 10f, "MufflerMountR");
+			midpipe.forV = true;
+			midpipe.tipPositionR = midpipe.transform.Find("MufflerMountR");
+			TestCar.Register(midpipe);
+			TestCar.Register(TestCar.Prefab<AirFilter>("Airfilter_new", VComponent.AirFilter, SubSystem.Power, 20f, 1f));
+			Fit("ExhaustManifold_V6_Walea_new", "ExhaustManifold", "ExhaustManifold_V6", motor, "ExhaustManifoldMount");
+			Fit("Exhaust_Walea_V_single", "ExhaustMidpipe", "Exhaust_V_single", car.Get("Body"), "ExhaustMidpipeMount");
+			Fit("Airfilter_Walea_new", "AirFilter", "Airfilter_new", car.Get("Carburetor"), "AirFilterMount");
+			oldFilter.Detach(new GameObject("Storage").transform);
+			car.Init();
+			Car("remove_part", "OilFilter");
+			Fit("OilFilter_Walea_new", "OilFilter", "OilFilter", motor, "OilFilterMount");
 			UI("carlift_position_down");
 			Tick(2);
 
@@ -72,11 +106,7 @@ namespace Tests.Missions
 			UI("tutorial_should_be_finished");
 			Tick();
 
-			foreach (Mission.Task task in tutorial.GetTasklist())
-			{
-				if (task.name != "mission.task.exhaustfinish" && task.name != "mission.task.replacefilters")
-					Assert.Equal(Mission.TaskState.DONE, task.state);
-			}
+			foreach (Mission.Task task in tutorial.GetTasklist()) Assert.Equal(Mission.TaskState.DONE, task.state);
 			Assert.Equal(Mission.Result.COMPLETED, mc.completedMissions["Tutorial"].lastResult);
 			Assert.Equal(0, player.NumberOfCars);
 		}

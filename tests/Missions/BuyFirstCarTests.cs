@@ -34,6 +34,19 @@ namespace Tests.Missions
 			RaceManager.Instance.AddRace(lap, false);
 		}
 
+		/// <summary>The test drive begun with the car active, the drive to the track and a first lap there.</summary>
+		void ToTheTrackAndALap()
+		{
+			UI("getfirstcar_start");
+			player.SetActiveCar(startCar, false);
+			Tick(2);
+			UI("go_to_track");
+			Tick(2);
+			gc.SwitchMode(GameController.Mode.RACE);
+			RaceOnTrack();
+			gm.Event(GameEventType.RACE, "NewLap", player.Name);
+		}
+
 		void UI(string name, string data = "") { gm.Event(GameEventType.UI, name, data); }
 
 		[Fact]
@@ -41,15 +54,7 @@ namespace Tests.Missions
 		{
 			BuyFirstCar mission = Start();
 			CarLogic car = TestCar.Build(startCar);
-			UI("getfirstcar_start");
-			player.SetActiveCar(startCar, false);
-			Tick(2);
-			UI("go_to_track");
-			Tick(2);
-
-			gc.SwitchMode(GameController.Mode.RACE);
-			RaceOnTrack();
-			gm.Event(GameEventType.RACE, "NewLap", player.Name);
+			ToTheTrackAndALap();
 			gm.Event(GameEventType.RACE, "NewLap", player.Name);
 			gc.SwitchMode(GameController.Mode.GARAGE);
 			Assert.Equal(Mission.TaskState.DONE, mission.GetSemaphoreValue("testrun"));
@@ -93,15 +98,7 @@ namespace Tests.Missions
 		{
 			BuyFirstCar mission = Start();
 			TestCar.Build(startCar);
-			UI("getfirstcar_start");
-			player.SetActiveCar(startCar, false);
-			Tick(2);
-			UI("go_to_track");
-			Tick(2);
-
-			gc.SwitchMode(GameController.Mode.RACE);
-			RaceOnTrack();
-			gm.Event(GameEventType.RACE, "NewLap", player.Name);
+			ToTheTrackAndALap();
 			events.Clear();
 			gc.SwitchMode(GameController.Mode.GARAGE);
 			Assert.Equal(Mission.TaskState.UNFINISHED, mission.GetSemaphoreValue("testrun"));

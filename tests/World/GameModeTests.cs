@@ -73,10 +73,7 @@ namespace Tests.World
 				if (game.Active) game.ExitGame();
 			}
 			base.Dispose();
-			// ReleaseFPS and LockFPS set the engine's rates, which outlive the scene.
-			Time.fixedDeltaTime = 0.02f;
-			Time.maximumDeltaTime = 0.3333333f;
-			Time.maximumParticleDeltaTime = 0.03f;
+			// LockFPS sets the frame rate, which outlives the scene (the engine's reset sets the time steps).
 			Application.targetFrameRate = -1;
 		}
 

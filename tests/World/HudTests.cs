@@ -38,9 +38,6 @@ namespace Tests.World
 			UnityEngine.SceneManagement.SceneManager.LoadScene(scene);
 			EngineLoop.Step(0.02f);
 			base.Dispose();
-			Time.fixedDeltaTime = 0.02f;
-			Time.maximumDeltaTime = 0.3333333f;
-			Time.maximumParticleDeltaTime = 0.03f;
 			Application.targetFrameRate = -1;
 		}
 

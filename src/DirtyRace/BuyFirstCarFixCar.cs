@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using JALVIVIK.Vehicle;
+using TaskState = JALVIVIK.DirtyRace.Mission.TaskState;
 
 namespace JALVIVIK.DirtyRace
 {
@@ -128,7 +129,7 @@ namespace JALVIVIK.DirtyRace
 											// Only a front bar with value 2 completes the task.
 											if( antiroll.antiRollValue == 2 && antiroll.isFront )
 											{
-												mission.SetSemaphoreValue( "antirollchanged", Mission.TaskState.DONE );
+												mission.SetSemaphoreValue( "antirollchanged", TaskState.DONE );
 												CheckProgress();
 											}
 											break;
@@ -159,7 +160,7 @@ namespace JALVIVIK.DirtyRace
 											{
 												// Removing the front bar after completion marks the
 												// task FAILED; otherwise it goes back to UNFINISHED.
-												mission.SetSemaphoreValue( "antirollchanged", (mission.GetSemaphoreValue( "antirollchanged" ) == Mission.TaskState.DONE) ? Mission.TaskState.FAILED : Mission.TaskState.UNFINISHED );
+												mission.SetSemaphoreValue( "antirollchanged", (mission.GetSemaphoreValue( "antirollchanged" ) == TaskState.DONE) ? TaskState.FAILED : TaskState.UNFINISHED );
 											}
 											break;
 									}
@@ -174,12 +175,12 @@ namespace JALVIVIK.DirtyRace
 						{
 							if( data == "Motor" )
 							{
-								mission.SetSemaphoreValue( "enginefix", Mission.TaskState.DONE );
+								mission.SetSemaphoreValue( "enginefix", TaskState.DONE );
 								CheckProgress();
 							}
 							else if( data == "Carburetor" )
 							{
-								mission.SetSemaphoreValue( "carbfix", Mission.TaskState.DONE );
+								mission.SetSemaphoreValue( "carbfix", TaskState.DONE );
 								CheckProgress();
 							}
 							break;
@@ -205,12 +206,12 @@ namespace JALVIVIK.DirtyRace
 							float spark = float.Parse( data );
 							if( spark == 1.0f )
 							{
-								mission.SetSemaphoreValue( "ignitionfix", Mission.TaskState.DONE );
+								mission.SetSemaphoreValue( "ignitionfix", TaskState.DONE );
 								CheckProgress();
 							}
-							else if( mission.GetSemaphoreValue( "ignitionfix" ) == Mission.TaskState.DONE )
+							else if( mission.GetSemaphoreValue( "ignitionfix" ) == TaskState.DONE )
 							{
-								mission.SetSemaphoreValue( "ignitionfix", Mission.TaskState.FAILED );
+								mission.SetSemaphoreValue( "ignitionfix", TaskState.FAILED );
 							}
 							break;
 						}
@@ -238,31 +239,31 @@ namespace JALVIVIK.DirtyRace
 				// Pressure passes only if all four tires are offroad and each is between 2.2 and
 				// 2.8 inclusive.
 				if( CheckTires( true, 2.2f, 2.8f ) )
-					mission.SetSemaphoreValue( "tirepressurefix", Mission.TaskState.DONE );
-				else if( mission.GetSemaphoreValue( "tirepressurefix" ) == Mission.TaskState.DONE )
+					mission.SetSemaphoreValue( "tirepressurefix", TaskState.DONE );
+				else if( mission.GetSemaphoreValue( "tirepressurefix" ) == TaskState.DONE )
 				{
-					mission.SetSemaphoreValue( "tirepressurefix", Mission.TaskState.FAILED );
+					mission.SetSemaphoreValue( "tirepressurefix", TaskState.FAILED );
 				}
 				CheckProgress();
 			}
 			else
 			{
 				if( CheckTires() )
-					mission.SetSemaphoreValue( "tirechanged", Mission.TaskState.DONE );
-				else if( mission.GetSemaphoreValue( "tirechanged" ) == Mission.TaskState.DONE )
-					mission.SetSemaphoreValue( "tirechanged", Mission.TaskState.FAILED );
+					mission.SetSemaphoreValue( "tirechanged", TaskState.DONE );
+				else if( mission.GetSemaphoreValue( "tirechanged" ) == TaskState.DONE )
+					mission.SetSemaphoreValue( "tirechanged", TaskState.FAILED );
 			}
 			CheckProgress();
 		}
 
 		private void CheckProgress()
 		{
-			bool engineDone = mission.GetSemaphoreValue( "enginefix" ) == Mission.TaskState.DONE;
-			bool tiresChanged = mission.GetSemaphoreValue( "tirechanged" ) == Mission.TaskState.DONE;
-			bool pressureDone = mission.GetSemaphoreValue( "tirepressurefix" ) == Mission.TaskState.DONE;
-			bool antirollDone = mission.GetSemaphoreValue( "antirollchanged" ) == Mission.TaskState.DONE;
-			bool spark = mission.GetSemaphoreValue( "ignitionfix" ) == Mission.TaskState.DONE;
-			bool carb = mission.GetSemaphoreValue( "carbfix" ) == Mission.TaskState.DONE;
+			bool engineDone = mission.GetSemaphoreValue( "enginefix" ) == TaskState.DONE;
+			bool tiresChanged = mission.GetSemaphoreValue( "tirechanged" ) == TaskState.DONE;
+			bool pressureDone = mission.GetSemaphoreValue( "tirepressurefix" ) == TaskState.DONE;
+			bool antirollDone = mission.GetSemaphoreValue( "antirollchanged" ) == TaskState.DONE;
+			bool spark = mission.GetSemaphoreValue( "ignitionfix" ) == TaskState.DONE;
+			bool carb = mission.GetSemaphoreValue( "carbfix" ) == TaskState.DONE;
 
 			// Once an item is bought its ad is unmarked. Until then, the tire ad is highlighted
 			// after the engine and carburettor are done, and the anti-roll ad also needs the tires
@@ -307,21 +308,21 @@ namespace JALVIVIK.DirtyRace
 		{
 			// Hints follow the intended order of tasks and stop at the first one that is
 			// unfinished.
-			if( mission.GetSemaphoreValue( "enginefix" ) != Mission.TaskState.DONE )
+			if( mission.GetSemaphoreValue( "enginefix" ) != TaskState.DONE )
 				mission.Dialog( "buyfirstcar_hint_engine" );
-			else if( mission.GetSemaphoreValue( "carbfix" ) != Mission.TaskState.DONE )
+			else if( mission.GetSemaphoreValue( "carbfix" ) != TaskState.DONE )
 				mission.Dialog( "buyfirstcar_hint_carb" );
 			else if( !hasTire )
 				mission.Dialog( "buyfirstcar_hint_buytire" );
-			else if( mission.GetSemaphoreValue( "tirechanged" ) != Mission.TaskState.DONE )
+			else if( mission.GetSemaphoreValue( "tirechanged" ) != TaskState.DONE )
 				mission.Dialog( "buyfirstcar_hint_mounttire" );
 			else if( !hasAntiroll )
 				mission.Dialog( "buyfirstcar_hint_buyantiroll" );
-			else if( mission.GetSemaphoreValue( "antirollchanged" ) != Mission.TaskState.DONE )
+			else if( mission.GetSemaphoreValue( "antirollchanged" ) != TaskState.DONE )
 				mission.Dialog( "buyfirstcar_hint_mountantiroll" );
-			else if( mission.GetSemaphoreValue( "tirepressurefix" ) != Mission.TaskState.DONE )
+			else if( mission.GetSemaphoreValue( "tirepressurefix" ) != TaskState.DONE )
 				mission.Dialog( "buyfirstcar_hint_tirepressure" );
-			else if( mission.GetSemaphoreValue( "ignitionfix" ) != Mission.TaskState.DONE )
+			else if( mission.GetSemaphoreValue( "ignitionfix" ) != TaskState.DONE )
 				mission.Dialog( "buyfirstcar_hint_ignitionfix" );
 		}
 

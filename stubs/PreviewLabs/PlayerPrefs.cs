@@ -1,7 +1,7 @@
 // Stand-in for the PreviewLabs PlayerPrefs asset: a key-value save store kept in memory and written
 // to one file, "PreviewLabs.PlayerPrefs.dat" under Application.persistentDataPath, by Flush. The file
 // is read on first use, and again whenever persistentDataPath has changed since it was read.
-// EnableEncryption only keeps the flag: values are stored plainly.
+// EnableEncryption does nothing: values are stored plainly.
 // File format (BinaryWriter): int32 count, then per key: string key, byte BinaryTypes tag, value
 // (int32, float, string, or int32 length and the bytes).
 using System.Collections.Generic;
@@ -16,7 +16,6 @@ namespace PreviewLabs
 
 		private static Dictionary<string, object> values;
 		private static string loadedPath;
-		private static bool encryption;
 
 		private static string FilePath
 		{
@@ -124,7 +123,6 @@ namespace PreviewLabs
 
 		public static void EnableEncryption(bool enabled)
 		{
-			encryption = enabled;
 		}
 
 		public static int GetInt(string key, int defaultValue)

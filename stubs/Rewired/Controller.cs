@@ -1,7 +1,6 @@
 // Stand-in for Rewired's controllers: Controller, Joystick (with its CalibrationMap), Keyboard and
-// Mouse. Each holds the state of its elements, which a caller sets in place of the hardware:
-// SetAxis(index, value) and SetButton(index, down) on any controller, SetKey(key, down) on the
-// keyboard. Joystick and mouse elements are numbered axes first, then buttons.
+// Mouse. Each holds the state of its elements, which a caller sets in place of the hardware with
+// SetKey(key, down) on the keyboard. Joystick and mouse elements are numbered axes first, then buttons.
 using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
@@ -35,16 +34,6 @@ namespace Rewired
 		public ControllerType type { get; }
 		public string hardwareIdentifier { get; }
 		public bool isConnected { get; internal set; }
-
-		public void SetAxis(int index, float value)
-		{
-			Cell(index).Set(value);
-		}
-
-		public void SetButton(int index, bool down)
-		{
-			Cell(axisCount + index).Set(down ? 1f : 0f);
-		}
 
 		internal InputCell Cell(int elementIdentifierId)
 		{

@@ -12,7 +12,6 @@ namespace Rewired
 		protected Platform platform;
 		protected WebplayerPlatform webplayerPlatform;
 		protected bool isEditor;
-		protected IExternalTools externalTools;
 
 		protected abstract void DetectPlatform();
 
@@ -25,7 +24,7 @@ namespace Rewired
 			DetectPlatform();
 			if (isEditor)
 				CheckRecompile();
-			externalTools = GetExternalTools();
+			GetExternalTools();
 		}
 	}
 }

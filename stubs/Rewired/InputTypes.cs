@@ -6,7 +6,7 @@ namespace Rewired
 {
 	/// <summary>
 	/// All actions are in category 0 and user assignable. The descriptive names of the two axis
-	/// directions are empty unless a caller sets them.
+	/// directions are empty.
 	/// </summary>
 	public sealed class InputAction
 	{
@@ -20,8 +20,8 @@ namespace Rewired
 		public int id { get; private set; }
 		public string name { get; private set; }
 		public InputActionType type { get; private set; }
-		public string positiveDescriptiveName { get; set; } = string.Empty;
-		public string negativeDescriptiveName { get; set; } = string.Empty;
+		public string positiveDescriptiveName { get; } = string.Empty;
+		public string negativeDescriptiveName { get; } = string.Empty;
 	}
 
 	public sealed class InputBehavior

@@ -18,12 +18,10 @@ namespace Rewired
 		internal Player(int id)
 		{
 			this.id = id;
-			name = "Player" + id;
 			controllers = new ControllerHelper(this);
 		}
 
 		public int id { get; }
-		public string name { get; }
 		public ControllerHelper controllers { get; }
 
 		public float GetAxis(string actionName)

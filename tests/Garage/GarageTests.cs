@@ -10,11 +10,10 @@ namespace Tests.GarageJobs
 	public class GarageTests : WorldTest
 	{
 		readonly CarLogic car;
-		readonly NotepadIteminfo notepad;
 
 		public GarageTests()
 		{
-			notepad = World.Window<NotepadIteminfo>("NotepadIteminfo");
+			World.Window<NotepadIteminfo>("NotepadIteminfo");
 			car = world.CarInGarage();
 		}
 

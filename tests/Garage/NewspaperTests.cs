@@ -22,17 +22,13 @@ namespace Tests.GarageJobs
 
 		static T Add<T>(GameObject parent, string name, float width = 100f, float height = 20f) where T : Component
 		{
-			GameObject go = new GameObject(name, typeof(RectTransform));
-			go.transform.SetParent(parent.transform, false);
-			go.GetComponent<RectTransform>().sizeDelta = new Vector2(width, height);
+			GameObject go = World.Child(parent, name, width, height);
 			return go.GetComponent<T>() ?? go.AddComponent<T>();
 		}
 
 		static GameObject Template(GameObject parent, string name, float height)
 		{
-			GameObject go = Add<RectTransform>(parent, name, 200f, height).gameObject;
-			go.SetActive(false);
-			return go;
+			return World.Child(parent, name, 200f, height, false);
 		}
 
 		static AdvertTemplate Advert(GameObject parent, string name)

@@ -22,8 +22,6 @@ namespace Tests.GarageJobs
 		public readonly List<string> events = new List<string>();
 		public readonly GameObject root;
 		public readonly GameController ctrl;
-		public readonly PlayerController player;
-		public readonly Drive drive;
 		public readonly ShopMode shop;
 		public readonly HomeMode home;
 		public readonly ParkingLot parking;
@@ -74,9 +72,9 @@ namespace Tests.GarageJobs
 			Cams cams = cameraSets.AddComponent<Cams>();
 			cams.CameraSets = new GameObject[0];
 
-			player = new GameObject("Player").AddComponent<PlayerController>();
+			PlayerController player = new GameObject("Player").AddComponent<PlayerController>();
 			player.transform.SetParent(root.transform);
-			drive = Mode<Drive>("Drive");
+			Drive drive = Mode<Drive>("Drive");
 			shop = Mode<ShopMode>("Shop");
 			shop.shops = new ShopProperties[0];
 			home = Mode<HomeMode>("Home");
@@ -287,16 +285,10 @@ namespace Tests.GarageJobs
 			return script;
 		}
 
-		/// <summary>A UI prefab the registry loads from Prefabs/UI/&lt;name&gt;, with named children.</summary>
-		public static GameObject UIPrefab(string name, params string[] children)
+		/// <summary>An empty UI prefab the registry loads from Prefabs/UI/&lt;name&gt;.</summary>
+		public static GameObject UIPrefab(string name)
 		{
-			return Asset("Prefabs/UI/" + name, name, go =>
-			{
-				foreach (string child in children)
-				{
-					new GameObject(child, typeof(RectTransform)).transform.SetParent(go.transform);
-				}
-			});
+			return Asset("Prefabs/UI/" + name, name, go => { });
 		}
 
 		/// <summary>The car part prefabs: the test car's, and the Walea 76's frame: the test car's
@@ -313,11 +305,11 @@ namespace Tests.GarageJobs
 		}
 
 		/// <summary>The player's car, built from its blueprint, driven into the garage onto the lift.</summary>
-		public CarLogic CarInGarage(string name = "Walea_76")
+		public CarLogic CarInGarage()
 		{
 			CarParts();
 			EngineLoop.Step(0.02f);
-			CarLogic car = GM.Instance.Player.SetActiveCar(name);
+			CarLogic car = GM.Instance.Player.SetActiveCar("Walea_76");
 			GM.Instance.Event(GameEventType.GAME, "Garage");
 			return car;
 		}

@@ -47,8 +47,6 @@ namespace Tests.Missions
 			gm.Event(GameEventType.RACE, "NewLap", player.Name);
 		}
 
-		void UI(string name, string data = "") { gm.Event(GameEventType.UI, name, data); }
-
 		[Fact]
 		public void TestDriveFixesAndAWonTimeLapCompleteIt()
 		{

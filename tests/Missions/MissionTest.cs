@@ -21,7 +21,6 @@ namespace Tests.Missions
 
 		protected MissionTest()
 		{
-			Profile.time = 0f;
 			Profile.Instance.CreateProfile(1);
 			Profile.Instance.Name = "Sam";
 			gm.StartNewGame();
@@ -62,6 +61,9 @@ namespace Tests.Missions
 		}
 
 		protected Driver player { get { return gm.Player; } }
+
+		/// <summary>A UI event, as the garage's buttons and dialogs raise them.</summary>
+		protected void UI(string name, string data = "") { gm.Event(GameEventType.UI, name, data); }
 
 		/// <summary>The intro missions done, four days on: the garage offers the race mission (the
 		/// race "Sprint" at Redland, 100 to start, 500 on success, two days to do it).</summary>
@@ -113,7 +115,6 @@ namespace Tests.Missions
 			mc.MissionName = string.Empty;
 			mc.MissionData = null;
 			mc.completedMissions.Clear();
-			Profile.time = 0f;
 		}
 	}
 }

@@ -50,8 +50,6 @@ namespace Tests.Missions
 			return go.AddComponent<Text>();
 		}
 
-		void UI(string name, string data = "") { gm.Event(GameEventType.UI, name, data); }
-
 		/// <summary>What the part card's Fix button does (NotepadIteminfo.OnFix): pay and repair.</summary>
 		float Fix(VComp part)
 		{

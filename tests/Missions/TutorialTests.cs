@@ -44,7 +44,6 @@ namespace Tests.Missions
 			UI("install_component", part.serial.ToString());
 		}
 
-		void UI(string name, string data = "") { gm.Event(GameEventType.UI, name, data); }
 		void Car(string name, string data = "") { gm.Event(GameEventType.CAR, name, data); }
 
 		[Fact]

@@ -1,6 +1,5 @@
 using System;
 using JALVIVIK.DirtyRace;
-using UnityEngine;
 using Xunit;
 
 namespace Tests.Races

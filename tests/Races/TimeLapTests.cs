@@ -9,15 +9,15 @@ namespace Tests.Races
 	/// <summary>Job 27: the time trial (TimeLap) and the drag race with its lamp tree.</summary>
 	public class TimeLapTests : RaceTest
 	{
-		TimeLap Started(string medal, string race = "TimeLap", string track = "Redland")
+		TimeLap Started(string medal)
 		{
-			TimeLap timeLap = Enter<TimeLap>(race, r =>
+			TimeLap timeLap = Enter<TimeLap>("TimeLap", r =>
 			{
 				r.numberOfLaps = 1;
 				r.timeLimit1st = 60f;
 				r.timeLimit2nd = 70f;
 				r.timeLimit3rd = 80f;
-			}, track);
+			});
 			GM.Instance.Event(GameEventType.UI, "accept_" + medal);
 			GM.Instance.Event(GameEventType.UI, "accept_bet");
 			Wait(2.9f);

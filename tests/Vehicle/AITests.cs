@@ -62,13 +62,13 @@ namespace Tests
 		}
 
 		/// <summary>A rival with the test car, put on the race's grid as the race does it.</summary>
-		static CarLogic Rival(Race race, string name = "Rival")
+		static CarLogic Rival(Race race, string name = "Rival", int position = 1)
 		{
 			CarLogic car = TestCar.Build(name);
 			Driver rival = new Driver(name.ToLower());
 			rival.car = car;
 			car.Driver = rival;
-			race.InitDriver(1, rival);
+			race.InitDriver(position, rival);
 			return car;
 		}
 
@@ -126,11 +126,7 @@ namespace Tests
 		{
 			Race race = TestRace();
 			CarLogic car = Rival(race);
-			CarLogic other = TestCar.Build("Other");
-			Driver otherDriver = new Driver("other");
-			otherDriver.car = other;
-			other.Driver = otherDriver;
-			race.InitDriver(2, otherDriver);
+			CarLogic other = Rival(race, "Other", 2);
 			GM.Instance.Event(GameEventType.RACE, "Start");
 			other.transform.position = new Vector3(0f, 0.5f, 10f);
 			EngineLoop.Step(0.02f);

@@ -1,5 +1,4 @@
 using JALVIVIK.Vehicle;
-using UnityEngine;
 using Xunit;
 
 namespace Tests

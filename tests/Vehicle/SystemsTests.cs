@@ -11,7 +11,6 @@ namespace Tests
 		/// <summary>The electric and cooling parts the test car lacks, as prefabs.</summary>
 		static void RegisterPrefabs()
 		{
-			TestCar.RegisterPrefabs();
 			TestCar.Register(TestCar.Prefab<Generator>("Generator", VComponent.Generator, SubSystem.Electric, 120f, 6f, "DriveBeltMount"));
 			TestCar.Register(TestCar.Prefab<DriveBelt>("DriveBelt", VComponent.DriveBelt, SubSystem.Electric, 20f, 1f));
 			TestCar.Register(TestCar.Prefab<Fusebox>("Fusebox", VComponent.Fusebox, SubSystem.Electric, 50f, 1f));
@@ -32,8 +31,8 @@ namespace Tests
 			TestCar.Register(tail);
 		}
 
-		/// <summary>Fits a bought part as the garage does (Attach to its parent's mount), then the car is inited again.</summary>
-		static VComp Install(CarLogic car, string type, VComp parent, string mount)
+		/// <summary>Fits a bought part as the garage does (Attach to its parent's mount); the caller inits the car again.</summary>
+		static VComp Install(string type, VComp parent, string mount)
 		{
 			VComp part = VFactory.Instance.CreatePart(type, type, "Walea");
 			part.Attach(parent.serial, mount);
@@ -57,8 +56,8 @@ namespace Tests
 			Assert.InRange(car.water.Temperature, 40.5f, car.motor.temperature);
 			Assert.InRange(battery.ChargeLevel, 0.49f, 0.498f);
 
-			Install(car, "Generator", car.motor, "GeneratorMount");
-			Install(car, "DriveBelt", car.Get("Generator"), "DriveBeltMount");
+			Install("Generator", car.motor, "GeneratorMount");
+			Install("DriveBelt", car.Get("Generator"), "DriveBeltMount");
 			car.Init();
 			car.Ignition = true;
 			EngineLoop.Run(3f);
@@ -74,9 +73,9 @@ namespace Tests
 			RegisterPrefabs();
 			CarLogic car = TestCar.Build();
 			VComp radiator = car.Get("Radiator");
-			Thermostat thermostat = (Thermostat)Install(car, "Thermostat", radiator, "ThermostatMount");
-			Fan fan = (Fan)Install(car, "Fan", radiator, "FanMount");
-			Fusebox fusebox = (Fusebox)Install(car, "Fusebox", car.body, "FuseboxMount");
+			Thermostat thermostat = (Thermostat)Install("Thermostat", radiator, "ThermostatMount");
+			Fan fan = (Fan)Install("Fan", radiator, "FanMount");
+			Fusebox fusebox = (Fusebox)Install("Fusebox", car.body, "FuseboxMount");
 			car.Init();
 
 			bool[] Step(float temperature)
@@ -100,9 +99,9 @@ namespace Tests
 		{
 			RegisterPrefabs();
 			CarLogic car = TestCar.Build();
-			HeadLight head = (HeadLight)Install(car, "HeadLight", car.body, "HeadLightMountL");
-			TailLight tail = (TailLight)Install(car, "TailLight", car.body, "TailLightMountL");
-			Fusebox fusebox = (Fusebox)Install(car, "Fusebox", car.body, "FuseboxMount");
+			HeadLight head = (HeadLight)Install("HeadLight", car.body, "HeadLightMountL");
+			TailLight tail = (TailLight)Install("TailLight", car.body, "TailLightMountL");
+			Fusebox fusebox = (Fusebox)Install("Fusebox", car.body, "FuseboxMount");
 			car.Init();
 			car.Driver = GM.Instance.Player;
 			car.AiMode = AIMode.Player;

@@ -24,9 +24,6 @@ namespace Tests.World
 
 		public GameModeTests()
 		{
-			// No travel is pending from another scene: the controller starts in its start mode.
-			GM.Instance.travelToGameMode = GameController.Mode.NONE;
-			GM.Instance.travelToCarPosition = string.Empty;
 			Profile.Instance.CreateProfile(1);
 			CarLogic car = TestCar.Build("PlayerCar");
 			Profile.Instance.ActiveCar = "PlayerCar";

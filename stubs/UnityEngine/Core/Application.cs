@@ -10,16 +10,12 @@ using System.IO;
 
 namespace UnityEngine
 {
-	public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, LinuxPlayer = 13, LinuxEditor = 16 }
-
 	public static class Application
 	{
 		public static bool runInBackground;
 		public static int targetFrameRate = -1;
 		public static bool isPlaying { get { return true; } }
 		public static bool isEditor { get { return false; } }
-		public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
-		public static string dataPath { get { return AppContext.BaseDirectory; } }
 
 		/// <summary>Set by Quit; EngineLoop.Run stops at the end of that frame.</summary>
 		public static bool quitRequested { get; private set; }
@@ -41,20 +37,18 @@ namespace UnityEngine
 		}
 	}
 
-	public enum LogType { Error, Assert, Warning, Log, Exception }
-
-	/// <summary>Writes to the standard error stream, one line a message.</summary>
+	/// <summary>Writes to the standard error stream, one line a message, after its kind.</summary>
 	public static class Debug
 	{
-		static void Write(LogType type, object message)
+		static void Write(string kind, object message)
 		{
-			Console.Error.WriteLine(type + ": " + message);
+			Console.Error.WriteLine(kind + ": " + message);
 		}
 
-		public static void Log(object message) { Write(LogType.Log, message); }
-		public static void LogWarning(object message) { Write(LogType.Warning, message); }
-		public static void LogError(object message) { Write(LogType.Error, message); }
-		public static void LogException(Exception exception) { Write(LogType.Exception, exception); }
+		public static void Log(object message) { Write("Log", message); }
+		public static void LogWarning(object message) { Write("Warning", message); }
+		public static void LogError(object message) { Write("Error", message); }
+		public static void LogException(Exception exception) { Write("Exception", exception); }
 
 		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
 	}

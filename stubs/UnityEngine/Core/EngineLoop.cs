@@ -59,7 +59,6 @@ namespace UnityEngine
 		public static void Step(float deltaTime)
 		{
 			Time.frameCount++;
-			Time.unscaledDeltaTime = deltaTime;
 			Time.realtimeSinceStartup += deltaTime;
 			Time.unscaledTime += deltaTime;
 			float dt = Mathf.Min(deltaTime, Time.maximumDeltaTime) * Time.timeScale;

@@ -2,12 +2,9 @@
 // components; the first is always its Transform.
 using System;
 using System.Collections.Generic;
-using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
-	public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
-
 	public sealed class GameObject : Object
 	{
 		internal readonly List<Component> components = new List<Component>();
@@ -54,8 +51,6 @@ namespace UnityEngine
 
 		public GameObject gameObject { get { return this; } }
 
-		public Scene scene { get { return SceneManager.GetActiveScene(); } }
-
 		public bool activeSelf { get { return activeSelfValue; } }
 
 		public bool activeInHierarchy
@@ -98,10 +93,8 @@ namespace UnityEngine
 			{
 				foreach (RequireComponent rc in componentType.GetCustomAttributes(typeof(RequireComponent), true))
 				{
-					foreach (Type t in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
-					{
-						if (t != null && !requiring.Contains(t) && GetComponent(t) == null) AddComponent(t);
-					}
+					Type t = rc.m_Type0;
+					if (t != null && !requiring.Contains(t) && GetComponent(t) == null) AddComponent(t);
 				}
 			}
 			finally
@@ -218,59 +211,35 @@ namespace UnityEngine
 			return (T)(object)GetComponentInParent(typeof(T));
 		}
 
+		/// <summary>This object first, then up to the root; inactive objects are skipped.</summary>
 		public Component GetComponentInParent(Type type)
 		{
-			Component[] all = GetComponentsInParent(type, false);
-			return all.Length > 0 ? all[0] : null;
-		}
-
-		public T[] GetComponentsInParent<T>(bool includeInactive)
-		{
-			return Array.ConvertAll(GetComponentsInParent(typeof(T), includeInactive), c => (T)(object)c);
-		}
-
-		/// <summary>This object first, then up to the root.</summary>
-		public Component[] GetComponentsInParent(Type type, bool includeInactive)
-		{
-			List<Component> list = new List<Component>();
 			for (Transform t = transformValue; t != null; t = t.parentValue)
 			{
-				if (!includeInactive && !t.gameObject.activeInHierarchy) continue;
+				if (!t.gameObject.activeInHierarchy) continue;
 				foreach (Component c in t.gameObject.components)
 				{
-					if (type.IsInstanceOfType(c)) list.Add(c);
+					if (type.IsInstanceOfType(c)) return c;
 				}
 			}
-			return list.ToArray();
+			return null;
 		}
 
 		public void SendMessage(string methodName)
 		{
-			SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
+			SendMessage(methodName, null);
 		}
 
+		/// <summary>A receiver is required: without one the error is logged.</summary>
 		public void SendMessage(string methodName, object value)
-		{
-			SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
-		}
-
-		public void SendMessage(string methodName, object value, SendMessageOptions options)
 		{
 			bool received = false;
 			foreach (Component c in components.ToArray())
 			{
 				if (c is MonoBehaviour) received |= EngineLoop.Call(c, methodName, value);
 			}
-			if (!received && options == SendMessageOptions.RequireReceiver)
+			if (!received)
 				Debug.LogError("SendMessage " + methodName + " has no receiver!");
-		}
-
-		public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			foreach (MonoBehaviour m in GetComponentsInChildren<MonoBehaviour>())
-			{
-				EngineLoop.Call(m, methodName, parameter);
-			}
 		}
 
 		/// <summary>The first active object of that name; a path with '/' is followed from a root.</summary>
@@ -292,22 +261,6 @@ namespace UnityEngine
 				}
 			}
 			return null;
-		}
-
-		public static GameObject FindGameObjectWithTag(string tag)
-		{
-			GameObject[] all = FindGameObjectsWithTag(tag);
-			return all.Length > 0 ? all[0] : null;
-		}
-
-		public static GameObject[] FindGameObjectsWithTag(string tag)
-		{
-			List<GameObject> list = new List<GameObject>();
-			foreach (GameObject go in EngineLoop.AllGameObjects())
-			{
-				if (go.activeInHierarchy && go.tag == tag) list.Add(go);
-			}
-			return list.ToArray();
 		}
 	}
 }

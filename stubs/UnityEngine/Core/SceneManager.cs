@@ -5,8 +5,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine.SceneManagement
 {
-	public enum LoadSceneMode { Single, Additive }
-
 	public struct Scene
 	{
 		readonly string sceneName;
@@ -20,7 +18,6 @@ namespace UnityEngine.SceneManagement
 
 		public string name { get { return sceneName; } }
 		public int buildIndex { get { return index; } }
-		public bool IsValid() { return sceneName != null; }
 	}
 
 	public static class SceneManager

@@ -16,7 +16,6 @@ namespace UnityEngine
 		public static int frameCount;
 		public static float fixedTime;
 		public static float unscaledTime;
-		public static float unscaledDeltaTime;
 		public static float realtimeSinceStartup;
 
 		public static float time
@@ -33,7 +32,7 @@ namespace UnityEngine
 
 		internal static void ResetClock()
 		{
-			timeValue = deltaTimeValue = fixedTime = unscaledTime = unscaledDeltaTime = realtimeSinceStartup = 0f;
+			timeValue = deltaTimeValue = fixedTime = unscaledTime = realtimeSinceStartup = 0f;
 			frameCount = 0;
 			timeScale = 1f;
 			fixedDeltaTime = 0.02f;
@@ -94,6 +93,5 @@ namespace UnityEngine
 	public class AsyncOperation : YieldInstruction
 	{
 		public bool isDone { get; internal set; }
-		public float progress { get { return isDone ? 1f : 0f; } }
 	}
 }

@@ -6,8 +6,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum Space { World, Self }
-
 	public class Transform : Component, IEnumerable
 	{
 		internal Transform parentValue;
@@ -121,11 +119,6 @@ namespace UnityEngine
 			return t;
 		}
 
-		public Transform FindChild(string n)
-		{
-			return Find(n);
-		}
-
 		public int GetSiblingIndex()
 		{
 			return parentValue == null ? 0 : parentValue.children.IndexOf(this);
@@ -165,7 +158,6 @@ namespace UnityEngine
 		public Vector3 localEulerAngles
 		{
 			get { return localRotationValue.eulerAngles; }
-			set { localRotation = Quaternion.Euler(value); }
 		}
 
 		public Vector3 position
@@ -183,7 +175,6 @@ namespace UnityEngine
 		public Vector3 eulerAngles
 		{
 			get { return rotation.eulerAngles; }
-			set { rotation = Quaternion.Euler(value); }
 		}
 
 		public Vector3 lossyScale
@@ -194,19 +185,16 @@ namespace UnityEngine
 		public Vector3 right
 		{
 			get { return rotation * Vector3.right; }
-			set { rotation = Quaternion.FromToRotation(Vector3.right, value); }
 		}
 
 		public Vector3 up
 		{
 			get { return rotation * Vector3.up; }
-			set { rotation = Quaternion.FromToRotation(Vector3.up, value); }
 		}
 
 		public Vector3 forward
 		{
 			get { return rotation * Vector3.forward; }
-			set { rotation = Quaternion.LookRotation(value); }
 		}
 
 		public void SetPositionAndRotation(Vector3 position, Quaternion rotation)
@@ -233,43 +221,26 @@ namespace UnityEngine
 			return rotation * d;
 		}
 
+		/// <summary>Moves along the transform's own axes.</summary>
 		public void Translate(Vector3 translation)
 		{
-			Translate(translation, Space.Self);
-		}
-
-		public void Translate(Vector3 translation, Space relativeTo)
-		{
-			position += relativeTo == Space.Self ? TransformDirection(translation) : translation;
+			position += TransformDirection(translation);
 		}
 
 		public void Translate(float x, float y, float z)
 		{
-			Translate(new Vector3(x, y, z), Space.Self);
+			Translate(new Vector3(x, y, z));
 		}
 
-		public void Rotate(Vector3 eulers, Space relativeTo)
-		{
-			Quaternion q = Quaternion.Euler(eulers);
-			if (relativeTo == Space.Self) localRotation = localRotationValue * q;
-			else rotation = q * rotation;
-		}
-
+		/// <summary>Turns about the transform's own axes.</summary>
 		public void Rotate(float xAngle, float yAngle, float zAngle)
 		{
-			Rotate(new Vector3(xAngle, yAngle, zAngle), Space.Self);
+			localRotation = localRotationValue * Quaternion.Euler(xAngle, yAngle, zAngle);
 		}
 
 		public void Rotate(Vector3 axis, float angle)
 		{
-			Rotate(axis, angle, Space.Self);
-		}
-
-		public void Rotate(Vector3 axis, float angle, Space relativeTo)
-		{
-			Quaternion q = Quaternion.AngleAxis(angle, axis);
-			if (relativeTo == Space.Self) localRotation = localRotationValue * q;
-			else rotation = q * rotation;
+			localRotation = localRotationValue * Quaternion.AngleAxis(angle, axis);
 		}
 
 		public void RotateAround(Vector3 point, Vector3 axis, float angle)
@@ -313,28 +284,6 @@ namespace UnityEngine
 		public Rect rect
 		{
 			get { return new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y); }
-		}
-
-		public Vector2 offsetMin
-		{
-			get { return anchoredPosition - Vector2.Scale(sizeDelta, pivot); }
-			set
-			{
-				Vector2 offset = value - offsetMin;
-				sizeDelta -= offset;
-				anchoredPosition += Vector2.Scale(offset, Vector2.one - pivot);
-			}
-		}
-
-		public Vector2 offsetMax
-		{
-			get { return anchoredPosition + Vector2.Scale(sizeDelta, Vector2.one - pivot); }
-			set
-			{
-				Vector2 offset = value - offsetMax;
-				sizeDelta += offset;
-				anchoredPosition += Vector2.Scale(offset, pivot);
-			}
 		}
 
 		public void GetWorldCorners(Vector3[] fourCornersArray)

@@ -20,14 +20,6 @@ namespace UnityEngine
 			this.inTangent = 0f;
 			this.outTangent = 0f;
 		}
-
-		public Keyframe(float time, float value, float inTangent, float outTangent)
-		{
-			this.time = time;
-			this.value = value;
-			this.inTangent = inTangent;
-			this.outTangent = outTangent;
-		}
 	}
 
 	[Serializable]

@@ -37,7 +37,6 @@ namespace UnityEngine
 
 		public GradientColorKey[] colorKeys
 		{
-			get { return (GradientColorKey[])m_ColorKeys.Clone(); }
 			set
 			{
 				m_ColorKeys = (GradientColorKey[])value.Clone();

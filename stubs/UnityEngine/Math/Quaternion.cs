@@ -94,21 +94,6 @@ namespace UnityEngine
 			return new Quaternion(n.x * s, n.y * s, n.z * s, Mathf.Cos(half));
 		}
 
-		public static Quaternion FromToRotation(Vector3 fromDirection, Vector3 toDirection)
-		{
-			float lengths = Mathf.Sqrt(fromDirection.sqrMagnitude * toDirection.sqrMagnitude);
-			if (lengths < 1E-12f)
-				return identity;
-			float dot = Vector3.Dot(fromDirection, toDirection);
-			if (dot < -0.999999f * lengths)
-			{
-				Vector3 axis = Vector3.Cross(fromDirection, Mathf.Abs(fromDirection.x) < Mathf.Abs(fromDirection.y) ? Vector3.right : Vector3.up);
-				return AngleAxis(180f, axis);
-			}
-			Vector3 c = Vector3.Cross(fromDirection, toDirection);
-			return Normalize(new Quaternion(c.x, c.y, c.z, lengths + dot));
-		}
-
 		public static Quaternion LookRotation(Vector3 forward)
 		{
 			return LookRotation(forward, Vector3.up);

@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine's UnityEngine.EventSystems: the UI base behaviour, the event data,
-// the handler interfaces, the event system (selection, and a pointer that only a caller moves) and
-// EventTrigger. There is no real pointer or input module: IsPointerOverGameObject is false until
-// SetPointerOver puts the pointer on an object.
+// the handler interfaces, the event system (selection) and EventTrigger. There is no pointer or input
+// module: IsPointerOverGameObject is false.
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
@@ -36,11 +35,6 @@ namespace UnityEngine.EventSystems
 		void OnPointerExit(PointerEventData eventData);
 	}
 
-	public interface IPointerClickHandler : IEventSystemHandler
-	{
-		void OnPointerClick(PointerEventData eventData);
-	}
-
 	public interface ISelectHandler : IEventSystemHandler
 	{
 		void OnSelect(BaseEventData eventData);
@@ -53,18 +47,13 @@ namespace UnityEngine.EventSystems
 
 	public class BaseEventData
 	{
-		protected EventSystem m_EventSystem;
-
 		public BaseEventData(EventSystem eventSystem)
 		{
-			m_EventSystem = eventSystem;
 		}
 	}
 
 	public class PointerEventData : BaseEventData
 	{
-		public GameObject pointerEnter;
-
 		public PointerEventData(EventSystem eventSystem) : base(eventSystem)
 		{
 		}
@@ -82,7 +71,6 @@ namespace UnityEngine.EventSystems
 		private static List<EventSystem> systems = new List<EventSystem>();
 
 		private GameObject selected;
-		private GameObject pointerOver;
 
 		/// <summary>The first enabled event system, or null when there is none.</summary>
 		public static EventSystem current
@@ -140,31 +128,7 @@ namespace UnityEngine.EventSystems
 
 		public bool IsPointerOverGameObject()
 		{
-			return pointerOver != null;
-		}
-
-		/// <summary>
-		/// Moves the pointer onto target (null: off every object), sending exit to the handlers on
-		/// the object it leaves and enter to those on the object it reaches.
-		/// </summary>
-		public void SetPointerOver(GameObject target)
-		{
-			if (target == pointerOver)
-			{
-				return;
-			}
-			PointerEventData data = new PointerEventData(this);
-			GameObject old = pointerOver;
-			pointerOver = target;
-			data.pointerEnter = target;
-			foreach (IPointerExitHandler handler in Handlers<IPointerExitHandler>(old))
-			{
-				handler.OnPointerExit(data);
-			}
-			foreach (IPointerEnterHandler handler in Handlers<IPointerEnterHandler>(target))
-			{
-				handler.OnPointerEnter(data);
-			}
+			return false;
 		}
 
 		/// <summary>The components on go that handle T, leaving out disabled behaviours.</summary>
@@ -187,7 +151,7 @@ namespace UnityEngine.EventSystems
 		}
 	}
 
-	public class EventTrigger : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerClickHandler, ISelectHandler, IDeselectHandler
+	public class EventTrigger : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler
 	{
 		public virtual void OnBeginDrag(PointerEventData eventData)
 		{

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's UI controls (UnityEngine.UI): Selectable, Button, Toggle,
-// ToggleGroup, Slider, InputField and ScrollRect. They hold their values and raise their events as
+// Slider, InputField and ScrollRect. They hold their values and raise their events as
 // the engine does (a click invokes onClick, a changed value invokes onValueChanged with the new
 // value); there is no drawing and no layout.
 using UnityEngine.Events;
@@ -44,7 +44,6 @@ namespace UnityEngine.UI
 		public Image image
 		{
 			get { return targetGraphic as Image; }
-			set { m_TargetGraphic = value; }
 		}
 
 		public virtual bool IsInteractable()
@@ -53,18 +52,17 @@ namespace UnityEngine.UI
 		}
 	}
 
-	public class Button : Selectable, IPointerClickHandler
+	public class Button : Selectable
 	{
 		public class ButtonClickedEvent : UnityEvent
 		{
 		}
 
-		private ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
+		private readonly ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
 
 		public ButtonClickedEvent onClick
 		{
 			get { return m_OnClick; }
-			set { m_OnClick = value; }
 		}
 
 		/// <summary>An active, interactable button invokes onClick.</summary>
@@ -77,21 +75,17 @@ namespace UnityEngine.UI
 		}
 	}
 
-	public class Toggle : Selectable, IPointerClickHandler
+	public class Toggle : Selectable
 	{
 		public class ToggleEvent : UnityEvent<bool>
 		{
 		}
 
 		private bool m_IsOn;
-		private ToggleGroup m_Group;
 
 		public ToggleEvent onValueChanged = new ToggleEvent();
 
-		/// <summary>
-		/// Setting a new value invokes onValueChanged with it. In a group, turning on switches the
-		/// others off, and a group that allows no switch-off keeps its last toggle on.
-		/// </summary>
+		/// <summary>Setting a new value invokes onValueChanged with it.</summary>
 		public bool isOn
 		{
 			get { return m_IsOn; }
@@ -101,38 +95,8 @@ namespace UnityEngine.UI
 				{
 					return;
 				}
-				if (!value && m_Group != null && !m_Group.allowSwitchOff && IsActive())
-				{
-					return;
-				}
 				m_IsOn = value;
-				if (value && m_Group != null && IsActive())
-				{
-					m_Group.NotifyToggleOn(this);
-				}
 				onValueChanged.Invoke(m_IsOn);
-			}
-		}
-
-		public ToggleGroup group
-		{
-			get { return m_Group; }
-			set
-			{
-				m_Group = value;
-				if (m_Group != null && m_IsOn && IsActive())
-				{
-					m_Group.NotifyToggleOn(this);
-				}
-			}
-		}
-
-		internal void SwitchOff()
-		{
-			if (m_IsOn)
-			{
-				m_IsOn = false;
-				onValueChanged.Invoke(false);
 			}
 		}
 
@@ -142,23 +106,6 @@ namespace UnityEngine.UI
 			if (IsActive() && IsInteractable())
 			{
 				isOn = !isOn;
-			}
-		}
-	}
-
-	public class ToggleGroup : UIBehaviour
-	{
-		public bool allowSwitchOff;
-
-		/// <summary>Switches off every other active toggle of the group.</summary>
-		public void NotifyToggleOn(Toggle toggle)
-		{
-			foreach (Toggle other in FindObjectsOfType<Toggle>())
-			{
-				if (other != toggle && other.group == this)
-				{
-					other.SwitchOff();
-				}
 			}
 		}
 	}
@@ -212,7 +159,7 @@ namespace UnityEngine.UI
 		}
 	}
 
-	public class InputField : Selectable, IPointerClickHandler, IDeselectHandler
+	public class InputField : Selectable, IDeselectHandler
 	{
 		public delegate char OnValidateInput(string text, int charIndex, char addedChar);
 

@@ -1555,7 +1555,7 @@ namespace JALVIVIK.DirtyRace
 			keyboardGamma = this.saveManager.GetFloat(id + ".steering_gamma", 0);
 
 			joystickSensitivity = this.saveManager.GetFloat(id + ".joystick_steering_sensitivity", keyboardSensitivity);
-			joystickGamma = this.saveManager.GetFloat(id + ".joystick_steering_gamma", keyboardSensitivity);
+			joystickGamma = this.saveManager.GetFloat(id + ".joystick_steering_gamma", keyboardGamma);
 
 			SteeringSensitivity = keyboardSensitivity;
 			SteeringGamma = keyboardGamma;
@@ -1923,7 +1923,7 @@ namespace JALVIVIK.DirtyRace
 			keyboardGamma = this.saveManager.GetFloat(id + ".steering_gamma", 0);
 
 			joystickSensitivity = this.saveManager.GetFloat(id + ".joystick_steering_sensitivity", keyboardSensitivity);
-			joystickGamma = this.saveManager.GetFloat(id + ".joystick_steering_gamma", keyboardSensitivity);
+			joystickGamma = this.saveManager.GetFloat(id + ".joystick_steering_gamma", keyboardGamma);
 
 			SteeringSensitivity = keyboardSensitivity;
 			SteeringGamma = keyboardGamma;
@@ -2642,7 +2642,7 @@ namespace JALVIVIK.DirtyRace
 			keyboardGamma = this.saveManager.GetFloat(id + ".steering_gamma", 0);
 
 			joystickSensitivity = this.saveManager.GetFloat(id + ".joystick_steering_sensitivity", keyboardSensitivity);
-			joystickGamma = this.saveManager.GetFloat(id + ".joystick_steering_gamma", keyboardSensitivity);
+			joystickGamma = this.saveManager.GetFloat(id + ".joystick_steering_gamma", keyboardGamma);
 
 			SteeringSensitivity = keyboardSensitivity;
 			SteeringGamma = keyboardGamma;
@@ -2682,7 +2682,7 @@ namespace JALVIVIK.DirtyRace
 				foreach (string r in raceList)
 				{
 					byte[] rData = this.saveManager.GetByteArray(id + "." + r, null);
-					if (rData.Length > 0)
+					if (rData != null && rData.Length > 0)
 					{
 						VProp rProp = new VProp();
 						rProp.Deserialize(rData);
@@ -2857,7 +2857,7 @@ namespace JALVIVIK.DirtyRace
 			keyboardGamma = this.saveManager.GetFloat(id + ".steering_gamma", 0);
 
 			joystickSensitivity = this.saveManager.GetFloat(id + ".joystick_steering_sensitivity", keyboardSensitivity);
-			joystickGamma = this.saveManager.GetFloat(id + ".joystick_steering_gamma", keyboardSensitivity);
+			joystickGamma = this.saveManager.GetFloat(id + ".joystick_steering_gamma", keyboardGamma);
 
 			SteeringSensitivity = keyboardSensitivity;
 			SteeringGamma = keyboardGamma;
@@ -2897,7 +2897,7 @@ namespace JALVIVIK.DirtyRace
 				foreach (string r in raceList)
 				{
 					byte[] rData = this.saveManager.GetByteArray(id + "." + r, null);
-					if (rData.Length > 0)
+					if (rData != null && rData.Length > 0)
 					{
 						VProp rProp = new VProp();
 						rProp.Deserialize(rData);
@@ -3440,7 +3440,7 @@ namespace JALVIVIK.DirtyRace
 			keyboardGamma = this.saveManager.GetFloat(id + ".steering_gamma", 0);
 
 			joystickSensitivity = this.saveManager.GetFloat(id + ".joystick_steering_sensitivity", keyboardSensitivity);
-			joystickGamma = this.saveManager.GetFloat(id + ".joystick_steering_gamma", keyboardSensitivity);
+			joystickGamma = this.saveManager.GetFloat(id + ".joystick_steering_gamma", keyboardGamma);
 
 			SteeringSensitivity = keyboardSensitivity;
 			SteeringGamma = keyboardGamma;
@@ -3480,7 +3480,7 @@ namespace JALVIVIK.DirtyRace
 				foreach (string r in raceList)
 				{
 					byte[] rData = this.saveManager.GetByteArray(id + "." + r, null);
-					if (rData.Length > 0)
+					if (rData != null && rData.Length > 0)
 					{
 						VProp rProp = new VProp();
 						rProp.Deserialize(rData);
@@ -3678,13 +3678,8 @@ namespace JALVIVIK.DirtyRace
 			MissionControl.Instance.raceMissionPoints = saveManager.GetInt(id + ".raceMissionPoints", MissionControl.Instance.raceMissionPoints);
 			MissionControl.Instance.triggeredMissions = saveManager.GetInt(id + ".triggeredMissions", MissionControl.Instance.triggeredMissions);
 			
-			// If lastMissionTime is missing or not a number, the mission controller keeps its
-			// current value.
-			float lastMissionTime = Profile.time;
-			if (float.TryParse(saveManager.GetString(id + ".lastMissionTime", string.Empty), out lastMissionTime))
-			{
-				MissionControl.Instance.LastMissionTime = lastMissionTime;
-			}
+			// If lastMissionTime is missing, the mission controller keeps its current value.
+			MissionControl.Instance.LastMissionTime = saveManager.GetFloat(id + ".lastMissionTime", MissionControl.Instance.LastMissionTime);
 
 			string completedMissions = saveManager.GetString(id + ".completedMissions", string.Empty);
 			string[] missionResults = null;
@@ -3745,14 +3740,14 @@ namespace JALVIVIK.DirtyRace
 
 							totalKeys++;
 							float f = 0f;
-							if (float.TryParse(valueArray[4], out f))
+							if (float.TryParse(valueArray[4], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out f))
 							{
 								result2.lastBegin = f;
 								validKeys++;
 							}
 
 							totalKeys++;
-							if (float.TryParse(valueArray[5], out f))
+							if (float.TryParse(valueArray[5], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out f))
 							{
 								result2.lastEnd = f;
 								validKeys++;
@@ -3939,7 +3934,7 @@ namespace JALVIVIK.DirtyRace
 
 				// The field order must match the parser in LoadVersion8. The result is written as
 				// its integer value.
-				string value = string.Format("{0};{1};{2};{3};{4};{5};{6}",
+				string value = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0};{1};{2};{3};{4};{5};{6}",
 					data.successes, 
 					data.fails, 
 					data.skips, 

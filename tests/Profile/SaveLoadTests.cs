@@ -1,3 +1,5 @@
+using System.Globalization;
+using System.Threading;
 using JALVIVIK.DirtyRace;
 using JALVIVIK.Vehicle;
 using Xunit;
@@ -28,6 +30,7 @@ namespace Tests.Profiles
 			Profile.gold = 2;
 			Profile.bronze = 3;
 			Profile.time = 4500f;
+			MissionControl.Instance.LastMissionTime = 7777f;
 			profile.AddCar("pickup");
 			profile.AddCar("coupe");
 			AudioManager.Instance.Volume = 0.6f;
@@ -38,10 +41,11 @@ namespace Tests.Profiles
 			profile.Save();
 
 			NextRun();
+			MissionControl.Instance.LastMissionTime = 0f;   // as a new run's mission controller holds
 			profile.LoadProfile(1);
 
 			Assert.Equal(("Sam", Gender.Female, 1234.5f, 12, 30), (profile.Name, Profile.gender, Profile.balance, profile.racepoints, profile.mechanicpoints));
-			Assert.Equal((2, 0, 3, 4500f), (Profile.gold, Profile.silver, Profile.bronze, Profile.time));
+			Assert.Equal((2, 0, 3, 4500f, 7777f), (Profile.gold, Profile.silver, Profile.bronze, Profile.time, MissionControl.Instance.LastMissionTime));
 			Assert.Equal(new[] { "pickup", "coupe" }, profile.CarList);
 			Assert.Equal((0.6f, true), (AudioManager.Instance.Volume, Profile.UseHShift));
 			Mission.SaveData tutorial = MissionControl.Instance.completedMissions["Tutorial"];
@@ -67,6 +71,29 @@ namespace Tests.Profiles
 			Assert.Equal(Mission.Result.SKIPPED, MissionControl.Instance.completedMissions["Tutorial"].lastResult);
 			Assert.Empty(profile.bestResults);
 			Assert.Equal(0.3f, Profile.JoystickGamma);
+		}
+
+		[Fact]
+		public void MissionResultsSavedOnAMachineOfAnotherCultureLoadBack()
+		{
+			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				profile.CreateProfile(1);
+				profile.Name = "Sam";
+				MissionControl.Instance.completedMissions["Tutorial"] = new Mission.SaveData(1, 0, 0, 0, 120.25f, 300.5f, Mission.Result.COMPLETED);
+				profile.Save();
+
+				NextRun();
+				profile.LoadProfile(1);
+				Assert.True(MissionControl.Instance.completedMissions.TryGetValue("Tutorial", out Mission.SaveData tutorial));
+				Assert.Equal((120.25f, 300.5f, Mission.Result.COMPLETED), (tutorial.lastBegin, tutorial.lastEnd, tutorial.lastResult));
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = culture;
+			}
 		}
 
 		[Fact]
@@ -104,6 +131,28 @@ namespace Tests.Profiles
 
 			NextRun(StoreFile + ".v7");
 			Assert.Equal(7, store.GetInt("p1.version"));
+		}
+
+		/// <summary>Each of the version 3 to 7 loaders: no joystick gamma of its own takes the keyboard
+		/// gamma, and a listed race result without its record does not stop the upgrade.</summary>
+		[Theory]
+		[InlineData(3)]
+		[InlineData(4)]
+		[InlineData(5)]
+		[InlineData(6)]
+		[InlineData(7)]
+		public void AnOlderRecordMissingTheJoystickGammaOrARaceResultIsUpgraded(int version)
+		{
+			SaveManager store = profile.saveManager;
+			store.SetInt("p1.version", version);
+			store.SetString("p1.name", "Sam");
+			store.SetFloat("p1.steering_sensitivity", 0.9f);
+			store.SetFloat("p1.steering_gamma", 0.35f);
+			store.SetString("p1.results", "Sam.Redland.TimeLap");
+			store.Save();
+
+			profile.LoadProfile(1);
+			Assert.Equal((8, 0.35f), (store.GetInt("p1.version"), Profile.JoystickGamma));
 		}
 
 		[Fact]

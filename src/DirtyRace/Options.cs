@@ -669,6 +669,7 @@ namespace JALVIVIK.DirtyRace
 			if (step != 0)
 			{
 				QualitySettings.SetQualityLevel(currentQualityLevel, true);
+				Profile.VisualQualitySettings.currentQualityLevel = currentQualityLevel;
 			}
 			qualityButtonLabel.text = QualitySettings.names[currentQualityLevel];
 			vSyncToggle.isOn = QualitySettings.vSyncCount > 0;

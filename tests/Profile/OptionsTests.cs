@@ -136,6 +136,19 @@ namespace Tests.Profiles
 		}
 
 		[Fact]
+		public void AChosenQualityStaysWhenVsyncFullscreenOrTheResolutionChange()
+		{
+			Options o = Open();
+			o.qualityMinusButton.onClick.Invoke();
+			o.vSyncToggle.isOn = !o.vSyncToggle.isOn;
+			Assert.Equal(4, QualitySettings.GetQualityLevel());
+			o.fullscreenToggle.isOn = !o.fullscreenToggle.isOn;
+			Assert.Equal(4, QualitySettings.GetQualityLevel());
+			o.resolutionMinusButton.onClick.Invoke();
+			Assert.Equal((4, QualitySettings.names[4]), (QualitySettings.GetQualityLevel(), o.qualityButtonLabel.text));
+		}
+
+		[Fact]
 		public void AJoystickHasItsOwnSensitivityAndTheOnlyDeadZone()
 		{
 			joystick = ReInput.controllers.AddJoystick("Wheel", System.Guid.Empty, 2, 4);

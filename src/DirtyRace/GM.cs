@@ -822,7 +822,12 @@ namespace JALVIVIK.DirtyRace
 			{
 				VFactory.Instance.Save(car);
 			}
-			VFactory.Instance.DestroyCar(car);
+			// A car that stays in the profile is only unloaded: its parts keep their serials.
+			car.gameObject.SetActive(false);
+			if (Profile.Instance.CarList == null || !Profile.Instance.CarList.Contains(name))
+			{
+				VFactory.Instance.DestroyCar(car);
+			}
 			UnityEngine.Object.Destroy(car.gameObject);
 		}
 		#endregion

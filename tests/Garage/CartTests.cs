@@ -96,5 +96,19 @@ namespace Tests.GarageJobs
 			Assert.Equal(9f, bag.cargoMass);
 			Assert.Equal(4938f, GM.Instance.Player.Balance);
 		}
+
+		[Fact]
+		public void APartBoughtOnFootLeavesTheCarLeftInTheGarageWhole()
+		{
+			int parts = world.CarInGarage().parts.Count;
+			GM.Instance.Event(GameEventType.UI, "Walk");
+			Assert.Null(GM.Instance.Player.car);
+			ShoppingCart cart = Open();
+			GM.Instance.Event(GameEventType.UI, "add_to_shoppingcart", tyre);
+			cart.Buy();
+
+			CarLogic car = GM.Instance.Player.SetActiveCar("Walea_76");
+			Assert.Equal(parts, car == null ? 0 : car.parts.Count);
+		}
 	}
 }

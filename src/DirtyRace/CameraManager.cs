@@ -82,6 +82,7 @@ namespace JALVIVIK.DirtyRace
 				if (value == null) 
 				{
 					car = null;
+					body = null;
 				} 
 				else if (car != value) 
 				{

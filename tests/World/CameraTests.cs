@@ -56,6 +56,10 @@ namespace Tests.World
 			Assert.True(cm.Init("Garage", CameraManager.CMMode.Normal, car));
 			Assert.Equal("Orbit", cm.ActiveCamera.name);
 			Assert.False(Cam("Race", "Chase").activeSelf);
+
+			// Back to the race set: its first camera follows the car again.
+			Assert.True(cm.Init("Race", CameraManager.CMMode.Drive, car));
+			Assert.Equal(("Chase", new Vector3(10, 2, 64)), (cm.ActiveCamera.name, cm.ActiveCamera.transform.position));
 		}
 
 		[Fact]

@@ -616,7 +616,7 @@ namespace JALVIVIK.DirtyRace {
 		public float GetCalculatedFPS ()
 		{
 			float maxValue = 0f;
-			float minValue = 60f; 		// standard frameRate
+			float minValue = float.MaxValue;
 			float avgValue = 0f;
 			int   count = 0;
 			float sumValue = 0f;

@@ -140,5 +140,16 @@ namespace Tests.World
 			Assert.Equal("Parts", shop.shopID);
 			Assert.Equal("Shop", CameraManager.Instance.CameraSet);
 		}
+
+		[Fact]
+		public void ASteadyFrameRateAbove60IsCappedAt60()
+		{
+			Profile.time = 4 * GM.OneHour;
+			new GameObject("Main").AddComponent<Main>();
+			EngineLoop.Step(0.02f);
+			EngineLoop.Run(3.5f, 1f / 75);
+			Assert.Equal(60, Application.targetFrameRate);
+			Assert.Equal(1f / 50, Time.fixedDeltaTime, 5);
+		}
 	}
 }

@@ -101,7 +101,10 @@ namespace JALVIVIK.DirtyRace
 		public string[] Scenes =new string[] { 
 			"Start", "ui", 
 			"Redland", "ui", 
+			"Yanagin", "ui", 
+			"Boodja", "ui", 
 			"Imalona", "race", 
+			"Gutta", "race", 
 			"Setup", "race", 
 			"StarterTestScene", "ui" 
 		};

@@ -96,5 +96,21 @@ namespace Tests.World
 			audio.SFXVolume = 0.2f;
 			Assert.Equal(0.2f, audio.audioSfx.volume);
 		}
+
+		[Fact]
+		public void TheTownScenesFadeTheirMusicToTheVolumeOfItsMode()
+		{
+			audio.MenuMusicVolume = 0.1f;
+			audio.RaceMusicVolume = 0.6f;
+			SceneManager.LoadScene("Setup");
+			EngineLoop.Run(2f);
+			foreach ((string scene, string mode, float volume) in new[] { ("Yanagin", "ui", 0.1f), ("Gutta", "race", 0.6f), ("Boodja", "ui", 0.1f) })
+			{
+				SceneManager.LoadScene(scene);
+				EngineLoop.Run(2f);
+				Assert.Equal((scene, mode), (scene, audio.musicMode));
+				Assert.Equal(volume * audio.MusicOwnVolume, audio.audioMusic.volume, 3);
+			}
+		}
 	}
 }

@@ -862,8 +862,8 @@ namespace JALVIVIK.DirtyRace
             // Abandoning reloads the profile and rebuilds the store, so parts changed during the
             // job go back to their last saved state; this assumes player.job is not null.
             player.job.Done(false);
-            player.MechanicPoints--;
             Profile.Instance.Load();
+            player.MechanicPoints--;
             LoadStore();
             player.job = null;
             InitButtons();

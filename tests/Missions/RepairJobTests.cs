@@ -105,5 +105,18 @@ namespace Tests.Missions
 			Assert.Null(player.job);
 			Assert.Equal(balance, player.Balance);
 		}
+
+		[Fact]
+		public void AbandoningAJobCostsAMechanicPoint()
+		{
+			player.MechanicPoints = 5;
+			Profile.Instance.Save(-1);
+			float balance = player.Balance;
+			UI("job");
+			Fix(JobPart());
+			UI("job_abandon");
+			Assert.Equal(4, player.MechanicPoints);
+			Assert.Equal(balance, player.Balance);
+		}
 	}
 }

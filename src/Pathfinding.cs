@@ -48,8 +48,8 @@ public class Pathfinding
 	}	
 
 	/// <summary>
-	/// Rebuilds the temporary links from the fixing nodes to the named road nodes; earlier fixing
-	/// nodes and their edges are destroyed first.
+	/// Rebuilds the temporary links from the fixing nodes to the named road nodes; the links made
+	/// earlier are destroyed first.
 	/// </summary>
 	public void ConnectCar()
 	{
@@ -58,7 +58,7 @@ public class Pathfinding
 		Node n1 = null;
 		Node n2 = null;
 
-		// reset all the previous shadow nodes created
+		// reset all the previous links created
 		if (carConnected)
 		{
 			carConnected = false;
@@ -67,9 +67,10 @@ public class Pathfinding
 				n1 = child.GetComponent<Node>();
 				for (int i = 0; i < n1.edges.Count; i++)
 				{
+					n1.edges[i].second.edges.Remove(n1.edges[i]);
 					Object.Destroy(n1.edges[i].gameObject);		
 				}
-				Object.Destroy(n1.gameObject);
+				n1.edges.Clear();
 			}
 		}
 

@@ -113,7 +113,7 @@ namespace JALVIVIK.Avatar
 			void Update ()
 			{
 				if (!underCommand) {
-					if (que.Count == 0) {
+					if (que.Count == 0 || !pathfinder.carConnected) {
 						return;
 					}
 					currentCommand = que.Dequeue ().ToString ();
@@ -270,9 +270,6 @@ namespace JALVIVIK.Avatar
 					// When start equals end no path is built; the position is only recorded.
 					if (start != end) {
 						underCommand = true;
-						if (!pathfinder.carConnected) {
-							return;
-						}
 
 						npc.Mode = MechanicAvatar.Modes.LOCO;
 						ResetLocoAnimator ();

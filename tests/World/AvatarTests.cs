@@ -145,18 +145,23 @@ namespace Tests.World
 			Assert.True(avatar.Speed > 0f);
 		}
 	
-		/// <summary>A repair job starting in the frame the mechanic comes in: the car's fixing nodes
-		/// join the graph before the mechanic takes its first command.</summary>
+		/// <summary>A repair job starting: it brings the car and is accepted, each raising CAR
+		/// "Changed", so the car's fixing nodes join the graph twice.</summary>
 		class JobStart : MonoBehaviour
 		{
 			void Start()
 			{
 				GM.Instance.Event(GameEventType.CAR, "Changed");
+				GM.Instance.Event(GameEventType.CAR, "Changed");
 			}
 		}
 
-		[Fact]
-		public void MechanicWalksToTheCarAlongTheRoadGraphAndFixesIt()
+		/// <summary>The job starts in the frame the mechanic comes in, or a second later, when the
+		/// mechanic's first command waits for the car.</summary>
+		[Theory]
+		[InlineData(0)]
+		[InlineData(10)]
+		public void MechanicWalksToTheCarAlongTheRoadGraphAndFixesIt(int jobStep)
 		{
 			// The garage's road nodes, and the fixing nodes by the player's car, each linked to a
 			// road node.
@@ -186,7 +191,6 @@ namespace Tests.World
 			ai.edges = edges;
 			ai.temp = temp;
 			root.SetActive(true);
-			new GameObject("Job").AddComponent<JobStart>();
 
 			// The animation would carry the figure: the test turns it toward the node it heads
 			// for, then puts it there, and turns it as the last node faces.
@@ -194,6 +198,7 @@ namespace Tests.World
 			bool fixedWheel = false;
 			for (int i = 0; i < 1200 && visited.Count < 4; i++)
 			{
+				if (i == jobStep) new GameObject("Job").AddComponent<JobStart>();
 				Node next = null;
 				foreach (Node n in Object.FindObjectsOfType<Node>()) if (n.next) next = n;
 				Vector3 at = body.transform.position;

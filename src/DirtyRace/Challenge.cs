@@ -80,6 +80,10 @@ namespace JALVIVIK.DirtyRace
 					// Every driver other than the player and this NPC is removed, so only the two
 					// of them race.
 					if (drv != player && drv != npc) {
+						// The parked boss shares the racing boss's car: it stays for the race.
+						if (drv.car == npc.car) {
+							drv.car = null;
+						}
 						GM.Instance.RemoveDriver(drv);
 					}
 				}

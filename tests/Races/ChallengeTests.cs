@@ -51,6 +51,8 @@ namespace Tests.Races
 			Assert.Equal(Challenge.ChallengeMode.CAR, race.ActiveChallengeMode);
 			Won(race, "accept_race_prize");
 			Assert.Equal("Magura_GT", Player.result.otherCar);
+			// The boss raced in his car, the one parked by the track.
+			Assert.True(race.drivers.Find(d => d.Id == "shazza").car != null);
 
 			GM.Instance.Event(GameEventType.RACE, "Next");
 			Assert.Contains("Magura_GT", Player.CarList);

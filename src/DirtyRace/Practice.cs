@@ -99,7 +99,7 @@ namespace JALVIVIK.DirtyRace
 				driver.result.time = laptime;
 				driver.result.numberOfLaps = 1;
 				driver.result.carName = driver.car.name;
-				driver.AddRaceResult(driver.result);
+				Profile.Instance.bestResults[key] = new RaceResult(driver.result);
 				if (driver == player) {
 					//firstplace
 					GM.Instance.Message("message.first_lap_well_done");
@@ -109,7 +109,7 @@ namespace JALVIVIK.DirtyRace
 			else if (diff <= 0f) {
 				driver.result.time = laptime;
 				driver.result.numberOfLaps = driver.result.laps.Count;
-				driver.AddRaceResult(driver.result);
+				Profile.Instance.bestResults[key] = new RaceResult(driver.result);
 				if (driver == player) {
 					//faster
 					driver.result.money += 200f; 

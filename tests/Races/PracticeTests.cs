@@ -35,6 +35,26 @@ namespace Tests.Races
 		}
 
 		[Fact]
+		public void APracticeLapFasterThanTheBestIsKeptAndPaid()
+		{
+			RaceManager.Instance.UnlockRace(Race.Mode.PRACTICE, "Redland", "Practice");
+			Practice race = Enter<Practice>("Practice", r => r.numberOfLaps = 0);
+			GM.Instance.Event(GameEventType.UI, "accept_race_prize");
+			Wait(2.9f);
+			WaitFor("Start");
+			Cross(race, Player, "Start");
+			foreach (float time in new[] { 41f, 39.5f, 44f })
+			{
+				Wait(time);
+				Lap(race, Player);
+			}
+			// 500 for the first lap, 200 for the faster second, nothing for the slower third.
+			Assert.Equal(39.5f, Player.GetRaceResult(Player.result.Key).time, 1);
+			Assert.Equal(700f, Player.result.money);
+			Assert.Equal(1, Shown("message.first_lap_well_done"));
+		}
+
+		[Fact]
 		public void FreerideRecordsALapAtEachCrossingOfTheLineAfterTheFirst()
 		{
 			Freeride race = Enter<Freeride>("Freeride", r =>

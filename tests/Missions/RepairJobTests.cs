@@ -13,11 +13,8 @@ namespace Tests.Missions
 
 		public RepairJobTests()
 		{
-			// A job car may be any of the job's blueprints: each is the test car here.
-			TextAsset blueprint = Resources.Load<TextAsset>("Configs/Blueprints/" + TestCar.Blueprint);
-			foreach (string model in Job.cars) Asset("Configs/Blueprints/" + model, blueprint);
-			foreach (string model in Job.npcCars) Asset("Configs/Blueprints/" + model, blueprint);
-			TestCar.RegisterPrefabs();
+			// The part prefabs a job car (any of the job's models) is built of.
+			Tests.GarageJobs.World.CarParts();
 
 			GameObject header = new GameObject("JobHeader");
 			Asset("Prefabs/UI/JobHeader", header);

@@ -21,6 +21,8 @@ namespace Tests.Races
 		{
 			RaceLap race = Started("mick", "bazza", "shazza", "dingo");
 			Driver[] rivals = race.drivers.Where(d => d != Player).ToArray();
+			// The four rivals race, each in his own car (drivers.<id>.car_race).
+			Assert.Equal(new[] { "Jingu_Sprinter", "Magura_GT", "Narnoo_V8", "Walea_Kombi" }, rivals.Select(d => d.car.Model).OrderBy(m => m));
 			Cross(race, rivals[0], "Start");
 			Lap(race, rivals[0]);
 			Cross(race, rivals[1], "Start", "CP1");

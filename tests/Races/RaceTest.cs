@@ -30,14 +30,8 @@ namespace Tests.Races
 			GM.Instance.StopTime();
 			GM.OnRaceEvent += RecordRace;
 			GM.OnUIEvent += RecordUI;
-			// The rivals' cars (drivers.<id>.car_*): their blueprints are engine data not in the
-			// sources; each is the test car's.
+			// The part prefabs the rivals' cars (drivers.<id>.car_*) are built of.
 			TestCar.RegisterPrefabs();
-			TextAsset blueprint = Resources.Load<TextAsset>("Configs/Blueprints/" + TestCar.Blueprint);
-			foreach (string model in new[] { "Walea_Kombi", "Jingu_Sprinter", "Magura_GT", "Narnoo_V8" })
-			{
-				Track.Asset("Configs/Blueprints/" + model, blueprint);
-			}
 			// The races' HUD windows (what they show is not part of the races).
 			foreach (string hud in new[] { "RaceInfo", "TimeLapInfo", "SpeedRaceInfo", "StreetRaceInfo" })
 			{

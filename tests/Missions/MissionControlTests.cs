@@ -22,8 +22,7 @@ namespace Tests.Missions
 		{
 			Prefab<Tutorial>("Tutorial");
 			Prefab<BuyFirstCar>("BuyFirstCar");
-			Offer("RaceMissionA");
-			Key("mission.RaceMissionA.frequency", "1");
+			Prefab<RaceMission>(raceMission).race = "Redland_TimeLap";
 
 			mc.Init();
 			Assert.IsType<Tutorial>(mc.Mission);
@@ -36,13 +35,13 @@ namespace Tests.Missions
 
 			Profile.time = 3 * GM.OneDay + 1f;
 			mc.Init();
-			Assert.Equal("RaceMissionA", mc.MissionName);
+			Assert.Equal(raceMission, mc.MissionName);
 
 			Profile.Instance.Save();
 			Profile.Instance.LoadProfile(1);
 			Assert.Equal(Mission.Result.COMPLETED, mc.completedMissions["Tutorial"].lastResult);
 			Assert.Equal(Mission.Result.COMPLETED, mc.completedMissions["BuyFirstCar"].lastResult);
-			Assert.Equal("RaceMissionA", mc.MissionName);
+			Assert.Equal(raceMission, mc.MissionName);
 		}
 
 		[Fact]
@@ -81,24 +80,24 @@ namespace Tests.Missions
 		[Fact]
 		public void AnAcceptedMissionTimesOutWhenTheGarageSeesItPastItsTimeLimit()
 		{
-			OfferRace("RaceMissionLate");
+			OfferRace();
 			gm.Event(GameEventType.UI, "mission_start");
 			Tick();
 			float balance = player.Balance;
 
 			Profile.time = 6 * GM.OneDay - 1f;
 			BackToGarage();
-			Assert.False(mc.completedMissions.ContainsKey("RaceMissionLate"));
+			Assert.False(mc.completedMissions.ContainsKey(raceMission));
 			Profile.time = 6 * GM.OneDay;
 			BackToGarage();
-			Assert.Equal(Mission.Result.TIMEOUT, mc.completedMissions["RaceMissionLate"].lastResult);
+			Assert.Equal(Mission.Result.TIMEOUT, mc.completedMissions[raceMission].lastResult);
 			Assert.Equal(balance, player.Balance);
 		}
 
 		[Fact]
 		public void AMissionUnderWayIsRestoredFromTheSaveWithItsTimeLimit()
 		{
-			OfferRace("RaceMissionSaved");
+			OfferRace();
 			gm.Event(GameEventType.UI, "mission_start");
 			Tick();
 			Profile.Instance.Save();
@@ -108,10 +107,10 @@ namespace Tests.Missions
 			mc.Init();
 			mc.InitMission();
 			Tick();
-			Assert.Equal("RaceMissionSaved", mc.Mission.name);
+			Assert.Equal(raceMission, mc.Mission.name);
 			Profile.time = 6 * GM.OneDay;
 			BackToGarage();
-			Assert.Equal(Mission.Result.TIMEOUT, mc.completedMissions["RaceMissionSaved"].lastResult);
+			Assert.Equal(Mission.Result.TIMEOUT, mc.completedMissions[raceMission].lastResult);
 		}
 	}
 }

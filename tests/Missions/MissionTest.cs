@@ -65,19 +65,18 @@ namespace Tests.Missions
 		/// <summary>A UI event, as the garage's buttons and dialogs raise them.</summary>
 		protected void UI(string name, string data = "") { gm.Event(GameEventType.UI, name, data); }
 
-		/// <summary>The intro missions done, four days on: the garage offers the race mission (the
-		/// race "Sprint" at Redland, 100 to start, 500 on success, two days to do it).</summary>
-		protected RaceMission OfferRace(string name, RaceMission.Kind kind = RaceMission.Kind.Quicky)
+		/// <summary>The game's race mission (common.mission.missions, mission.&lt;name&gt;.* keys).</summary>
+		protected const string raceMission = "Race_Redland";
+
+		/// <summary>The intro missions done, four days on: the garage offers the race mission (its
+		/// prefab: the race "TimeLap" at Redland, 100 to start, 500 on success; two days to do it).</summary>
+		protected RaceMission OfferRace(RaceMission.Kind kind = RaceMission.Kind.Quicky)
 		{
-			RaceMission prefab = Prefab<RaceMission>(name);
-			prefab.race = "Redland_Sprint";
+			RaceMission prefab = Prefab<RaceMission>(raceMission);
+			prefab.race = "Redland_TimeLap";
 			prefab.kind = kind;
 			prefab.startMoney = 100f;
 			prefab.finishMoney = 500f;
-			Key("common.mission.missions", "Tutorial,BuyFirstCar," + name);
-			Key("mission." + name + ".frequency", "1");
-			Key("mission." + name + ".timelimit", "2");
-			Key("mission." + name + ".cooldown", "5");
 			mc.completedMissions["Tutorial"] = new Mission.SaveData(1, 0, 0, 0, 0f, 0f, Mission.Result.COMPLETED);
 			mc.completedMissions["BuyFirstCar"] = new Mission.SaveData(1, 0, 0, 0, 0f, 0f, Mission.Result.COMPLETED);
 			Profile.time = 4 * GM.OneDay;
@@ -90,7 +89,7 @@ namespace Tests.Missions
 		/// <summary>The race ends with the player placed: the result the race stores for the player.</summary>
 		protected void Finished(int position)
 		{
-			player.AddRaceResult(new RaceResult { driver = player.Name, trackID = "Redland", race = "Sprint", mode = Race.Mode.RACE, position = position, finished = true });
+			player.AddRaceResult(new RaceResult { driver = player.Name, trackID = "Redland", race = "TimeLap", mode = Race.Mode.RACE, position = position, finished = true });
 		}
 
 		protected void BackToGarage()

@@ -9,7 +9,7 @@ namespace Tests.Missions
 		[Fact]
 		public void AcceptingPaysStartMoneyAndWinningTheRaceCompletesAndPays()
 		{
-			RaceMission mission = OfferRace("RaceMissionWin");
+			RaceMission mission = OfferRace();
 			Assert.Contains(events, e => e.StartsWith("Mission ") && e.EndsWith("mission_start,mission.intro.skip,mission_cancel"));
 			float balance = player.Balance;
 
@@ -19,7 +19,7 @@ namespace Tests.Missions
 
 			Finished(1);
 			BackToGarage();
-			Assert.Equal(Mission.Result.COMPLETED, mc.completedMissions["RaceMissionWin"].lastResult);
+			Assert.Equal(Mission.Result.COMPLETED, mc.completedMissions[raceMission].lastResult);
 			Assert.Equal(balance + 600f, player.Balance);
 			Assert.Equal(1, mc.raceMissionPoints);
 		}
@@ -27,31 +27,30 @@ namespace Tests.Missions
 		[Fact]
 		public void AWorsePlaceThanTheEventAsksNeitherCompletesNorPays()
 		{
-			OfferRace("RaceMissionPlace");
-			Key("events.Redland_Sprint.position", "3");
+			OfferRace();
 			gm.Event(GameEventType.UI, "mission_start");
 			Tick();
 			float balance = player.Balance;
 
 			Finished(4);
 			BackToGarage();
-			Assert.False(mc.completedMissions.ContainsKey("RaceMissionPlace"));
+			Assert.False(mc.completedMissions.ContainsKey(raceMission));
 			Assert.Equal(balance, player.Balance);
 
 			Finished(2);
 			BackToGarage();
-			Assert.Equal(Mission.Result.COMPLETED, mc.completedMissions["RaceMissionPlace"].lastResult);
+			Assert.Equal(Mission.Result.COMPLETED, mc.completedMissions[raceMission].lastResult);
 			Assert.Equal(balance + 500f, player.Balance);
 		}
 
 		[Fact]
 		public void SkippingTheOfferEndsItSkippedUnpaidAndCostsAPoint()
 		{
-			OfferRace("RaceMissionSkip");
+			OfferRace();
 			float balance = player.Balance;
 
 			gm.Event(GameEventType.UI, "mission_cancel");
-			Assert.Equal(Mission.Result.SKIPPED, mc.completedMissions["RaceMissionSkip"].lastResult);
+			Assert.Equal(Mission.Result.SKIPPED, mc.completedMissions[raceMission].lastResult);
 			Assert.Equal(balance, player.Balance);
 			Assert.Equal(-1, mc.raceMissionPoints);
 		}
@@ -59,7 +58,7 @@ namespace Tests.Missions
 		[Fact]
 		public void AnEventsMissionWithoutPickedOpponentsIsOfferedAndPaysTooWhenAccepted()
 		{
-			OfferRace("RaceMissionEvents", RaceMission.Kind.Events);
+			OfferRace(RaceMission.Kind.Events);
 			float balance = player.Balance;
 			gm.Event(GameEventType.UI, "mission_start");
 			Assert.Equal(balance + 100f, player.Balance);

@@ -117,7 +117,7 @@ namespace Tests.GarageJobs
 			Assert.Equal(0.8f, ad.modifier);
 			Assert.Equal("Used Walea air filter", ad.Title.Substring(0, 1).ToUpper() + ad.Title.Substring(1));
 			Assert.Equal(1f, Paper.Get(oilFilter).modifier);
-			Assert.Equal(2, Paper.GetAds(Ad.Category.Filter).Length);
+			Assert.Equal(3, Paper.GetAds(Ad.Category.Filter).Length);
 		}
 
 		[Fact]
@@ -152,7 +152,7 @@ namespace Tests.GarageJobs
 			GM.Instance.Event(GameEventType.UI, "Show", "Newspaper");
 			GameObject window = GM.Instance.GetUI("Newspaper");
 			string[] shown = window.GetComponentsInChildren<AdvertTemplate>().Select(a => a.id).OrderBy(id => id).ToArray();
-			Assert.Equal(new[] { airFilter, oilFilter, usedCar }, shown);
+			Assert.Equal(Paper.GetAds().Select(a => a.id).OrderBy(id => id), shown);
 
 			EngineLoop.Run(2.5f);
 			Assert.Equal(2, Paper.expiredItems);

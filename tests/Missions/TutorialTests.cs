@@ -1,3 +1,4 @@
+using System.Linq;
 using JALVIVIK.DirtyRace;
 using JALVIVIK.Vehicle;
 using UnityEngine;
@@ -32,15 +33,40 @@ namespace Tests.Missions
 			return car;
 		}
 
-		/// <summary>What buying the part's ad and fitting it on the mount do (Garage.BuyItem, then
-		/// InstallItemToCar): the purchase told, the part made from its prefab and attached, the car
-		/// inited again and the install told.</summary>
-		void Fit(string ad, string type, string prefab, VComp parent, string mount)
+		/// <summary>The garage the tutorial is played in (its icons, menus and lift place are scene
+		/// objects) with the player walking in the scene's "Humans" (the avatar is an engine asset).</summary>
+		Garage Garage()
 		{
-			UI("newspaper_ad_bought", "newspaper_walea." + ad);
-			VComp part = VFactory.Instance.CreatePart(type, prefab, "Walea");
-			part.Attach(parent.serial, mount);
-			parent.Car.Init();
+			new GameObject("Humans");
+			GameObject avatar = new GameObject("PlayerMale");
+			Asset("Avatar/Player/PlayerMale", avatar);
+			Asset("Avatar/Animation/AvatarMale", new RuntimeAnimatorController());
+			avatar.AddComponent<JALVIVIK.Avatar.LocoAvatar>();
+			Garage garage = new GameObject("Garage").AddComponent<Garage>();
+			garage.mainIcons = new GameObject("MainIcons").AddComponent<MainIcons>();
+			garage.garageMenus = new GameObject("GarageMenus");
+			garage.carPosition = new GameObject("CarPosition").transform;
+			garage.gameCtrl = gc;
+			garage.StartGame();
+			return garage;
+		}
+
+		/// <summary>Buys the newspaper's ad as the ad dialog's buy answer does (Newspaper.BuyItem); the
+		/// garage brings the part to its store. Gives the part bought.</summary>
+		VComp Buy(Garage garage, string ad)
+		{
+			VComp[] store = garage.GetStoreItems();
+			gm.Newspaper.BuyItem("newspaper_walea." + ad);
+			return garage.GetStoreItems().Except(store).Single();
+		}
+
+		/// <summary>Buys the part's ad and fits the part from the store on the mount, as the notepad's
+		/// mount and the store's install button do.</summary>
+		void Fit(Garage garage, string ad, VComp parent, string mount)
+		{
+			VComp part = Buy(garage, ad);
+			GM.installParent = parent.serial;
+			GM.installMountPoint = mount;
 			UI("install_component", part.serial.ToString());
 		}
 
@@ -49,6 +75,7 @@ namespace Tests.Missions
 		[Fact]
 		public void EachStepsEventsMoveTheTutorialOnToItsEnd()
 		{
+			Garage garage = Garage();
 			Tutorial tutorial = Start();
 			Assert.Contains(events, e => e.StartsWith("Dialog ") && e.EndsWith(",tutorial"));
 			UI("tutorial_start");
@@ -66,11 +93,8 @@ namespace Tests.Missions
 			UI("liftup_msg_done");
 			Tick(2);
 
-			Motor motor = (Motor)car.Get("Motor", "Root");
-			motor.distribution = Motor.Distributions.V6;
-			motor.idleSFX = motor.gameObject.AddComponent<AudioSource>(); // the V6's idle sound, which the manifold's outlet plays
-			UI("install_component", motor.serial.ToString());
-			UI("ComponentChanged", "Motor");
+			// The parts' prefabs (engine assets): the V6, its manifold, the V single midpipe, a filter.
+			TestCar.Register(TestCar.Prefab<Motor>("Engine_SV6", VComponent.Motor, SubSystem.Power, 3000f, 150f));
 			ExhaustManifold manifold = TestCar.Prefab<ExhaustManifold>("ExhaustManifold_V6", VComponent.ExhaustManifold, SubSystem.Power, 200f, 12f, "Tip");
 			manifold.distribution = Motor.Distributions.V6;
 			manifold.TipPositionR = manifold.transform.Find("Tip");
@@ -81,14 +105,21 @@ namespace Tests.Missions
 			midpipe.forV = true;
 			midpipe.tipPositionR = midpipe.transform.Find("MufflerMountR");
 			TestCar.Register(midpipe);
-			TestCar.Register(TestCar.Prefab<AirFilter>("Airfilter_new", VComponent.AirFilter, SubSystem.Power, 20f, 1f));
-			Fit("ExhaustManifold_V6_Walea_new", "ExhaustManifold", "ExhaustManifold_V6", motor, "ExhaustManifoldMount");
-			Fit("Exhaust_Walea_V_single", "ExhaustMidpipe", "Exhaust_V_single", car.Get("Body"), "ExhaustMidpipeMount");
-			Fit("Airfilter_Walea_new", "AirFilter", "Airfilter_new", car.Get("Carburetor"), "AirFilterMount");
-			oldFilter.Detach(new GameObject("Storage").transform);
-			car.Init();
-			Car("remove_part", "OilFilter");
-			Fit("OilFilter_Walea_new", "OilFilter", "OilFilter", motor, "OilFilterMount");
+			TestCar.Register(TestCar.Prefab<AirFilter>("AirFilter", VComponent.AirFilter, SubSystem.Power, 20f, 1f));
+
+			Assert.Equal("Engine_SV6", Buy(garage, "Motor_SV6_Walea_complete").name);
+			// The V6 in the car: this car's own motor made one stands in for the bought one (so its
+			// accessories stay on), installed and changed as the store and the notepad tell it.
+			Motor motor = (Motor)car.Get("Motor", "Root");
+			motor.distribution = Motor.Distributions.V6;
+			motor.idleSFX = motor.gameObject.AddComponent<AudioSource>(); // the V6's idle sound, which the manifold's outlet plays
+			UI("install_component", motor.serial.ToString());
+			UI("ComponentChanged", "Motor");
+			Fit(garage, "ExhaustManifold_V6_Walea_new", motor, "ExhaustManifoldMount");
+			Fit(garage, "Exhaust_Walea_V_single", car.Get("Body"), "ExhaustMidpipeMount");
+			Fit(garage, "Airfilter_Walea_new", car.Get("Carburetor"), "AirFilterMount");
+			UI("remove_component", oldFilter.serial.ToString());
+			Fit(garage, "OilFilter_Walea_new", motor, "OilFilterMount");
 			UI("carlift_position_down");
 			Tick(2);
 

@@ -6,6 +6,8 @@ namespace Tests.Missions
 	/// <summary>Job 33: MissionControl picks, expires and stores missions.</summary>
 	public class MissionControlTests : MissionTest
 	{
+		/// <summary>Race missions the game does not ship, listed with their keys: the frequency and
+		/// cooldown rules are tried with values of the test's own.</summary>
 		void Offer(string missions)
 		{
 			Key("common.mission.missions", "Tutorial,BuyFirstCar," + missions);

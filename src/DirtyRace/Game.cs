@@ -37,7 +37,7 @@ namespace JALVIVIK.DirtyRace {
 
 		/// <summary>
 		/// Subscribes to GM events before init so mode switches are handled from the first frame;
-		/// ExitGame must run to unsubscribe, or the handler stays attached.
+		/// ExitGame, or the mode's destruction with its scene, unsubscribes.
 		/// </summary>
 		public virtual void StartGame () 
 		{
@@ -56,6 +56,11 @@ namespace JALVIVIK.DirtyRace {
 			GM.OnGameEvent -= ProcessGameEvent;
 
 			active = false;
+		}
+
+		void OnDestroy ()
+		{
+			GM.OnGameEvent -= ProcessGameEvent;
 		}
 
 		/// <summary>

@@ -252,7 +252,7 @@ namespace JALVIVIK.DirtyRace
 
         private void OnDestroy()
         {
-
+            GM.OnGameEvent -= ProcessGameEvent;
         }
 
         /// <summary>

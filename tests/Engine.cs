@@ -22,7 +22,6 @@ namespace Tests
 			dataPath = Path.Combine(Path.GetTempPath(), "dirtyrace-tests", Guid.NewGuid().ToString("N"));
 			Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dataPath);
 			EngineLoop.Reset();
-			ForgetDestroyedHandlers();
 			// 08:00 of a new profile's first day, no race running, and nothing left by an earlier
 			// test for the next scene or queued with a delay.
 			Profile.time = 0f;
@@ -36,33 +35,6 @@ namespace Tests
 		}
 
 		static readonly FieldInfo QueuedEvents = typeof(GM).GetField("events", BindingFlags.Instance | BindingFlags.NonPublic);
-		static readonly FieldInfo MissionOfState = typeof(MissionState).GetField("mission", BindingFlags.Instance | BindingFlags.NonPublic);
-
-		/// <summary>
-		/// Scripts of earlier tests that subscribed to the game's static events and were destroyed
-		/// without unsubscribing (or a mission's state, left subscribed when its mission was
-		/// destroyed mid-state) would still answer this test's events: they are taken off.
-		/// </summary>
-		static void ForgetDestroyedHandlers()
-		{
-			foreach (Type type in typeof(GM).Assembly.GetTypes())
-			{
-				foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
-				{
-					if (!typeof(Delegate).IsAssignableFrom(field.FieldType) || field.FieldType.ContainsGenericParameters) continue;
-					Delegate handlers = (Delegate)field.GetValue(null);
-					if (handlers == null) continue;
-					foreach (Delegate d in handlers.GetInvocationList())
-					{
-						UnityEngine.Object owner = d.Target as UnityEngine.Object;
-						if (d.Target is MissionState) owner = (UnityEngine.Object)MissionOfState.GetValue(d.Target);
-						if (!ReferenceEquals(owner, null) && owner == null) handlers = Delegate.Remove(handlers, d);
-					}
-					field.SetValue(null, handlers);
-				}
-			}
-		}
-
 		public virtual void Dispose()
 		{
 			EngineLoop.Reset();

@@ -64,11 +64,6 @@ namespace Tests.World
 		public override void Dispose()
 		{
 			GM.OnGameEvent -= Record;
-			// A running Game stays subscribed to GM's events until it exits, also once destroyed.
-			foreach (Game game in new Game[] { drive, home, shop })
-			{
-				if (game.Active) game.ExitGame();
-			}
 			base.Dispose();
 			// LockFPS sets the frame rate, which outlives the scene (the engine's reset sets the time steps).
 			Application.targetFrameRate = -1;

@@ -1,7 +1,9 @@
 using System.Collections.Generic;
+using System.Linq;
 using JALVIVIK.DirtyRace;
 using JALVIVIK.Vehicle;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Tests.GarageJobs
@@ -11,9 +13,11 @@ namespace Tests.GarageJobs
 	{
 		const string tyre = "B50-106";   // 56 x 1.1 = 62 each, 9 kg, 2 units
 		const string wheel = "B15-175";  // 180 x 1.1 = 200, 16 kg, 3 units
+		readonly DialogUi dialogs;
 
 		public CartTests()
 		{
+			dialogs = new DialogUi();
 			World.CatalogParts(Brand.Burnu, Brand.Buthanbang);
 			World.ShopUI();
 			world.shop.shops = new[] { new ShopProperties
@@ -28,7 +32,7 @@ namespace Tests.GarageJobs
 		ShoppingCart Open()
 		{
 			GM.Instance.Event(GameEventType.GAME, "ShopMode", "burnu_noordu");
-			GM.Instance.Event(GameEventType.UI, "shop_begin_purchase_parts");
+			dialogs.Press("Show me the catalog");
 			return GM.Instance.GetUI("ShopUI").GetComponentInChildren<ShoppingCart>();
 		}
 
@@ -52,7 +56,9 @@ namespace Tests.GarageJobs
 			Assert.Equal("$324.00", cart.totalText.text);
 			GM.Instance.Event(GameEventType.UI, "remove_from_shoppingcart", wheel);
 			Assert.Equal("$124.00", cart.totalText.text);
-			Assert.Equal("common.shop.kg".i18n(18f) + " / " + "common.shop.unit".i18n(4f), cart.totalWeightText.text);
+			Assert.Equal("18 kg / 4 units", cart.totalWeightText.text);
+			Assert.Equal(new[] { "2x", "Burnu Offroad tyre Jarrah 175x75R15", "$124.00", "18 kg", "4 units" },
+				cart.itemsContainter.GetChild(cart.itemsContainter.childCount - 1).GetComponentsInChildren<Text>().Select(t => t.text));
 
 			cart.Buy();
 			Assert.Equal(4876f, GM.Instance.Player.Balance);
@@ -82,6 +88,20 @@ namespace Tests.GarageJobs
 			Assert.Equal(balance, GM.Instance.Player.Balance);
 			Assert.Empty(body.GetContent());
 			Assert.Equal(GameController.Mode.SHOP, world.ctrl.ActiveMode);
+		}
+
+		[Fact]
+		public void LeavingWithPartsInTheCartAsksFirstAndBuysNothing()
+		{
+			ShoppingCart cart = Open();
+			GM.Instance.Event(GameEventType.UI, "add_to_shoppingcart", tyre);
+			cart.Exit();
+			Assert.Equal(new[] { "Bruce: Leave the shop? What is in your cart stays here.", "Stay", "Leave" }, dialogs.Shown());
+			dialogs.Press("Leave");
+
+			Assert.Equal(GameController.Mode.DRIVE, world.ctrl.ActiveMode);
+			Assert.Equal(5000f, GM.Instance.Player.Balance);
+			Assert.Empty(GM.Instance.Player.Avatar.GetComponentInChildren<Cargo>(true).GetContent());
 		}
 
 		[Fact]

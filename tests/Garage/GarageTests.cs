@@ -10,9 +10,11 @@ namespace Tests.GarageJobs
 	public class GarageTests : WorldTest
 	{
 		readonly CarLogic car;
+		readonly DialogUi dialogs;
 
 		public GarageTests()
 		{
+			dialogs = new DialogUi();
 			World.Window<NotepadIteminfo>("NotepadIteminfo");
 			car = world.CarInGarage();
 		}
@@ -80,7 +82,9 @@ namespace Tests.GarageJobs
 			World.Window<NotepadCarInfo>("NotepadCarInfo");
 			GM.Instance.Event(GameEventType.UI, "car_info");
 			float price = car.SellPrice;
-			GM.Instance.Event(GameEventType.UI, "sell_activecar");
+			GM.Instance.GetUI("NotepadCarInfo").GetComponent<NotepadCarInfo>().OnSell();
+			Assert.Equal(new[] { "Charlie: I can get $" + price + " for this car. Shall I sell it?", "Keep it", "Sell it" }, dialogs.Shown());
+			dialogs.Press("Sell it");
 			Assert.Equal(5016.2f + price, GM.Instance.Player.Balance, 2);
 			Assert.Empty(GM.Instance.Player.CarList);
 			Assert.Null(GM.Instance.Player.car);
@@ -90,13 +94,17 @@ namespace Tests.GarageJobs
 		[Fact]
 		public void CharlieFillsTheGaragesCanForTenAndRefusesWithoutTheMoney()
 		{
+			// Charlie's offer comes up on the garage's "fuel_help".
 			float can = ParkingManager.Instance.GetFuel("garage");
-			GM.Instance.Event(GameEventType.UI, "charlie_fills_5");
+			GM.Instance.Event(GameEventType.UI, "fuel_help");
+			Assert.Equal(new[] { "Charlie: I can fill the garage's petrol can with 5 litres for $10.", "No thanks", "Fill it" }, dialogs.Shown());
+			dialogs.Press("Fill it");
 			Assert.Equal(4990f, GM.Instance.Player.Balance);
 			Assert.Equal(can + 5f, ParkingManager.Instance.GetFuel("garage"));
 
 			GM.Instance.Player.Balance = 9f;
-			GM.Instance.Event(GameEventType.UI, "charlie_fills_5");
+			GM.Instance.Event(GameEventType.UI, "fuel_help");
+			dialogs.Press("Fill it");
 			Assert.Equal(9f, GM.Instance.Player.Balance);
 			Assert.Equal(can + 5f, ParkingManager.Instance.GetFuel("garage"));
 			Assert.Contains("Dialog Charlie,charlie_no_money_no_fuel", world.events);

@@ -89,7 +89,14 @@ namespace Tests.GarageJobs
 		{
 			Choose();
 			Assert.Equal(Color.red, body.Paintcolor);
-			icon.PayForPaint();
+			Assert.Equal("$600.00", icon.priceText.text);
+			// Closing the panel asks whether to pay for the new paint or lose it.
+			Tests.Profiles.Ui.Popup();
+			icon.OnClick();
+			Popup popup = GM.Instance.GetUI("Popup").GetComponent<Popup>();
+			Assert.Equal(("New paint", "Pay $600.00 for the new paint, or lose it?", "Lose it", "Pay"),
+				(popup.title.text, popup.text.text, popup.answer1.text, popup.answer2.text));
+			popup.OnAnswer2Click();
 
 			// 150 + 2 x 150 x rust 0.5, stripes 100, four steel rims at 50
 			Assert.Equal(4400f, GM.Instance.Player.Balance);
@@ -111,7 +118,7 @@ namespace Tests.GarageJobs
 			icon.PayForPaint();
 
 			Assert.Equal(600f, GM.Instance.Player.Balance);
-			Assert.Contains("Message " + "message.unsufficient".i18n(), world.events);
+			Assert.Contains("Message You don't have enough money.", world.events);
 			Assert.Equal(before, body.Paintcolor);
 			Assert.Equal(1, body.Stripetype);
 			Assert.Equal(0.5f, body.Rust);

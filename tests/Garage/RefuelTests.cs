@@ -1,5 +1,6 @@
 using JALVIVIK.DirtyRace;
 using JALVIVIK.Vehicle;
+using Tests.Races;
 using UnityEngine;
 using Xunit;
 
@@ -8,8 +9,11 @@ namespace Tests.GarageJobs
 	/// <summary>Job 23: refuelling at a petrol station or in the pit, the car or the petrol can.</summary>
 	public class RefuelTests : WorldTest
 	{
+		readonly DialogUi dialogs;
+
 		public RefuelTests()
 		{
+			dialogs = new DialogUi();
 			// A station whose board shows 1.50 a litre.
 			GameObject go = new GameObject("PetrolStation");
 			go.SetActive(false);
@@ -31,49 +35,65 @@ namespace Tests.GarageJobs
 			CarLogic car = GM.Instance.Player.SetActiveCar("Walea_76");
 			Fuel fuel = (Fuel)car.Get("Fuel");
 			GM.Instance.Event(GameEventType.UI, "Refuel", "station_redland");
-			Assert.Contains("Dialog Joe,refuel", world.events);
+			Assert.Equal(new[] { "Joe: How much petrol?", "Nothing, thanks", "Fill it up", "$10 worth", "$5 worth" }, dialogs.Shown());
 			Assert.Equal(AIMode.Stop, car.AiMode);
 
-			GM.Instance.Event(GameEventType.UI, "refuel_5");
-			GM.Instance.Event(GameEventType.UI, "refuel_10");
+			dialogs.Press("$5 worth");
+			GM.Instance.Event(GameEventType.UI, "Refuel", "station_redland");
+			dialogs.Press("$10 worth");
 			Assert.Equal(40f, fuel.Amount, 3);          // 30 + 15 / 1.5
 			Assert.Equal(4985f, GM.Instance.Player.Balance, 3);
 			Assert.Equal(AIMode.Player, car.AiMode);
-			GM.Instance.Event(GameEventType.UI, "refuel_full");
+			GM.Instance.Event(GameEventType.UI, "Refuel", "station_redland");
+			dialogs.Press("Fill it up");
 			Assert.Equal(50f, fuel.Amount, 3);
 			Assert.Equal(4970f, GM.Instance.Player.Balance, 3);
-			Assert.Contains("Message " + "message.refuel_full".i18n("10.0"), world.events);
+			Assert.Contains("Message The tank is full: 10.0 litres added.", world.events);
 
-			GM.Instance.Event(GameEventType.UI, "refuel_5");    // full: nothing bought
+			GM.Instance.Event(GameEventType.UI, "Refuel", "station_redland");
+			dialogs.Press("$5 worth");    // full: nothing bought
 			Assert.Equal(4970f, GM.Instance.Player.Balance, 3);
 			GM.Instance.Player.Balance = 4f;
 			fuel.Amount = 10f;
-			GM.Instance.Event(GameEventType.UI, "refuel_5");    // less than the 5 offered
+			GM.Instance.Event(GameEventType.UI, "Refuel", "station_redland");
+			dialogs.Press("$5 worth");    // less than the 5 offered
 			Assert.Equal(10f, fuel.Amount);
-			Assert.Contains("Message " + "message.refuel_nomoney".i18n(), world.events);
+			Assert.Contains("Message You don't have enough money for that.", world.events);
+		}
+
+		public override void Dispose()
+		{
+			base.Dispose();
+			Track.Forget();
 		}
 
 		[Fact]
-		public void InThePitTenBuysAtTwoALitreAndTheCarStaysStopped()
+		public void InThePitTenBuysAtTwoALitreAndTheCarStaysStoppedUntilSentOff()
 		{
 			CarLogic car = GM.Instance.Player.SetActiveCar("Walea_76");
-			GM.Instance.Event(GameEventType.UI, "Refuel_pit", "Henry");
-			GM.Instance.Event(GameEventType.UI, "refuel_10_pit");
+			// A race on the track, its pit lane reached.
+			RaceManager.Instance.LoadTrack("Redland");
+			Track.Add<Practice>("Redland", "Practice");
+			RaceManager.Instance.AddRace("Practice", false);
+			GM.Instance.Event(GameEventType.RACE, "Pitstop", "Henry");
+			Assert.Equal(new[] { "Henry: Pit stop. What do you need?", "Back to the race", "Top up the oil", "Check the tyres", "Petrol" }, dialogs.Shown());
+			dialogs.Press("Petrol");
+			Assert.Equal(new[] { "Henry: How much petrol? It is $2 a litre in the pit.", "Just a drink", "Fill it up", "$10 worth", "$5 worth" }, dialogs.Shown());
+			dialogs.Press("$10 worth");
 
 			Assert.Equal(35f, ((Fuel)car.Get("Fuel")).Amount, 3);
 			Assert.Equal(4990f, GM.Instance.Player.Balance, 3);
 			Assert.Equal(AIMode.Stop, car.AiMode);
-			Assert.Contains("Dialog Henry,refuel_pit", world.events);
-			EngineLoop.Run(0.2f);
-			Assert.Contains("Dialog Henry,pitstop", world.events);
+			dialogs.Press("Back to the race");
+			Assert.Equal(AIMode.Player, car.AiMode);
 		}
 
 		[Fact]
 		public void OnFootTheCanIsFilledWhenEmptyForItsFullPrice()
 		{
 			GM.Instance.Event(GameEventType.UI, "Refuel", "station_redland");
-			Assert.Contains("Dialog Joe,refuel_petrolCan", world.events);
-			GM.Instance.Event(GameEventType.UI, "refuel_can");
+			Assert.Equal(new[] { "Joe: Fill your petrol can?", "Nothing, thanks", "Fill the can" }, dialogs.Shown());
+			dialogs.Press("Fill the can");
 
 			Fuel can = GM.Instance.Player.petrolCan;
 			Cargo bag = GM.Instance.Player.playerCargo;
@@ -81,9 +101,10 @@ namespace Tests.GarageJobs
 			Assert.Equal(5f, bag.cargoMass);
 			Assert.Equal(4992.5f, GM.Instance.Player.Balance, 3);
 
-			GM.Instance.Event(GameEventType.UI, "refuel_can");   // not empty: nothing bought
+			GM.Instance.Event(GameEventType.UI, "Refuel", "station_redland");
+			dialogs.Press("Fill the can");   // not empty: nothing bought
 			Assert.Equal(4992.5f, GM.Instance.Player.Balance, 3);
-			Assert.Contains("Message " + "message.refuel_petrolcan_nothing".i18n(), world.events);
+			Assert.Contains("Message Your petrol can is not empty.", world.events);
 		}
 	}
 }

@@ -10,9 +10,11 @@ namespace Tests.GarageJobs
 	{
 		readonly CarLogic car;
 		readonly GameObject icons;
+		readonly DialogUi dialogs;
 
 		public ServiceTests()
 		{
+			dialogs = new DialogUi();
 			car = world.CarInGarage();
 			icons = new GameObject("ServiceIcons");
 			icons.transform.SetParent(world.root.transform);
@@ -39,8 +41,7 @@ namespace Tests.GarageJobs
 		[Fact]
 		public void FuelIconFillsTheTankFromTheGarageCanAndDrainsItBack()
 		{
-			GM.Instance.Event(GameEventType.UI, "charlie_fills_5");
-			GM.Instance.Event(GameEventType.UI, "charlie_fills_5");
+			ParkingManager.Instance.AddFuel("garage", 10f);
 			ServiceIcon icon = Icon(ServiceIcon.ServiceType.Fuel, 4f);
 			Fuel fuel = (Fuel)car.Get("Fuel");
 			Assert.Equal(30f / 50f, icon.slider.value);
@@ -54,7 +55,7 @@ namespace Tests.GarageJobs
 			icon.OnDecrement();
 			Assert.Equal(36f, fuel.Amount);
 			Assert.Equal(4f, ParkingManager.Instance.GetFuel("garage"));
-			Assert.Equal(4980f, GM.Instance.Player.Balance);
+			Assert.Equal(5000f, GM.Instance.Player.Balance);
 
 			icon.OnClick();
 			Assert.False(icon.panel.activeSelf);
@@ -69,6 +70,7 @@ namespace Tests.GarageJobs
 			Oil oil = (Oil)car.Get("Oil");
 			oil.Amount = 3.5f;
 			ServiceIcon icon = Icon(ServiceIcon.ServiceType.Oil, 1f);
+			Assert.Equal(("$6.00", "$30.00", "$75.00"), (icon.priceText.text, icon.changePriceText.text, icon.changeSportOilPriceText.text));
 
 			icon.OnIncrement();               // one litre of normal oil: 6
 			icon.OnIncrement();               // the half litre left: 3
@@ -79,7 +81,9 @@ namespace Tests.GarageJobs
 			Assert.Equal(1f, oil.Modifier);
 			Assert.Equal(4961f, GM.Instance.Player.Balance);
 
-			GM.Instance.Event(GameEventType.UI, "change_oiltype_sport"); // 5 litres at 15
+			icon.OnChangeOilType("sport");
+			Assert.Equal(new[] { "Charlie: Drain the oil and fill it with sport oil?", "Keep the oil", "Change it" }, dialogs.Shown());
+			dialogs.Press("Change it");       // 5 litres at 15
 			Assert.Equal(4886f, GM.Instance.Player.Balance);
 			Oil now = (Oil)car.Get("Oil");
 			Assert.Equal(Oil.OilType.Sport, now.type);
@@ -90,9 +94,10 @@ namespace Tests.GarageJobs
 			Assert.Equal(4871f, GM.Instance.Player.Balance);
 
 			GM.Instance.Player.Balance = 50f;
-			GM.Instance.Event(GameEventType.UI, "change_oiltype_sport");
+			icon.OnChangeOilType("sport");
+			dialogs.Press("Change it");
 			Assert.Equal(50f, GM.Instance.Player.Balance);
-			Assert.Contains("Message " + "message.unsufficient".i18n(), world.events);
+			Assert.Contains("Message You don't have enough money.", world.events);
 		}
 
 		[Fact]
@@ -100,7 +105,9 @@ namespace Tests.GarageJobs
 		{
 			Water water = (Water)car.Get("Water");
 			water.Amount = 2f;
-			Icon(ServiceIcon.ServiceType.Water, 1f).OnChange();
+			ServiceIcon refill = Icon(ServiceIcon.ServiceType.Water, 1f);
+			Assert.Equal("$3.75", refill.priceText.text);
+			refill.OnChange();
 			Assert.Equal(8f, water.Amount);
 			Assert.Equal(5000f - 5f / 8f * 6f, GM.Instance.Player.Balance, 3);
 
@@ -132,6 +139,7 @@ namespace Tests.GarageJobs
 			Body body = (Body)car.Get("Body");
 			body.Dirt = 0.8f;
 			ServiceIcon wash = Icon(ServiceIcon.ServiceType.Wash, 0f);
+			Assert.Equal("$4.99", wash.priceText.text);
 			wash.PayForWash();
 			Assert.Equal(0f, body.Dirt);
 			Assert.Equal(4995.01f, GM.Instance.Player.Balance, 2);
@@ -140,6 +148,7 @@ namespace Tests.GarageJobs
 			// Hull parts: frame (500) and body (2000), the body half worn: 2500 x 0.25 x 0.4.
 			body.Modifier = 0.5f;
 			ServiceIcon repair = Icon(ServiceIcon.ServiceType.Body, 1f);
+			Assert.Equal("$250.00", repair.priceText.text);
 			repair.OnIncrement();
 			Assert.Equal(1f, body.Modifier);
 			Assert.Equal(4745.01f, GM.Instance.Player.Balance, 2);

@@ -11,8 +11,11 @@ namespace Tests.GarageJobs
 	/// <summary>Job 18: a shop opened by its id, its catalog and search, the shop's item lists.</summary>
 	public class ShopTests : WorldTest
 	{
+		readonly DialogUi dialogs;
+
 		public ShopTests()
 		{
+			dialogs = new DialogUi();
 			World.CatalogParts(Brand.Burnu, Brand.Buthanbang);
 			World.ShopUI();
 			world.shop.shops = new[] { new ShopProperties
@@ -40,9 +43,8 @@ namespace Tests.GarageJobs
 			Profile.time = 2f * GM.OneHour;
 			GM.Instance.Event(GameEventType.GAME, "ShopMode", "burnu_noordu");
 			Assert.Equal(GameController.Mode.SHOP, world.ctrl.ActiveMode);
-			Assert.Contains(world.events, e => e.StartsWith("Dialog ") && e.EndsWith(",burnu_shop"));
-
-			GM.Instance.Event(GameEventType.UI, "shop_begin_purchase_tire");
+			Assert.Equal(new[] { "Bruce: G'day! Tyres, rims and wheels. What are you after?", "Just looking", "Show me the catalog" }, dialogs.Shown());
+			dialogs.Press("Show me the catalog");
 			string[] lines = Lines(GM.Instance.GetUI("ShopUI"));
 			Assert.Contains("B15-175 $200.00", lines);      // the wheel: 180 x 1.1, up to the next 5
 			Assert.Contains("B50-106 $62.00", lines);       // OffroadTire_Jarrah175x75R15 at 56
@@ -97,7 +99,7 @@ namespace Tests.GarageJobs
 		{
 			Profile.time = 2f * GM.OneHour;
 			GM.Instance.Event(GameEventType.GAME, "ShopMode", "burnu_noordu");
-			GM.Instance.Event(GameEventType.UI, "shop_begin_purchase_tire");
+			dialogs.Press("Show me the catalog");
 			new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
 			GM.Instance.Event(GameEventType.UI, "catalog_search");
 			CatalogPageSearch search = GM.Instance.GetUI("ShopUI").GetComponentInChildren<CatalogPageSearch>();

@@ -10,7 +10,6 @@ namespace Tests.Profiles
 	public class DialogTests : EngineTest
 	{
 		readonly List<string> uiEvents = new List<string>();
-		DialogBox box;
 		SpeechBubble bubble;
 
 		public DialogTests()
@@ -34,36 +33,19 @@ namespace Tests.Profiles
 		/// <summary>The dialog UI of the game's HUD: the manager with its answer box and speech bubble, both hidden.</summary>
 		void BuildDialogs()
 		{
-			GameObject root = new GameObject("Dialogs", typeof(RectTransform));
-			root.SetActive(false);
-			DialogManager manager = root.AddComponent<DialogManager>();
-			box = manager.dialogBox = Ui.Child<DialogBox>(root, "DialogBox");
-			box.msgText = Ui.Child<Text>(box.gameObject, "Message");
-			box.speakerText = Ui.Child<Text>(box.gameObject, "Speaker");
-			box.actions = new[] { Ui.Child<Button>(box.gameObject, "Action1"), Ui.Child<Button>(box.gameObject, "Action2") };
-			foreach (Button b in box.actions) b.gameObject.AddComponent<Text>();
-			bubble = manager.speechBubble = Ui.Child<Image>(root, "SpeechBubble").gameObject.AddComponent<SpeechBubble>();
-			bubble.speakerText = Ui.Child<Text>(bubble.gameObject, "Speaker");
-			bubble.messageText = Ui.Child<Text>(bubble.gameObject, "Message");
-			bubble.messageText.rectTransform.sizeDelta = new Vector2(400f, 60f);
-			box.gameObject.SetActive(false);
-			bubble.gameObject.SetActive(false);
-			root.SetActive(true);
+			bubble = new DialogUi().bubble;
 		}
 
 		[Fact]
 		public void ADialogWithAParameterAndAnswersShowsInTheBoxAndAnAnswerRaisesItsEvent()
 		{
-			BuildDialogs();
+			DialogUi dialogs = new DialogUi();
 			GM.Instance.DialogWithParam<float>("Charlie", "buy_parkhouse", 1500f);
-			EngineLoop.Step(0.02f);
 
-			Assert.True(box.gameObject.activeSelf);
-			Assert.Equal(("Charlie", "This parking house costs $1500. Do you want to buy it?"), (box.speakerText.text, box.msgText.text));
-			Assert.Equal(("No", "Yes"), (box.actions[0].GetComponentInChildren<Text>().text, box.actions[1].GetComponentInChildren<Text>().text));
-			box.OnAction(1);
+			Assert.Equal(new[] { "Charlie: This parking house costs $1500. Do you want to buy it?", "No", "Yes" }, dialogs.Shown());
+			dialogs.Press("No");
 			Assert.Contains("answer_reject_to_buy_parkhouse 1", uiEvents);
-			Assert.False(box.gameObject.activeSelf);
+			Assert.False(dialogs.box.gameObject.activeSelf);
 		}
 	
 		/// <summary>The bubble's texts as they come up while the engine runs that long.</summary>

@@ -18,10 +18,10 @@ namespace Tests.Races
 			};
 		}
 
-		/// <summary>Accepted (with the bet answer given), started and won by the player.</summary>
+		/// <summary>Accepted (with the bet answer given; null: already answered in the dialog), started and won by the player.</summary>
 		void Won(Challenge race, string accept)
 		{
-			GM.Instance.Event(GameEventType.UI, accept);
+			if (accept != null) GM.Instance.Event(GameEventType.UI, accept);
 			Wait(2.9f);
 			WaitFor("Start");
 			Cross(race, Player, "Start");
@@ -47,9 +47,13 @@ namespace Tests.Races
 		public void ForTheCarTheWinnerTakesTheBossesCar()
 		{
 			// Until the player has won it, the challenge is against the first boss for his car.
-			Challenge race = Enter<Challenge>("Challenge", Bosses("shazza"));
+			OnTrack("Challenge", Bosses("shazza"));
+			DialogUi dialogs = new DialogUi();   // of the track scene's HUD
+			Challenge race = (Challenge)RaceManager.Instance.AddRace("Challenge");
 			Assert.Equal(Challenge.ChallengeMode.CAR, race.ActiveChallengeMode);
-			Won(race, "accept_race_prize");
+			Assert.Equal(new[] { "Shazza: One race, and the winner takes the other's car.", "Not today", "You're on" }, dialogs.Shown());
+			dialogs.Press("You're on");
+			Won(race, null);
 			Assert.Equal("Magura_GT", Player.result.otherCar);
 
 			GM.Instance.Event(GameEventType.RACE, "Next");

@@ -14,17 +14,23 @@ namespace Tests.Races
 			Cross(race, driver, checkpoint);
 		}
 
-		SpeedLap Trial(string medal)
+		/// <summary>The trial entered, the medal picked and the stake accepted in Charlie's dialogs, and driven.</summary>
+		SpeedLap Trial(string medal, string stake)
 		{
-			SpeedLap race = Enter<SpeedLap>("HitTheSpeed", r =>
+			OnTrack<SpeedLap>("HitTheSpeed", r =>
 			{
 				r.numberOfLaps = 1;
 				r.speedLimit1st = 200f;
 				r.speedLimit2nd = 150f;
 				r.speedLimit3rd = 100f;
 			}, "BulletRun");
-			GM.Instance.Event(GameEventType.UI, "accept_" + medal);
-			GM.Instance.Event(GameEventType.UI, "accept_bet");
+			DialogUi dialogs = new DialogUi();   // of the track scene's HUD
+			SpeedLap race = (SpeedLap)RaceManager.Instance.AddRace("HitTheSpeed");
+			Assert.Equal(new[] { "Charlie: Pick the medal speed you go for: the better the medal, the higher the stake.", "Back", "Bronze", "Silver", "Gold" },
+				dialogs.Shown());
+			dialogs.Press(medal);
+			Assert.Equal(new[] { "Charlie: The stake is $" + stake + ". Beat the speed and you get twice that. Ready?", "Back", "Go" }, dialogs.Shown());
+			dialogs.Press("Go");
 			Wait(2.9f);
 			WaitFor("Start");
 			Pass(race, Player, "Start", 50f);
@@ -38,7 +44,7 @@ namespace Tests.Races
 		[Fact]
 		public void TopSpeedOverTheSilverLimitWinsSilverAndTwiceTheBet()
 		{
-			Trial("silver");
+			Trial("Silver", "600");
 			Assert.Equal(4400f, Player.Balance);
 			Assert.Equal(160f, Player.result.topSpeed);
 			Assert.Equal(2, Player.result.position);
@@ -74,7 +80,7 @@ namespace Tests.Races
 		[Fact]
 		public void ASpeedTrialMedalScoresItsPlacesRacePoints()
 		{
-			Trial("bronze");
+			Trial("Bronze", "300");
 			GM.Instance.Event(GameEventType.RACE, "Next");
 			Assert.Equal(1, Profile.bronze);
 			Assert.Equal(1, Player.RacePoints);

@@ -161,5 +161,17 @@ namespace Tests.World
 				GM.Instance.Player.Busy = false;
 			}
 		}
+
+		[Fact]
+		public void GoToATrackThatCannotBeLoadedSaysSo()
+		{
+			List<string> messages = new List<string>();
+			GM.GameEvent record = (name, data) => { if (name == "Message") messages.Add(data); };
+			GM.OnUIEvent += record;
+			OpenMap();
+			GM.Instance.Event(GameEventType.UI, "Go", "Atlantis");
+			GM.OnUIEvent -= record;
+			Assert.Equal(new[] { "This track cannot be loaded." }, messages);
+		}
 	}
 }

@@ -254,7 +254,7 @@ namespace JALVIVIK.DirtyRace
 			// Respond and offer opponents a race
 			RaceMission race = (RaceMission)mission;
 			string text = string.Format("mission.{0}.intro", mission.GetTemplateKey()).i18n();
-			string track = string.Format("race.{0}.name", race.GetMapPlace());
+			string track = string.Format("race.{0}.name", race.GetMapPlace()).i18n();
 			text = text.Replace("[track]", track);
 			text = text.Replace("[price]", race.GetPrize());
 		    mission.Dialog(text, "mission.intro.accept", "mission_start", "mission.intro.skip", "mission_cancel", 0f);

@@ -9,11 +9,12 @@ namespace Tests.Missions
 		[Fact]
 		public void AcceptingPaysStartMoneyAndWinningTheRaceCompletesAndPays()
 		{
+			DialogUi dialogs = new DialogUi();
 			RaceMission mission = OfferRace();
-			Assert.Contains(events, e => e.StartsWith("Mission ") && e.EndsWith("mission_start,mission.intro.skip,mission_cancel"));
 			float balance = player.Balance;
 
-			gm.Event(GameEventType.UI, "mission_start");
+			Assert.Equal(new[] { "Charlie: A quick race at Redland: win it and $500.00 is yours.", "Skip", "Race" }, dialogs.Shown());
+			dialogs.Press("Race");
 			Assert.Equal(balance + 100f, player.Balance);
 			Tick();
 

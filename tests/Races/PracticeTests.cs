@@ -13,16 +13,23 @@ namespace Tests.Races
 			return uiEvents.Count(e => e.StartsWith("Message " + message.i18n()));
 		}
 
-		[Fact]
-		public void PracticeLapsAreTimedFromTheLineAndTheirCheckpointsShown()
+		/// <summary>The practice event, open (unlocked) to the player, accepted and started: the
+		/// player has crossed the line.</summary>
+		Practice Started(int laps)
 		{
-			// The practice event is open (unlocked) to the player.
 			RaceManager.Instance.UnlockRace(Race.Mode.PRACTICE, "Redland", "Practice");
-			Practice race = Enter<Practice>("Practice", r => r.numberOfLaps = 2);
+			Practice race = Enter<Practice>("Practice", r => r.numberOfLaps = laps);
 			GM.Instance.Event(GameEventType.UI, "accept_race_prize");
 			Wait(2.9f);
 			WaitFor("Start");
 			Cross(race, Player, "Start");
+			return race;
+		}
+
+		[Fact]
+		public void PracticeLapsAreTimedFromTheLineAndTheirCheckpointsShown()
+		{
+			Practice race = Started(2);
 			for (int lap = 1; lap <= 2; lap++)
 			{
 				Wait(30f);
@@ -37,12 +44,7 @@ namespace Tests.Races
 		[Fact]
 		public void APracticeLapFasterThanTheBestIsKeptAndPaid()
 		{
-			RaceManager.Instance.UnlockRace(Race.Mode.PRACTICE, "Redland", "Practice");
-			Practice race = Enter<Practice>("Practice", r => r.numberOfLaps = 0);
-			GM.Instance.Event(GameEventType.UI, "accept_race_prize");
-			Wait(2.9f);
-			WaitFor("Start");
-			Cross(race, Player, "Start");
+			Practice race = Started(0);
 			foreach (float time in new[] { 41f, 39.5f, 44f })
 			{
 				Wait(time);

@@ -75,7 +75,7 @@ public class Pathfinding
 		}
 
 		// now, enumerate all the nodes and edges again, and connect them with the edge that was created
-        GameObject playerGO = GameObject.Find(GM.Instance.Player.car.name);
+        GameObject playerGO = GM.Instance.Player.car != null ? GameObject.Find(GM.Instance.Player.car.name) : null;
 
         if (playerGO != null && fixingNodesGO != null)
         {

@@ -1,3 +1,4 @@
+using JALVIVIK.Avatar;
 using JALVIVIK.DirtyRace;
 using JALVIVIK.Vehicle;
 using UnityEngine;
@@ -114,6 +115,43 @@ namespace Tests.Missions
 			UI("job_abandon");
 			Assert.Equal(4, player.MechanicPoints);
 			Assert.Equal(balance, player.Balance);
+		}
+
+		/// <summary>The garage's mechanic (job 44) joins the fixing nodes to the road graph on each
+		/// car change, also when a job ends and takes the car away.</summary>
+		[Fact]
+		public void WithTheMechanicInTheGarageAJobStillEndsWithItsDialogAndPoints()
+		{
+			player.MechanicPoints = 5;
+			UI("job");
+			// The mechanic comes in once the job is on: its animators draw from the same Random as the job.
+			Asset("Avatar/Mechanic/MechanicMale", new RuntimeAnimatorController());
+			GameObject nodes = new GameObject("Nodes");
+			GameObject tools = new GameObject("Tools");
+			tools.transform.SetParent(nodes.transform);
+			tools.AddComponent<Node>();
+			GameObject root = new GameObject("Mechanic");
+			root.SetActive(false);
+			MechanicAvatar npc = root.AddComponent<MechanicAvatar>();
+			npc.aiType = CPAvatar.AIType.NPC;
+			npc.character = new GameObject("MechanicBody");
+			npc.character.AddComponent<Animator>();
+			MechanicAI ai = root.AddComponent<MechanicAI>();
+			ai.nodes = nodes;
+			ai.edges = new GameObject("Edges");
+			ai.temp = new GameObject("Temp");
+			root.SetActive(true);
+			EngineLoop.Step(0.02f);
+
+			Fix(JobPart());
+			UI("job_done");
+			Assert.Contains("Dialog Charlie,charlie_goodjob", events);
+			Assert.Equal(10, player.MechanicPoints);
+
+			UI("job");
+			UI("job_abandon");
+			Assert.Null(player.job);
+			Assert.Equal(9, player.MechanicPoints);
 		}
 	}
 }

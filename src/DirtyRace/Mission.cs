@@ -199,6 +199,14 @@ namespace JALVIVIK.DirtyRace
 			GM.OnRaceEvent -= ProcessRaceEvent;
 			GM.OnCarEvent -= ProcessCarEvent;
 		}
+
+		void OnDestroy()
+		{
+			// A mission destroyed in a state (skipped, or replaced by the next mission) ends that
+			// state as moving on does, so the state's own handlers go with it.
+			if (states != null && lastStateId >= 0 && lastStateId < states.Count && !states[lastStateId].IsFinished)
+				states[lastStateId].OnExit(gameController.ActiveMode);
+		}
 		#endregion
 
 		protected virtual void FixedUpdate()

@@ -159,6 +159,32 @@ namespace Tests.Missions
 			Assert.Contains(events, e => e.StartsWith("Dialog ") && e.EndsWith(",tutorial_engine_test"));
 		}
 
+		[Fact]
+		public void SkippedInItsServiceStepItLeavesTheNextCarsEngineAlone()
+		{
+			Garage();
+			Tutorial tutorial = Start();
+			UI("tutorial_start");
+			Tick();
+			BuyCar("TutorialCar");
+			tutorialStep(4);
+			UI("tutorial_service_start");
+			UI("mission_cancel");
+			Tick();
+			Assert.Equal(Mission.Result.SKIPPED, mc.completedMissions["Tutorial"].lastResult);
+			// The result's notepad shows; closing it removes the mission (MissionInfo.CloseMission).
+			mc.RemoveMission();
+			Tick();
+
+			CarLogic car = BuyCar("NextCar");
+			car.Driver = player;
+			car.AiMode = AIMode.Player;
+			events.Clear();
+			EngineLoop.Run(12f);
+			Assert.Equal(MotorState.Idle, car.motor.state);
+			Assert.DoesNotContain(events, e => e.EndsWith(",tutorial_engine_running"));
+		}
+
 		/// <summary>Moves the tutorial to the step given, as its steps' last events do.</summary>
 		void tutorialStep(int step)
 		{

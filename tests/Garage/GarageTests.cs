@@ -109,5 +109,16 @@ namespace Tests.GarageJobs
 			Assert.Equal(can + 5f, ParkingManager.Instance.GetFuel("garage"));
 			Assert.Contains("Dialog Charlie,charlie_no_money_no_fuel", world.events);
 		}
+
+		[Fact]
+		public void TheRevheadUpgradesBonusCarIsBuiltFromItsBlueprintAndParked()
+		{
+			GM.Instance.Event(GameEventType.UI, "skill_upgrade_revhead");
+			Assert.Contains("MaguraKing", GM.Instance.Player.CarList);
+			Assert.Same(car, GM.Instance.Player.car);
+			CarLogic king = GM.Instance.GetCar("MaguraKing");
+			Assert.Equal("MaguraKing", king.Model);
+			Assert.NotNull(king.Get("Motor"));
+		}
 	}
 }

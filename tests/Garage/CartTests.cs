@@ -105,6 +105,19 @@ namespace Tests.GarageJobs
 		}
 
 		[Fact]
+		public void AFilledCartIsEmptiedWhenTheClearingIsConfirmed()
+		{
+			ShoppingCart cart = Open();
+			GM.Instance.Event(GameEventType.UI, "add_to_shoppingcart", tyre);
+			cart.ClearAll();
+			Assert.Equal(new[] { "Bruce: Take everything out of your cart?", "Keep it", "Clear it" }, dialogs.Shown());
+			dialogs.Press("Clear it");
+			Assert.Equal("$0.00", cart.totalText.text);
+			cart.Buy();
+			Assert.Equal(5000f, GM.Instance.Player.Balance);
+		}
+
+		[Fact]
 		public void OnFootThePartsGoIntoTheAvatarsCargo()
 		{
 			ShoppingCart cart = Open();

@@ -94,16 +94,17 @@ namespace Tests.GarageJobs
 		[Fact]
 		public void CharlieFillsTheGaragesCanForTenAndRefusesWithoutTheMoney()
 		{
-			// Charlie's offer comes up on the garage's "fuel_help".
 			float can = ParkingManager.Instance.GetFuel("garage");
-			GM.Instance.Event(GameEventType.UI, "fuel_help");
+			dialogs.ClickCharlie();
+			dialogs.Press("Fill the petrol can");
 			Assert.Equal(new[] { "Charlie: I can fill the garage's petrol can with 5 litres for $10.", "No thanks", "Fill it" }, dialogs.Shown());
 			dialogs.Press("Fill it");
 			Assert.Equal(4990f, GM.Instance.Player.Balance);
 			Assert.Equal(can + 5f, ParkingManager.Instance.GetFuel("garage"));
 
 			GM.Instance.Player.Balance = 9f;
-			GM.Instance.Event(GameEventType.UI, "fuel_help");
+			dialogs.ClickCharlie();
+			dialogs.Press("Fill the petrol can");
 			dialogs.Press("Fill it");
 			Assert.Equal(9f, GM.Instance.Player.Balance);
 			Assert.Equal(can + 5f, ParkingManager.Instance.GetFuel("garage"));

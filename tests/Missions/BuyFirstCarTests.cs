@@ -10,6 +10,17 @@ namespace Tests.Missions
 	{
 		const string startCar = "Walea_77RustyV6_Custom";
 		const string lap = "Mission_TimeLap_FirstCar";
+		readonly DialogUi dialogs;
+
+		/// <summary>The game running from its boot object (Charlie's offer shows a second later), the
+		/// dialog UI, the garage, and the part prefabs the first car's blueprint names.</summary>
+		public BuyFirstCarTests()
+		{
+			new GameObject("Main").AddComponent<Main>();
+			dialogs = new DialogUi();
+			Garage();
+			TestCar.RegisterPrefabs();
+		}
 
 		BuyFirstCar Start()
 		{
@@ -34,29 +45,31 @@ namespace Tests.Missions
 			RaceManager.Instance.AddRace(lap, false);
 		}
 
-		/// <summary>The test drive begun with the car active, the drive to the track and a first lap there.</summary>
-		void ToTheTrackAndALap()
+		/// <summary>The test drive taken at Charlie's offer, which puts the first car on the lift, the
+		/// drive to the track and a first lap there. Gives the car.</summary>
+		CarLogic ToTheTrackAndALap()
 		{
-			UI("getfirstcar_start");
-			player.SetActiveCar(startCar, false);
+			dialogs.Press("Let's see it");
+			CarLogic car = player.car;
+			Assert.Equal(startCar, car.Model);
 			Tick(2);
 			UI("go_to_track");
 			Tick(2);
 			gc.SwitchMode(GameController.Mode.RACE);
 			RaceOnTrack();
 			gm.Event(GameEventType.RACE, "NewLap", player.Name);
+			return car;
 		}
 
 		[Fact]
 		public void TestDriveFixesAndAWonTimeLapCompleteIt()
 		{
 			BuyFirstCar mission = Start();
-			CarLogic car = TestCar.Build(startCar);
-			ToTheTrackAndALap();
+			CarLogic car = ToTheTrackAndALap();
 			gm.Event(GameEventType.RACE, "NewLap", player.Name);
 			gc.SwitchMode(GameController.Mode.GARAGE);
 			Assert.Equal(Mission.TaskState.DONE, mission.GetSemaphoreValue("testrun"));
-			UI("fix_first_car");
+			dialogs.Pass();
 			Tick(2);
 
 			UI("missioninfo_close");
@@ -95,7 +108,6 @@ namespace Tests.Missions
 		public void OneLapDoesNotPassTheTestDrive()
 		{
 			BuyFirstCar mission = Start();
-			TestCar.Build(startCar);
 			ToTheTrackAndALap();
 			events.Clear();
 			gc.SwitchMode(GameController.Mode.GARAGE);

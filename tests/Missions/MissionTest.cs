@@ -62,6 +62,25 @@ namespace Tests.Missions
 
 		protected Driver player { get { return gm.Player; } }
 
+		/// <summary>The garage the mission is played in (its icons, menus and lift place are scene
+		/// objects) with the player walking in the scene's "Humans" (the avatar is an engine asset).</summary>
+		protected Garage Garage()
+		{
+			new GameObject("Humans");
+			GameObject avatar = new GameObject("PlayerMale");
+			Asset("Avatar/Player/PlayerMale", avatar);
+			Asset("Avatar/Animation/AvatarMale", new RuntimeAnimatorController());
+			Asset("Avatar/Animation/AvatarFemale", new RuntimeAnimatorController());
+			avatar.AddComponent<JALVIVIK.Avatar.LocoAvatar>();
+			Garage garage = new GameObject("Garage").AddComponent<Garage>();
+			garage.mainIcons = new GameObject("MainIcons").AddComponent<MainIcons>();
+			garage.garageMenus = new GameObject("GarageMenus");
+			garage.carPosition = new GameObject("CarPosition").transform;
+			garage.gameCtrl = gc;
+			garage.StartGame();
+			return garage;
+		}
+
 		/// <summary>A UI event, as the garage's buttons and dialogs raise them.</summary>
 		protected void UI(string name, string data = "") { gm.Event(GameEventType.UI, name, data); }
 
@@ -98,10 +117,11 @@ namespace Tests.Missions
 			gc.SwitchMode(GameController.Mode.GARAGE);
 		}
 
-		/// <summary>Fixed steps until the mission's state machine has had its turn (every 20th step).</summary>
+		/// <summary>Fixed steps until the mission's state machine has had its turn (every 20th step; the
+		/// game controller may change the step's length).</summary>
 		protected void Tick(int turns = 1)
 		{
-			for (int i = 0; i < turns * 20; i++) EngineLoop.Step(0.02f);
+			for (int i = 0; i < turns * 20; i++) EngineLoop.Step(Time.fixedDeltaTime);
 		}
 
 		public override void Dispose()

@@ -10,7 +10,7 @@ namespace Tests.Missions
 	/// <summary>Job 37: Charlie's repair jobs in the garage (job.&lt;id&gt;.* keys).</summary>
 	public class RepairJobTests : MissionTest
 	{
-		readonly Garage garage;
+		readonly DialogUi dialogs;
 
 		public RepairJobTests()
 		{
@@ -25,20 +25,15 @@ namespace Tests.Missions
 			jh.problem = Label(header, "Problem");
 			jh.balance = Label(header, "Balance");
 
-			// The player walks in the scene's "Humans" (the avatar prefab is an engine asset).
-			new GameObject("Humans");
-			GameObject avatar = new GameObject("PlayerMale");
-			Asset("Avatar/Player/PlayerMale", avatar);
-			Asset("Avatar/Animation/AvatarMale", new RuntimeAnimatorController());
-			Asset("Avatar/Animation/AvatarFemale", new RuntimeAnimatorController());
-			avatar.AddComponent<JALVIVIK.Avatar.LocoAvatar>();
+			Garage();
+			dialogs = new DialogUi();
+		}
 
-			// The garage as SwitchMode starts it (its menus and lift place are scene objects).
-			garage = new GameObject("Garage").AddComponent<Garage>();
-			garage.garageMenus = new GameObject("GarageMenus");
-			garage.carPosition = new GameObject("CarPosition").transform;
-			garage.gameCtrl = gc;
-			garage.StartGame();
+		/// <summary>The player clicks Charlie and gives him that answer about the running job.</summary>
+		void TellCharlie(string answer)
+		{
+			dialogs.ClickCharlie();
+			dialogs.Press(answer);
 		}
 
 		static Text Label(GameObject parent, string name)
@@ -79,7 +74,7 @@ namespace Tests.Missions
 			Assert.True(job.budget > 0f);
 
 			float cost = Fix(JobPart());
-			UI("job_done");
+			TellCharlie("It's done");
 			Assert.Null(player.job);
 			Assert.Equal(balance + job.budget - cost + job.bonus, player.Balance);
 			Assert.Null(player.car);
@@ -91,15 +86,16 @@ namespace Tests.Missions
 			float balance = player.Balance;
 			UI("job");
 			Job job = player.job;
-			UI("job_done");
+			TellCharlie("It's done");
 			Assert.Same(job, player.job);
 			Assert.Equal(job.budget, player.Balance);
+			dialogs.Press("I'll keep at it");
 			UI("carlift_position_up");
 			Fix(JobPart());
-			UI("job_done");
+			TellCharlie("It's done");
 			Assert.Same(job, player.job);
 
-			UI("job_abandon");
+			TellCharlie("I give up");
 			Assert.Null(player.job);
 			Assert.Equal(balance, player.Balance);
 		}
@@ -112,7 +108,7 @@ namespace Tests.Missions
 			float balance = player.Balance;
 			UI("job");
 			Fix(JobPart());
-			UI("job_abandon");
+			TellCharlie("I give up");
 			Assert.Equal(4, player.MechanicPoints);
 			Assert.Equal(balance, player.Balance);
 		}
@@ -144,12 +140,12 @@ namespace Tests.Missions
 			EngineLoop.Step(0.02f);
 
 			Fix(JobPart());
-			UI("job_done");
+			TellCharlie("It's done");
 			Assert.Contains("Dialog Charlie,charlie_goodjob", events);
 			Assert.Equal(10, player.MechanicPoints);
 
 			UI("job");
-			UI("job_abandon");
+			TellCharlie("I give up");
 			Assert.Null(player.job);
 			Assert.Equal(9, player.MechanicPoints);
 		}

@@ -9,7 +9,17 @@ namespace Tests.Missions
 	/// <summary>Job 34: the tutorial's steps move on by the garage's events; its rules on parts.</summary>
 	public class TutorialTests : MissionTest
 	{
-		Tutorial Start()
+		readonly DialogUi dialogs;
+
+		public TutorialTests()
+		{
+			// The boot object, whose Main runs GM's loop and with it the dialogs shown later.
+			new GameObject("Main").AddComponent<Main>();
+			dialogs = new DialogUi();
+		}
+
+		/// <summary>The tutorial offered in the garage, and answered: started, unless told otherwise.</summary>
+		Tutorial Start(string answer = "Show me")
 		{
 			Tutorial prefab = Prefab<Tutorial>("Tutorial");
 			prefab.requiredCars = new[] { "226.TutorialCar" };
@@ -18,6 +28,8 @@ namespace Tests.Missions
 			mc.Init();
 			mc.InitMission();
 			Tick();
+			dialogs.Press(answer);
+			Tick(2);
 			return (Tutorial)mc.Mission;
 		}
 
@@ -31,24 +43,6 @@ namespace Tests.Missions
 			player.SetActiveCar(name, false);
 			gm.Event(GameEventType.CAR, "buy_car", name);
 			return car;
-		}
-
-		/// <summary>The garage the tutorial is played in (its icons, menus and lift place are scene
-		/// objects) with the player walking in the scene's "Humans" (the avatar is an engine asset).</summary>
-		Garage Garage()
-		{
-			new GameObject("Humans");
-			GameObject avatar = new GameObject("PlayerMale");
-			Asset("Avatar/Player/PlayerMale", avatar);
-			Asset("Avatar/Animation/AvatarMale", new RuntimeAnimatorController());
-			avatar.AddComponent<JALVIVIK.Avatar.LocoAvatar>();
-			Garage garage = new GameObject("Garage").AddComponent<Garage>();
-			garage.mainIcons = new GameObject("MainIcons").AddComponent<MainIcons>();
-			garage.garageMenus = new GameObject("GarageMenus");
-			garage.carPosition = new GameObject("CarPosition").transform;
-			garage.gameCtrl = gc;
-			garage.StartGame();
-			return garage;
 		}
 
 		/// <summary>Buys the newspaper's ad as the ad dialog's buy answer does (Newspaper.BuyItem); the
@@ -77,20 +71,17 @@ namespace Tests.Missions
 		{
 			Garage garage = Garage();
 			Tutorial tutorial = Start();
-			Assert.Contains(events, e => e.StartsWith("Dialog ") && e.EndsWith(",tutorial"));
-			UI("tutorial_start");
-			Tick();
 
 			CarLogic car = BuyCar("TutorialCar");
 			VComp oldFilter = car.Get("OilFilter");
 			oldFilter.Modifier = 0.5f; // worn: the filters step replaces it
 			UI("car_info");
-			UI("tutorial_carinfo_done");
+			dialogs.Pass();
 			UI("missioninfo_close");
 			Tick(2);
 			Car("wash_car");
 			UI("carlift_position_up");
-			UI("liftup_msg_done");
+			dialogs.Pass();
 			Tick(2);
 
 			// The parts' prefabs (engine assets): the V6, its manifold, the V single midpipe, a filter.
@@ -133,7 +124,7 @@ namespace Tests.Missions
 			Car("paint_car");
 			Tick(2);
 			UI("garage_no_service");
-			UI("tutorial_should_be_finished");
+			dialogs.Pass();
 			Tick();
 
 			foreach (Mission.Task task in tutorial.GetTasklist()) Assert.Equal(Mission.TaskState.DONE, task.state);
@@ -142,11 +133,17 @@ namespace Tests.Missions
 		}
 
 		[Fact]
+		public void SkippedAtItsOfferItEndsAndSavingIsOnAgain()
+		{
+			Start("Skip it");
+			Assert.Equal(Mission.Result.SKIPPED, mc.completedMissions["Tutorial"].lastResult);
+			Assert.Contains("enable_save true", events);
+		}
+
+		[Fact]
 		public void WithOilWaterAndTyresServicedCharlieAsksForTheEngineTest()
 		{
 			Start();
-			UI("tutorial_start");
-			Tick();
 			CarLogic car = BuyCar("TutorialCar");
 			tutorialStep(4);
 
@@ -164,8 +161,6 @@ namespace Tests.Missions
 		{
 			Garage();
 			Tutorial tutorial = Start();
-			UI("tutorial_start");
-			Tick();
 			BuyCar("TutorialCar");
 			tutorialStep(4);
 			UI("tutorial_service_start");
@@ -188,13 +183,13 @@ namespace Tests.Missions
 		/// <summary>Moves the tutorial to the step given, as its steps' last events do.</summary>
 		void tutorialStep(int step)
 		{
-			string[] ends = { "", "missioninfo_close", "liftup_msg_done", "carlift_position_down" };
+			string[] ends = { "", "missioninfo_close", "carlift_position_up", "carlift_position_down" };
 			for (int i = 1; i < step; i++)
 			{
 				if (i == 1) UI("car_info");
-				if (i == 1) UI("tutorial_carinfo_done");
-				if (i == 2) UI("carlift_position_up");
+				if (i == 1) dialogs.Pass();
 				UI(ends[i]);
+				if (i == 2) dialogs.Pass();
 				Tick(2);
 			}
 		}
@@ -245,8 +240,6 @@ namespace Tests.Missions
 		{
 			Tutorial tutorial = Start();
 			float balance = player.Balance;
-			UI("tutorial_start");
-			Tick();
 			BuyCar("TutorialCar");
 			player.Balance -= 1200f;
 			ParkingHouse garage = ParkingManager.Instance.GetParkingHouse("garage");

@@ -16,6 +16,7 @@ namespace Tests
 	{
 		public readonly DialogBox box;
 		public readonly SpeechBubble bubble;
+		GameObject charlie;
 
 		public DialogUi()
 		{
@@ -72,6 +73,31 @@ namespace Tests
 			button.OnPointerClick(new PointerEventData(EventSystem.current));
 			// A frame, in which the manager takes the box's dialog as done and shows the next.
 			EngineLoop.Step(0f);
+		}
+
+		/// <summary>The player lets the messages pass: the engine runs until no speech bubble has shown
+		/// for a second, or a dialog with answers shows (at most 60 s).</summary>
+		public void Pass()
+		{
+			for (int i = 0, idle = 0; i < 1200 && idle < 20 && !box.gameObject.activeSelf; i++)
+			{
+				EngineLoop.Step(0.05f);
+				idle = bubble.gameObject.activeSelf ? 0 : idle + 1;
+			}
+		}
+
+		/// <summary>The player clicks Charlie in the garage: the engine's mouse press and release on
+		/// his collider, which the scene gives an ActivateAvatar (and the scene an event system).</summary>
+		public void ClickCharlie()
+		{
+			if (charlie == null)
+			{
+				new GameObject("EventSystem").AddComponent<EventSystem>();
+				charlie = new GameObject("Charlie", typeof(CapsuleCollider));
+				charlie.AddComponent<ActivateAvatar>();
+			}
+			charlie.SendMessage("OnMouseDown");
+			charlie.SendMessage("OnMouseUp");
 		}
 	}
 }

@@ -10,7 +10,8 @@ namespace Tests.Races
 	{
 		int Shown(string message)
 		{
-			return uiEvents.Count(e => e.StartsWith("Message " + message.i18n()));
+			// The message as the data gives it, up to the value it shows.
+			return uiEvents.Count(e => e.StartsWith("Message " + message.i18n().Split('{')[0]));
 		}
 
 		/// <summary>The practice event, open (unlocked) to the player, accepted and started: the

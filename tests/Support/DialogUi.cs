@@ -51,11 +51,11 @@ namespace Tests
 		}
 
 		/// <summary>The answer box as it shows the next dialog with answers: "speaker: text", then the
-		/// labels of its buttons. The engine runs meanwhile (at most 10 s) for a speech bubble shown
+		/// labels of its buttons. The engine runs meanwhile (at most 30 s) for the speech bubbles shown
 		/// before it to pass.</summary>
 		public string[] Shown()
 		{
-			for (int i = 0; i < 200 && !box.gameObject.activeSelf; i++)
+			for (int i = 0; i < 600 && !box.gameObject.activeSelf; i++)
 			{
 				EngineLoop.Step(i == 0 ? 0f : 0.05f);
 			}

@@ -267,9 +267,8 @@ namespace JALVIVIK.Avatar.Animation
 					output = oldValue + sensitivity; // smooth forward
 				}
 
-				// The clamp test is on the requested value; a rise that stops within the range is
-				// never clamped.
-				if(newValue > maxValue) // it's max value
+				// The clamp test is on the stepped output, so a rise never passes the range.
+				if(output > maxValue) // it's max value
 				{
 					output = maxValue;
 				}
@@ -281,7 +280,7 @@ namespace JALVIVIK.Avatar.Animation
 					output = oldValue - sensitivity; // smooth backward
 				}
 
-				if(newValue < minValue) // it's min value
+				if(output < minValue) // it's min value
 				{
 					output = minValue;
 				}

@@ -172,18 +172,21 @@ namespace JALVIVIK.DirtyRace
 		void InitAudio() {
 
 			audioObject = GameObject.Find("Audio");
-			// Builds the object only when no "Audio" object exists; if one exists, audioMusic and
-			// audioSfx stay unset.
+			// Builds the object only when no "Audio" object exists; the music and effect sources
+			// are taken from it, or added when missing.
 			if (audioObject == null) {
 				audioObject = new GameObject();
 				audioObject.name = "Audio";
 				audioObject.AddComponent<AudioController>();
-				audioMusic = audioObject.AddComponent<AudioSource>();
+			}
+			{
+				AudioSource[] sources = audioObject.GetComponents<AudioSource>();
+				audioMusic = sources.Length > 0 ? sources[0] : audioObject.AddComponent<AudioSource>();
 				audioMusic.loop = false;
 				audioMusic.playOnAwake = false;
 				audioMusic.volume = MenuMusicVolume;
 				
-				audioSfx = audioObject.AddComponent<AudioSource>();
+				audioSfx = sources.Length > 1 ? sources[1] : audioObject.AddComponent<AudioSource>();
 				audioSfx.loop = false;
 				audioSfx.playOnAwake = false;
 				audioSfx.volume = SFXVolume;

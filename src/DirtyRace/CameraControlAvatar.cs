@@ -50,10 +50,10 @@ namespace JALVIVIK.DirtyRace
 			pos -= rotationY * Vector3.forward * followDistance;
 
 			// If the ground under the camera comes within 0.4 of the wanted height, the camera is
-			// lifted 0.4 to stay above the terrain.
+			// lifted to 0.4 above the terrain.
 			if(TerrainTools.GetGroundHeight(pos) > wantedHeight - 0.4f)
 			{		
-				wantedHeight += 0.4f;
+				wantedHeight = TerrainTools.GetGroundHeight(pos) + 0.4f;
 			}
 
 			pos.y = wantedHeight;

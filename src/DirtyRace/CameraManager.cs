@@ -88,17 +88,18 @@ namespace JALVIVIK.DirtyRace
 				{
 					// A car is taken only if it has a Body with cameraMounts; otherwise the
 					// previous car stays in place.
-					body = (Body)value.Get ("Body", "Root");
-					if (body == null) 
+					Body newBody = (Body)value.Get ("Body", "Root");
+					if (newBody == null) 
 					{
 						return;
 					}
 					
-					if (body.cameraMounts == null) 
+					if (newBody.cameraMounts == null) 
 					{
 						return;
 					}
 					
+					body = newBody;
 					car = value;
 					if(activeCamera != null)
 					{

@@ -62,6 +62,19 @@ namespace Tests.World
 			Assert.Equal(("Chase", new Vector3(10, 2, 64)), (cm.ActiveCamera.name, cm.ActiveCamera.transform.position));
 		}
 
+		/// <summary>A car without camera mounts is refused: the drive camera goes on following the old car.</summary>
+		[Fact]
+		public void ACarWithoutCameraMountsLeavesTheCamerasOnTheOldCar()
+		{
+			car.transform.position = new Vector3(10, 0, 20);
+			Assert.True(cm.Init("Race", CameraManager.CMMode.Drive, car));
+			cm.ChangeCar(TestCar.Build("NoMounts"));
+			Assert.Same(car, cm.Car);
+			car.transform.position = new Vector3(10, 0, 70);
+			EngineLoop.Step(1f / 60);
+			Assert.Equal(64f, cm.ActiveCamera.transform.position.z, 3);
+		}
+
 		[Fact]
 		public void DriveCamerasNeedACarAndLookWhereTheDriverLooks()
 		{

@@ -92,9 +92,8 @@ namespace JALVIVIK.DirtyRace {
 
         private void UpdateCard() {
 
-			// With no player or car this returns early, so the card keeps its old text and the N/A
-			// branch is never reached.
-			if (GM.Instance.Player == null || GM.Instance.Player.car == null) {
+			// With no player this returns early; with no car the card shows N/A.
+			if (GM.Instance.Player == null) {
 				return;
 			}
 
@@ -109,11 +108,12 @@ namespace JALVIVIK.DirtyRace {
 				if (powerValue != null) powerValue.text = car.Power.ToString();
 				
             } else {
-                typeValue.text = "N/A";
-                yearValue.text = "N/A";
-                mileageValue.text = "N/A";
-                sellPriceValue.text = "N/A";
-                powerValue.text = "N/A";
+                if (typeValue != null) typeValue.text = "N/A";
+                if (yearValue != null) yearValue.text = "N/A";
+                if (mileageValue != null) mileageValue.text = "N/A";
+                if (maxspeedValue != null) maxspeedValue.text = "N/A";
+                if (sellPriceValue != null) sellPriceValue.text = "N/A";
+                if (powerValue != null) powerValue.text = "N/A";
             }
             // Selecting another car needs more than one car and the current car in the Normal mechanic
             // mode; with no current car, a single owned car is enough.

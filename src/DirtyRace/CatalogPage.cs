@@ -22,7 +22,7 @@ namespace JALVIVIK.DirtyRace
         {
             set
             {
-                Text[] components = gameObject.GetComponentsInChildren<Text>();
+                Text[] components = gameObject.GetComponentsInChildren<Text>(true);
 
                 foreach (Text t in components)
                 {

@@ -199,9 +199,9 @@ namespace JALVIVIK.DirtyRace
 
 			RaceResult lastResult = player.GetRaceResult(player.result.Key);
 
-			// With no previous win on this track, the first boss is always picked and the race is
-			// for the car.
-			if (lastResult == null || (lastResult != null && lastResult.position != 1)) {
+			// With no previous win on this track and a non-empty boss list, the first boss is always
+			// picked and the race is for the car.
+			if (bossList.Length > 0 && (lastResult == null || (lastResult != null && lastResult.position != 1))) {
 
 				drv = GM.Instance.GetDriver(carType, bossList[0], true); // boss first
 
@@ -286,7 +286,7 @@ namespace JALVIVIK.DirtyRace
 				}
 
 				if (challengeMode == ChallengeMode.CASH && npc != null) {
-					string key = string.Format("events.{0}_{1}", RaceManager.Instance.TrackID, gameObject.name);
+					string key = string.Format("events.{0}_{1}", RaceManager.Instance.TrackID, gameObject.name.Replace("(Clone)", string.Empty));
 
 					string h = I18nExtension.i18n(key + ".bet_high");
 					// Bet amounts come from i18n text parsed with the invariant culture, so they

@@ -22,9 +22,11 @@ namespace JALVIVIK.DirtyRace
 				// Fields are split on every comma and unescaped afterwards, so a comma inside a
 				// field has to arrive escaped.
 				this.data = d.Split (new char[]{ ',' });
+			} else {
+				this.data = new string[0];
 			}
 
-			// With null d the data array is never set, so this loop throws.
+			// With null d the data array is empty, so this loop does nothing.
 			for (int i = 0; i < data.Length; i++) {
 				data[i] = I18nExtension.unescape (data[i]);
 			}

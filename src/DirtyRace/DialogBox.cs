@@ -197,6 +197,7 @@ namespace JALVIVIK.DirtyRace
                 {
                     actions[actionIndex].GetComponentInChildren<Text>().text = data[startIndex].i18n();
 					actionEvents[actionIndex+1] = data[startIndex + 1];
+					actionDialogs[actionIndex+1] = string.Empty;
 					actions[actionIndex].gameObject.SetActive(true);
 					actionIndex--;
 					

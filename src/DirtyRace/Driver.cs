@@ -677,7 +677,10 @@ namespace JALVIVIK.DirtyRace
 					rotation = this.car.transform.rotation;
 				}
 				DeleteCar();
-				AddCar(carName, position, rotation, applyRideHeight);
+				if (isPlayer)
+				{
+					AddCar(carName, position, rotation, applyRideHeight);
+				}
 			}
 			else if (this.car!=null && this.car.Name!=carName && carName!=Profile.Instance.ActiveCar)
 			{

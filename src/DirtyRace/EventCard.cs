@@ -613,7 +613,7 @@ namespace JALVIVIK.DirtyRace
     }
 
     /// <summary>
-    /// Sorts by order ascending; on equal order the first argument is put first when it is
+    /// Sorts by order ascending; on equal order a practice card is put before a card that is not
     /// practice, so the practice card sits before its race.
     /// </summary>
     public class EventCardComparer : IComparer<EventCard>
@@ -621,9 +621,9 @@ namespace JALVIVIK.DirtyRace
         public int Compare(EventCard a, EventCard b)
         {
             if (a.order == b.order) {
-                if (a.practice) {
+                if (a.practice && !b.practice) {
                     return -1;
-                } else if (b.practice) {
+                } else if (b.practice && !a.practice) {
                     return 1;
                 } else {
                     return 0;

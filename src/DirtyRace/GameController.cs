@@ -45,7 +45,7 @@ namespace JALVIVIK.DirtyRace {
 		int   lpsFrames  = 0;						// Logic frame over the interval
 		float fps = 0f;
 		float lps = 0f;
-		float[] fpsList;
+		float[] fpsList = new float[ FPS_MAX_ITEMS ];
 		int fpsListIndex;
 
 //----------------------------
@@ -82,7 +82,7 @@ namespace JALVIVIK.DirtyRace {
 			AudioManager.Instance.ToggleMuteSFX (false);
 
 			// With NONE as start mode the controller stays inert: no camera manager, mode wiring
-			// or FPS buffer, so later FPS calls would find fpsList null.
+			// or FPS setup; the FPS buffer itself is allocated with its field.
 			if (startMode == Mode.NONE)
 				return;
 
@@ -641,6 +641,7 @@ namespace JALVIVIK.DirtyRace {
 			if (minValue == maxValue) {					// no fps change
 				avgValue = maxValue;
 			} else {
+				int total = count;
 				avgValue = 0;
 				count = 0;
 				// исключены max и min - что бы не влиялил на результат
@@ -654,7 +655,7 @@ namespace JALVIVIK.DirtyRace {
 				if (count > 0)
 					avgValue /= count;
 				else
-					avgValue = 0;
+					avgValue = (total > 0) ? sumValue / total : 0;
 			}
 
 			if (avgValue < 60f && avgValue > 13) {

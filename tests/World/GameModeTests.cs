@@ -146,5 +146,33 @@ namespace Tests.World
 			Assert.Equal(60, Application.targetFrameRate);
 			Assert.Equal(1f / 50, Time.fixedDeltaTime, 5);
 		}
+
+		/// <summary>A frame rate that drops once while it is measured (50 fps, then 40) still
+		/// caps the frames between the two rates, 15% off.</summary>
+		[Fact]
+		public void AFrameRateThatDropsOnceIsCappedBetweenItsTwoRates()
+		{
+			Profile.time = 4 * GM.OneHour;
+			new GameObject("Main").AddComponent<Main>();
+			EngineLoop.Step(0.02f);
+			EngineLoop.Run(2f, 1f / 50);
+			EngineLoop.Run(1.5f, 1f / 40);
+			Assert.InRange(Application.targetFrameRate, 34, 42);
+		}
+
+		/// <summary>A controller with no start mode stays inert but still measures the frame rate,
+		/// and locks it when asked.</summary>
+		[Fact]
+		public void AControllerWithNoStartModeStillLocksTheFrameRate()
+		{
+			gc.gameObject.SetActive(false);
+			GameObject go = new GameObject("Inert");
+			go.SetActive(false);
+			go.AddComponent<GameController>().startMode = GameController.Mode.NONE;
+			go.SetActive(true);
+			EngineLoop.Run(1f, 1f / 50);
+			GM.Instance.Event(GameEventType.GAME, "LockFPS");
+			Assert.Equal(42, Application.targetFrameRate);
+		}
 	}
 }

@@ -524,10 +524,9 @@ namespace JALVIVIK.DirtyRace {
 				string sequence = (key).i18n().Trim();
 				//Split this sequence
 				string[] exceptions = sequence.Split(',');
-				char[] digit = new char[] { '0', '1', '2', '3', '4', '5', '6', '7', '8', '9' };
-				// Strips the trailing GeneratedCarID digits so the name matches the blueprint,
-				// e.g. "Walea_7512" becomes "Walea_75"; names ending in digits lose those too.
-				string carname = car.Name.TrimEnd(digit);
+				// Uses the blueprint, since the car name carries the appended GeneratedCarID,
+				// e.g. car "Walea_7512" has blueprint "Walea_75".
+				string carname = blueprint;
 				if (Array.IndexOf(exceptions, carname) != -1) {
 					return false;
 				}

@@ -80,9 +80,9 @@ namespace JALVIVIK.DirtyRace
 
 				int pageCount = pagesObjects.Count - hiddenPages;
 
-				// The stored page can be past the end after hiddenPages grows, so the old page is
-				// only hidden when its index is still in range.
-				if (pageCount > newspaper.activePage)
+				// The stored page can be past the visible count after hiddenPages grows, so the old
+				// page is hidden whenever its index is still inside the built pages.
+				if (newspaper.activePage >= 0 && newspaper.activePage < pagesObjects.Count)
 					pagesObjects [newspaper.activePage].SetActive (false);
 
 				newspaper.activePage = value;
@@ -251,6 +251,7 @@ namespace JALVIVIK.DirtyRace
 					Debug.LogError ("TextTools component not defined");
 			}
 
+			DeleteAllAds ();
 			ExtreamInit ();
 
 			GM.Instance.RegisterMenuButtonHandler (this.OnMenuButtonDown);

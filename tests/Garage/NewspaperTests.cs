@@ -170,6 +170,19 @@ namespace Tests.GarageJobs
 			Assert.Same(sprites[Paper.nextIssue + 6], buy.spriteState.highlightedSprite);
 		}
 
+		/// <summary>The newspaper window hidden and shown again, with the same issue, shows each ad once.</summary>
+		[Fact]
+		public void NewspaperEnabledAgainShowsEachAdOnce()
+		{
+			NewspaperWindow();
+			GM.Instance.Event(GameEventType.UI, "Show", "Newspaper");
+			GameObject window = GM.Instance.GetUI("Newspaper");
+			window.SetActive(false);
+			window.SetActive(true);
+			EngineLoop.Step(0.02f);
+			Assert.Equal(Paper.GetAds().Length, window.GetComponentsInChildren<AdvertTemplate>().Length);
+		}
+
 		[Fact]
 		public void BuyingRefusesASoldOrExpiredAdTooLittleMoneyAndACarWithoutParkingSpace()
 		{

@@ -40,12 +40,13 @@ namespace JALVIVIK.DirtyRace {
 		}
 
 		/// <summary>
-		/// itemList is never hidden here, so once it is shown it stays visible when the other lists
-		/// are shown.
+		/// Hides every list, including itemList when it is assigned.
 		/// </summary>
 		private void HideAll() {
 			checkingList.SetActive(false);
 			problemsList.SetActive(false);
+			if (itemList != null)
+				itemList.SetActive(false);
 		}
 
 		private void ShowCheckingList() {

@@ -83,9 +83,9 @@ namespace JALVIVIK.DirtyRace{
 		
 		// Update is called once per frame
 		void Update () {
-			// Holding the right mouse button calls HideNotepad on every frame, so one long press
-			// can step back through several parent levels.
-			if(Input.GetMouseButton(1)){
+			// Pressing the right mouse button calls HideNotepad once, on the frame it goes down,
+			// so one press steps back one level.
+			if(Input.GetMouseButtonDown(1)){
 				HideNotepad();
 				return;
 			}
@@ -170,6 +170,7 @@ namespace JALVIVIK.DirtyRace{
 					sellUI.SetActive(false);
 				}else{
 					installLine.gameObject.SetActive(false);
+					incompLine.gameObject.SetActive(false);
 					// Only loose parts (parentSerial 0) can be sold. Only attached, detachable
 					// parts can be removed.
 					sellUI.SetActive(vcomp.parentSerial ==0);

@@ -63,9 +63,9 @@ namespace JALVIVIK.DirtyRace
 
                 var lastRaw = clone.GetComponent<RectTransform>();
                 lastRaw.anchoredPosition = emptyTemplate.GetComponent<RectTransform>().anchoredPosition + new Vector2(0, nextRawPosition);
-                // Each row moves the next one down by half its own height. With 40-unit rows, the
-                // offsets run 0, -20, -40.
-                nextRawPosition -= lastRaw.rect.height / 2;
+                // Each row moves the next one down by its own height. With 40-unit rows, the
+                // offsets run 0, -40, -80.
+                nextRawPosition -= lastRaw.rect.height;
 
                 Text[] texts = clone.GetComponentsInChildren<Text>();
                 foreach (Text text in texts)
@@ -102,7 +102,7 @@ namespace JALVIVIK.DirtyRace
 
                 var row = clone.GetComponent<RectTransform>();
                 row.anchoredPosition = itemTemplate.GetComponent<RectTransform>().anchoredPosition + new Vector2(0, nextRawPosition);
-                nextRawPosition -= row.rect.height / 2;
+                nextRawPosition -= row.rect.height;
 
                 Text[] texts = clone.GetComponentsInChildren<Text>();
                 foreach (Text text in texts)

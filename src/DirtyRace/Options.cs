@@ -806,8 +806,11 @@ namespace JALVIVIK.DirtyRace
 			OnFarClippingValueChanged(CameraManager.Instance.drawDistance);
 			PlayerController.CollectControllers();
 			OnActiveControllerValueChanged(0);
-			// Unlike Start, this has no null check on the player.
-			autoShifter.isOn = GM.Instance.Player.AutoShifter;
+			// Like Start, the shifter reads the player only when one is loaded.
+			if (GM.Instance.Player != null)
+			{
+				autoShifter.isOn = GM.Instance.Player.AutoShifter;
+			}
 			steeringWheel.isOn = Profile.DirectSteering;
 			hShiftMode.isOn = Profile.UseHShift;
 		}

@@ -220,6 +220,19 @@ namespace JALVIVIK.DirtyRace
 		/// </summary>
 		public void MoveCarToNextFreeParkingPlace(string car, bool parkingOnly = true)
 		{
+			// Remember the place that last held this car, since removal clears it
+			string lastPlaceId = null;
+			foreach (var parking in parkings)
+			{
+				foreach (var place in parking.places)
+				{
+					if (lastPlaceId == null && place.lastCar == car)
+					{
+						lastPlaceId = place.id;
+					}
+				}
+			}
+			
 			// Remove car from any position in any parking house
 			RemoveCar(car);
 			
@@ -228,7 +241,7 @@ namespace JALVIVIK.DirtyRace
 			{
 				foreach (var place in parking.places)	
 				{
-					if (place.lastCar == car)
+					if (lastPlaceId != null && place.id == lastPlaceId)
 					{
 						if (place.IsEmpty && place.IsPossibleParking)
 						{

@@ -432,6 +432,7 @@ namespace JALVIVIK.DirtyRace
                         case "ProgressCard":
                         case "Carinfo":
                         case "Newspaper":
+                        case "MissionInfo":
                             GM.Instance.DestroyUI(data);
                             break;
                     }

@@ -637,8 +637,9 @@ namespace JALVIVIK.DirtyRace
 				this.profileIndex = index; 
 				
 			} 
-			catch (Exception)
+			catch (Exception e)
 			{
+				Debug.LogException(e);
 			}
 		}
 
@@ -2502,7 +2503,7 @@ namespace JALVIVIK.DirtyRace
 				result.otherDriver = array[i++];
 				result.numberOfLaps = Convert.ToInt32(array[i++]);
 				// Dictionary.Add throws if two results share the same Key. That exception leaves
-				// this method and is swallowed by LoadProfile.
+				// this method and is caught and logged by LoadProfile.
 				bestResults.Add(result.Key, result);
 
 				this.saveManager.SetByteArray(key, result.GetProp().Serialize());

@@ -103,6 +103,9 @@ public class RaceLobby : MonoBehaviour
     /// lists are cleared first so a second call does not append to entries from the previous one.
     /// </summary>
     private void Redraw() {
+        foreach (EventCard oldCard in cards) { if (oldCard != null) Destroy(oldCard.gameObject); }
+        foreach (Image oldIcon in navbarIcons) { if (oldIcon != null) Destroy(oldIcon.gameObject); }
+        foreach (Button oldButton in navbarButtons) { if (oldButton != null) Destroy(oldButton.gameObject); }
         cards.Clear();
         navbarIcons.Clear();
         navbarButtons.Clear();

@@ -354,9 +354,8 @@ namespace JALVIVIK.DirtyRace
                 //If I am in the challenge mode, correct the money
                 if(speedLap.speedTrialMode == SpeedLap.SpeedMode.GOLD || speedLap.speedTrialMode == SpeedLap.SpeedMode.SILVER || speedLap.speedTrialMode == SpeedLap.SpeedMode.BRONZE)
                 {
-                    // The disqualified branch writes to moneyLabel before the null check in the
-                    // else-if below it.
-                    if (driver.result.disqualified)
+                    // Both branches write to moneyLabel only when it is assigned.
+                    if (moneyLabel != null && driver.result.disqualified)
                         moneyLabel.text = "message.race_disqualified".i18n();
 
                     else if (moneyLabel != null) {

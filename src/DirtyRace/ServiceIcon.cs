@@ -837,6 +837,9 @@ namespace JALVIVIK.DirtyRace
             case ServiceType.Paint:
                paintFullPrice = 0f;
 
+               if (body == null)
+                  break;
+
                float brandModifier = 1f;
 
                if (stats != null)
@@ -1154,14 +1157,15 @@ namespace JALVIVIK.DirtyRace
             case ServiceType.Water:
                if (water != null)
                {
-                  // Water is priced pro rata from a full-tank price, but a paid step always fills
-                  // the tank and resets its modifier and temperature, whatever its size.
+                  // Water is priced pro rata from a full-tank price. A paid step adds its amount,
+                  // capped at the tank's free room, and resets its modifier and temperature.
+                  value = Mathf.Min(value, water.maxAmount - water.Amount);
                   usedBalance = (water.price / water.maxAmount) * value;
 
-                  if (balance > usedBalance)
+                  if (value > 0f && balance > usedBalance)
                   {
                      balance -= usedBalance;
-                     water.Amount = water.maxAmount;                     
+                     water.Amount += value;
                      water.Modifier = 1.0f;
                      water.Temperature = 40f;
                      AudioManager.Instance.PlaySound("sfx.ui.bubblePop");

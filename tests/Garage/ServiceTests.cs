@@ -133,6 +133,20 @@ namespace Tests.GarageJobs
 			Assert.Equal(0.3f, ignition.Timing);
 		}
 
+		/// <summary>The water panel's plus button adds one step for that step's price; its minus
+		/// button takes no water out and pays nothing back.</summary>
+		[Fact]
+		public void AWaterStepAddsOneStepForItsPriceAndTheMinusButtonPaysNothingBack()
+		{
+			Water water = (Water)car.Get("Water");
+			water.Amount = 2f;
+			ServiceIcon refill = Icon(ServiceIcon.ServiceType.Water, 1f);
+			refill.OnIncrement();
+			refill.OnDecrement();
+			Assert.Equal(3f, water.Amount);
+			Assert.Equal(5000f - 5f / 8f, GM.Instance.Player.Balance, 3);
+		}
+
 		[Fact]
 		public void WashCostsFourNinetyNineAndBodyRepairFortyPercentOfTheDamage()
 		{

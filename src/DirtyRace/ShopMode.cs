@@ -82,7 +82,10 @@ namespace JALVIVIK.DirtyRace
                 Vehicle.CarLogic car = (Vehicle.CarLogic)this.player.car;
                 if (null != car)
                 {
-                    car.SetPosition(shops[activeShop].exitCarPosition.position, shops[activeShop].exitCarPosition.rotation);
+                    if (activeShop >= 0)
+                    {
+                        car.SetPosition(shops[activeShop].exitCarPosition.position, shops[activeShop].exitCarPosition.rotation);
+                    }
                     GM.Instance.Player.AI = Vehicle.AIMode.Player;
                 }
             }
@@ -90,7 +93,7 @@ namespace JALVIVIK.DirtyRace
             {
                 Destroy(sellerObj);
             }
-            if (shops[activeShop].interior != null)
+            if (activeShop >= 0 && shops[activeShop].interior != null)
             {
                 shops[activeShop].interior.SetActive(false);
             }

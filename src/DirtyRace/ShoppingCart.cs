@@ -63,6 +63,7 @@ namespace JALVIVIK.DirtyRace
                 }
                 else
                 {
+                    body = null;
                     pCargo = (Vehicle.Cargo)Vehicle.VFactory.FindComponent("Cargo", this.player.Avatar.transform);
                     if (pCargo == null)
                     {
@@ -385,6 +386,7 @@ namespace JALVIVIK.DirtyRace
             if (player != null)
             {
                 GM.Instance.DialogClear();
+                if (body == null && pCargo == null) return;
                 // Checks run in a fixed order, money then weight then space, and each one fails
                 // alone before anything is made or paid.
                 if (GM.Instance.Player.Balance < this.totalPrice)

@@ -308,7 +308,7 @@ namespace JALVIVIK.DirtyRace
                 // Cuts at the last space or tab within maxLength. The final piece takes the rest;
                 // with no whitespace, the cut is hard at maxLength.
                 int split = (i + maxLength) < text.Length ? text.Substring(i, maxLength).LastIndexOfAny(" \t".ToCharArray()) : text.Length - i;
-                split = (split == -1) ? maxLength : split;
+                split = (split <= 0) ? maxLength : split;
                 strs.Add(text.Substring(i, split).Trim());
                 i += split;
 

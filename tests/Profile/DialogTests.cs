@@ -82,6 +82,18 @@ namespace Tests.Profiles
 			Assert.Empty(Shown(12f));
 		}
 
+		/// <summary>A long message that has a short word, then text with no space, is shown in pieces
+		/// instead of freezing the game.</summary>
+		[Fact]
+		public void AShortWordBeforeALongUnbrokenTextIsSplitWithoutHanging()
+		{
+			BuildDialogs();
+			GM.Instance.Dialog("Sam", "OK " + new string('x', 300), false);
+			var shown = System.Threading.Tasks.Task.Run(() => Shown(0.1f));
+			Assert.True(shown.Wait(5000), "splitting the text hangs");
+			Assert.Equal(new[] { "OK" }, shown.Result);
+		}
+
 		[Fact]
 		public void AMessageShowsTranslatedInTheMessageBox()
 		{

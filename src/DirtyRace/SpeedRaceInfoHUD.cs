@@ -172,7 +172,8 @@ namespace JALVIVIK.DirtyRace
 
         private void Update()
         {
-            if (RaceManager.Instance.Race == null)
+            race = RaceManager.Instance.Race as SpeedLap;
+            if (race == null)
                 return;
 
 
@@ -388,6 +389,10 @@ namespace JALVIVIK.DirtyRace
             if (race != RaceManager.Instance.Race as SpeedLap)
             {
                 race = RaceManager.Instance.Race as SpeedLap;
+            }
+            if (race == null)
+            {
+                return;
             }
 
             goldSpeed.text = string.Format(I18nExtension.i18n<string>("common.carinfo.kmh", race.speedLimit1st.ToString()));

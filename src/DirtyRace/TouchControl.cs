@@ -158,7 +158,7 @@ namespace JALVIVIK.DirtyRace
                     controllerA.SetActive(true);
                     controllerB.SetActive(false);
                     controllerC.SetActive(false);
-                    player.controller.autoAcceleration = false;
+                    pc.autoAcceleration = false;
                     useAxis = false;
                     break;
 

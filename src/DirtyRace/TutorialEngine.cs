@@ -58,7 +58,7 @@ namespace JALVIVIK.DirtyRace
 			firstStoreClose = true;
 			isComplete = false;
 
-			// The lift is assumed to start up. Only the carlift_position_down event clears it.
+			// The lift is assumed to start up; the lift's position events keep it current.
 			liftUp = true;
 
 			if (mode == GameController.Mode.GARAGE)
@@ -438,13 +438,16 @@ namespace JALVIVIK.DirtyRace
 						}
 						break;
 
+					case "carlift_position_up":
+						liftUp = true;
+						break;
+
 					case "carlift_position_down":
 						mission.DisableGarageButtons();
 
 						liftUp = false;
-						// Lowering the lift ends this step at once, whatever the state of the
-						// parts.
-						isComplete = true;
+						// Lowering the lift ends this step only once the required work is done.
+						CheckStatus();
 						break;
 				}
 			}
@@ -577,9 +580,9 @@ namespace JALVIVIK.DirtyRace
 			installedManifold = carManifoldOK;
 			
 			hasManifold = carManifoldOK;
-			// The inventory is scanned only when the car already holds a V6 manifold, so a V6
-			// manifold lying only in the inventory never sets hasManifold here.
-			if (hasManifold)
+			// The inventory is scanned when the car does not already hold a V6 manifold, so a V6
+			// manifold lying in the inventory also sets hasManifold here.
+			if (!hasManifold)
 			{
                 VComp[] comps = player.GetFromInventory("ExhaustManifold");
 
@@ -611,9 +614,9 @@ namespace JALVIVIK.DirtyRace
 			installedExhaust = carMidpipeOK;
 
 			hasExhaust = carMidpipeOK;
-			// Same pattern as the manifold: the inventory only adds to hasExhaust or
-			// exhaustRemoved once a matching midpipe is already on the car.
-			if (hasExhaust)
+			// Same pattern as the manifold: the inventory adds to hasExhaust or
+			// exhaustRemoved when no matching midpipe is on the car.
+			if (!hasExhaust)
 			{
                 VComp[] comps = player.GetFromInventory("ExhaustMidpipe");
 

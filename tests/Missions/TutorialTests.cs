@@ -66,24 +66,10 @@ namespace Tests.Missions
 
 		void Car(string name, string data = "") { gm.Event(GameEventType.CAR, name, data); }
 
-		[Fact]
-		public void EachStepsEventsMoveTheTutorialOnToItsEnd()
+		/// <summary>The engine step's work: the V6 in, with its manifold, midpipe and new filters fitted
+		/// (the old oil filter removed), so lowering the lift ends the step.</summary>
+		void SwapEngine(Garage garage, CarLogic car)
 		{
-			Garage garage = Garage();
-			Tutorial tutorial = Start();
-
-			CarLogic car = BuyCar("TutorialCar");
-			VComp oldFilter = car.Get("OilFilter");
-			oldFilter.Modifier = 0.5f; // worn: the filters step replaces it
-			UI("car_info");
-			dialogs.Pass();
-			UI("missioninfo_close");
-			Tick(2);
-			Car("wash_car");
-			UI("carlift_position_up");
-			dialogs.Pass();
-			Tick(2);
-
 			// The parts' prefabs (engine assets): the V6, its manifold, the V single midpipe, a filter.
 			TestCar.Register(TestCar.Prefab<Motor>("Engine_SV6", VComponent.Motor, SubSystem.Power, 3000f, 150f));
 			ExhaustManifold manifold = TestCar.Prefab<ExhaustManifold>("ExhaustManifold_V6", VComponent.ExhaustManifold, SubSystem.Power, 200f, 12f, "Tip");
@@ -109,8 +95,29 @@ namespace Tests.Missions
 			Fit(garage, "ExhaustManifold_V6_Walea_new", motor, "ExhaustManifoldMount");
 			Fit(garage, "Exhaust_Walea_V_single", car.Get("Body"), "ExhaustMidpipeMount");
 			Fit(garage, "Airfilter_Walea_new", car.Get("Carburetor"), "AirFilterMount");
-			UI("remove_component", oldFilter.serial.ToString());
+			UI("remove_component", car.Get("OilFilter").serial.ToString());
 			Fit(garage, "OilFilter_Walea_new", motor, "OilFilterMount");
+		}
+
+		[Fact]
+		public void EachStepsEventsMoveTheTutorialOnToItsEnd()
+		{
+			Garage garage = Garage();
+			Tutorial tutorial = Start();
+
+			CarLogic car = BuyCar("TutorialCar");
+			VComp oldFilter = car.Get("OilFilter");
+			oldFilter.Modifier = 0.5f; // worn: the filters step replaces it
+			UI("car_info");
+			dialogs.Pass();
+			UI("missioninfo_close");
+			Tick(2);
+			Car("wash_car");
+			UI("carlift_position_up");
+			dialogs.Pass();
+			Tick(2);
+
+			SwapEngine(garage, car);
 			UI("carlift_position_down");
 			Tick(2);
 
@@ -143,9 +150,10 @@ namespace Tests.Missions
 		[Fact]
 		public void WithOilWaterAndTyresServicedCharlieAsksForTheEngineTest()
 		{
+			Garage garage = Garage();
 			Start();
 			CarLogic car = BuyCar("TutorialCar");
-			tutorialStep(4);
+			tutorialStep(4, garage, car);
 
 			UI("tutorial_service_start");
 			Car("full_oil_car", "5");
@@ -157,12 +165,27 @@ namespace Tests.Missions
 		}
 
 		[Fact]
-		public void SkippedInItsServiceStepItLeavesTheNextCarsEngineAlone()
+		public void LoweredBeforeTheEngineWorkTheLiftKeepsTheEngineStepUntilItIsUpAgain()
 		{
 			Garage();
-			Tutorial tutorial = Start();
+			Start();
 			BuyCar("TutorialCar");
-			tutorialStep(4);
+			tutorialStep(3, null, null);
+			UI("carlift_position_down");
+			Tick(2);
+			Assert.DoesNotContain(events, e => e.EndsWith(",tutorial_service"));
+			UI("carlift_position_up");
+			events.Clear();
+			UI("mission_help");
+			Assert.DoesNotContain(events, e => e.EndsWith(",tutorial_move_lift_up"));
+		}
+
+		[Fact]
+		public void SkippedInItsServiceStepItLeavesTheNextCarsEngineAlone()
+		{
+			Garage garage = Garage();
+			Tutorial tutorial = Start();
+			tutorialStep(4, garage, BuyCar("TutorialCar"));
 			UI("tutorial_service_start");
 			UI("mission_cancel");
 			Tick();
@@ -180,14 +203,16 @@ namespace Tests.Missions
 			Assert.DoesNotContain(events, e => e.EndsWith(",tutorial_engine_running"));
 		}
 
-		/// <summary>Moves the tutorial to the step given, as its steps' last events do.</summary>
-		void tutorialStep(int step)
+		/// <summary>Moves the tutorial to the step given, as its steps' last events do; the engine
+		/// step's work is done before its lift comes down.</summary>
+		void tutorialStep(int step, Garage garage, CarLogic car)
 		{
 			string[] ends = { "", "missioninfo_close", "carlift_position_up", "carlift_position_down" };
 			for (int i = 1; i < step; i++)
 			{
 				if (i == 1) UI("car_info");
 				if (i == 1) dialogs.Pass();
+				if (i == 3) SwapEngine(garage, car);
 				UI(ends[i]);
 				if (i == 2) dialogs.Pass();
 				Tick(2);

@@ -104,7 +104,7 @@ public class MinHeap<T> where T : System.IComparable, new()
 
     		if(heap[parent].CompareTo(heap[i]) > 0) {
     			Swap(parent,i);
-    			RecalcPopped(parent);
+    			RecalcPopped(i);
     		}	
     	}
     }

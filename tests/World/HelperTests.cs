@@ -53,6 +53,21 @@ namespace Tests.World
 			while (heap.Count > 0) popped.Add(heap.Pop().cost);
 			Assert.Equal(new float[] { 2, 3, 4, 6, 7, 8, 9 }, popped);
 			Assert.Null(heap.Pop());
+
+			// Removing the cheapest node here swaps a dearer node down onto a cheaper child, so it
+			// must sink further.
+			nodes.Clear();
+			foreach (float cost in new float[] { 1, 7, 3, 5, 4, 2, 6 })
+			{
+				Node node = new GameObject().AddComponent<Node>();
+				node.cost = cost;
+				nodes.Add(node);
+				heap.Add(node);
+			}
+			heap.Remove(nodes[0]);
+			popped.Clear();
+			while (heap.Count > 0) popped.Add(heap.Pop().cost);
+			Assert.Equal(new float[] { 2, 3, 4, 5, 6, 7 }, popped);
 		}
 
 		[Fact]

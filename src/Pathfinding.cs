@@ -201,7 +201,7 @@ public class Pathfinding
 
 		}
 
-		// Assumes end was reached; an unreachable end has no path_from chain back to start.
+		// An unreachable end has no path_from chain back to start and leaves the stack empty.
 		Node path_iterator = end;
 
 			// now backtrace the path from the goal to the start, and insert the nodes to
@@ -209,6 +209,11 @@ public class Pathfinding
 			// follow in the graph
 			while (path_iterator!= start)
 			{
+				if (path_iterator == null)
+				{
+					stack.Clear();
+					return;
+				}
 				stack.Insert(0, path_iterator);
 				path_iterator = path_iterator.path_from;
 			}

@@ -277,6 +277,11 @@ namespace JALVIVIK.Avatar
 						pathfinder.Astar (start, end);
 
 						way = pathfinder.stack.ToArray ();
+						// An unreachable end leaves the path empty, and the command ends there.
+						if (way.Length < 2) {
+							underCommand = false;
+							break;
+						}
 						// Index 0 is skipped, so the first leg heads to way[1]. The path needs at
 						// least two nodes.
 						nodeTo = way [1];

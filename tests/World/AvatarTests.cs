@@ -60,6 +60,8 @@ namespace Tests.World
 			AddEdge(tools, bench);
 			AddEdge(bench, motor);
 			AddEdge(motor, trunk);
+			// The lift stands apart: no road leads to it.
+			Node lift = AddNode("Lift", 20, 20);
 
 			Pathfinding pathfinding = new Pathfinding(nodes, edges, temp);
 			pathfinding.Astar(tools, trunk);
@@ -68,6 +70,9 @@ namespace Tests.World
 
 			pathfinding.Astar(door, door);
 			Assert.Equal(new[] { "Door" }, Names(pathfinding.stack));
+
+			pathfinding.Astar(tools, lift);
+			Assert.Empty(pathfinding.stack);
 		}
 
 		/// <summary>A patrolling figure as the scene holds it: the root with LocoAvatar and

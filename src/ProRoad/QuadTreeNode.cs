@@ -154,21 +154,21 @@ namespace JALVIVIK.ProRoad {
 				Vector3 d = vertices[i + 3];
 				int index = indices[i / 4];
 
-				// A quad goes to every child whose box touches either of its triangles (a,c,d) or
-				// (a,d,b).
-				if (SW.Intersection(a, c, d) || SW.Intersection(a, d, b)) {
+				// A quad goes to every child whose box touches either of its triangles (a,b,c) or
+				// (a,c,d), the same split IsPointInQuad tests.
+				if (SW.Intersection(a, b, c) || SW.Intersection(a, c, d)) {
 					SW.AddQuad(a, b, c, d, index);
 				}
 
-				if (SE.Intersection(a, c, d) || SE.Intersection(a, d, b)) {
+				if (SE.Intersection(a, b, c) || SE.Intersection(a, c, d)) {
 					SE.AddQuad(a, b, c, d, index);
 				}
 
-				if (NW.Intersection(a, c, d) || NW.Intersection(a, d, b)) {
+				if (NW.Intersection(a, b, c) || NW.Intersection(a, c, d)) {
 					NW.AddQuad(a, b, c, d, index);
 				}
 
-				if (NE.Intersection(a, c, d) || NE.Intersection(a, d, b)) {
+				if (NE.Intersection(a, b, c) || NE.Intersection(a, c, d)) {
 					NE.AddQuad(a, b, c, d, index);
 				}
 			}

@@ -273,7 +273,11 @@ namespace JALVIVIK
 					return;
 				}
 				
-				// Assumes driverIdx is still valid for the current race's driver list.
+				// driverIdx may be left over from an earlier race with more drivers.
+				if (driverIdx >= race.drivers.Count)
+				{
+					driverIdx = 0;
+				}
 				race.drivers[driverIdx].car.DashCanvas = false;
 
 				driverIdx++;

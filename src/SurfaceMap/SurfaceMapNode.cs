@@ -52,8 +52,8 @@ namespace JALVIVIK.SurfaceMap
         {
             Deserialize(ref data, ref offset);
             // Keeps later-built nodes from reusing ids read from the file. With id equal to
-            // idCounter the counter is not moved.
-            if (id > idCounter)
+            // idCounter the counter is also moved past it.
+            if (id >= idCounter)
                 idCounter = id+1;
         }
 

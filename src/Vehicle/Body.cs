@@ -345,7 +345,7 @@ namespace JALVIVIK.Vehicle
 		{
 			// Starts a rebuild only when nothing is processing, so changes made mid-build wait for
 			// the next free frame.
-			if (invalidChromeMaterial && substanceChromeReference != null && !substanceChromeReference.isProcessing)
+			if (invalidChromeMaterial && substanceChromeReference != null && !substanceChromeReference.isProcessing && !processingChrome)
 			{
 				substanceChromeReference.SetProceduralFloat("Metallic", ChromeMetallic);
 				substanceChromeReference.SetProceduralFloat("Roughness", ChromeRoughness);

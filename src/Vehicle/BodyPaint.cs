@@ -175,13 +175,17 @@ namespace JALVIVIK.Vehicle
                 {
                     UpdateTextures();
                     invalidMaterial = false;
+                    if (processing)
+                    {
+                        VFactory.Loading -= 1;
+                    }
                     processing = false;
                 }
             }
             else if (body.BodyMode == PaintMode.Normal)
             {
                 // need to check if we are actually proccessing materials here
-                if (invalidMaterial && substanceReference != null && !substanceReference.isProcessing)
+                if (invalidMaterial && substanceReference != null && !substanceReference.isProcessing && !processing)
                 {
                     UpdateTextures();
 
@@ -220,8 +224,12 @@ namespace JALVIVIK.Vehicle
             }
             else if (body.BodyMode == PaintMode.Paintshop && mode != PaintMode.Paintshop)
             {
-                // Leaving the normal mode drops the processing flag without decrementing
-                // VFactory.Loading.
+                // Leaving the normal mode drops the processing flag and releases its pending
+                // VFactory.Loading count.
+                if (processing)
+                {
+                    VFactory.Loading -= 1;
+                }
                 processing = false;
                 mode = PaintMode.Paintshop;
                 bodyWork.material = paintMaterial;

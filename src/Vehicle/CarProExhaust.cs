@@ -77,7 +77,10 @@ namespace JALVIVIK.Vehicle
             }
 
             // A random seed keeps backfire bursts from looking the same on every exhaust.
-            backfire.randomSeed = (uint)UnityEngine.Random.Range(0, 5000);
+            if (backfire != null)
+            {
+                backfire.randomSeed = (uint)UnityEngine.Random.Range(0, 5000);
+            }
             ResetEmission();
         }
 
@@ -430,9 +433,9 @@ namespace JALVIVIK.Vehicle
                 }
 
                 #region degradation
-                // The wear interval depends on deltaTime. With a float modulo, an exact zero match
-                // happens mostly at tick 0, so wear is irregular. The modifier floor is 0.1.
-                if (tick++ % (1000f * Time.deltaTime * 60) == 0 && modifier > 0.1f)
+                // The wear interval depends on deltaTime and is rounded to a whole number of
+                // frames, at least one. The modifier floor is 0.1.
+                if (tick++ % Mathf.Max(1, Mathf.RoundToInt(1000f * Time.deltaTime * 60)) == 0 && modifier > 0.1f)
                 {
                     modifier -= 5e-5f;
                 }

@@ -113,19 +113,22 @@ namespace JALVIVIK.Vehicle
                         cRectTransform.localRotation = gfx2d.localRotation;
                         // A path that is not found leaves the visible field unchanged, and the
                         // gauge keeps driving whatever it held before.
-                        string path = gameObject.name + "/" + GetGameObjectPath(pointer);
+                        string path = pointer != null ? gameObject.name + "/" + GetGameObjectPath(pointer) : null;
 
-                        Transform ff_ = dashboard.hud.transform.Find(path);
+                        Transform ff_ = path != null ? dashboard.hud.transform.Find(path) : null;
                         if (ff_ != null)
                         {
                             visiblePointer = ff_.gameObject.GetComponent<RectTransform>();
                         }
 
-                        string path1 = gameObject.name + "/" + GetGameObjectPath(minutesPointer);
-                        Transform ff_1 = dashboard.hud.transform.Find(path1);
-                        if (ff_1 != null)
+                        if (minutesPointer != null)
                         {
-                            visibleMinutesPointer = ff_1.gameObject.GetComponent<RectTransform>();
+                            string path1 = gameObject.name + "/" + GetGameObjectPath(minutesPointer);
+                            Transform ff_1 = dashboard.hud.transform.Find(path1);
+                            if (ff_1 != null)
+                            {
+                                visibleMinutesPointer = ff_1.gameObject.GetComponent<RectTransform>();
+                            }
                         }
 
                         // Normal and warning copies are looked up only when a warning object is

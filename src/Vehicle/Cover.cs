@@ -255,10 +255,14 @@ namespace JALVIVIK.Vehicle
                 if (invalidMaterial)
                 {
                     invalidMaterial = false;
+                    if (processing)
+                    {
+                        VFactory.Loading--;
+                    }
                     processing = false;
                 }
             }
-            else if (mode == PaintMode.Normal && invalidMaterial && substanceReference != null && !substanceReference.isProcessing)
+            else if (mode == PaintMode.Normal && invalidMaterial && substanceReference != null && !substanceReference.isProcessing && !processing)
             {
                 // Update procedural material with procedural properties
                 substanceReference.SetProceduralColor("Color", paintColor);

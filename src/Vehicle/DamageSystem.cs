@@ -115,9 +115,15 @@ namespace JALVIVIK.Vehicle
 						positions.Add(meshes[i].meshFilter.transform.position);
 						rotations.Add(meshes[i].meshFilter.transform.rotation);
 					}
+					else
+					{
+						positions.Add(Vector3.zero);
+						rotations.Add(Quaternion.identity);
+					}
 				}
 					
 				thread = new Thread(this.OnMeshForceThread);
+				threadRunning = true;
 				thread.Start();
 			}
 		}

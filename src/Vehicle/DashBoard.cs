@@ -155,10 +155,10 @@ namespace JALVIVIK.Vehicle {
 
 		void Update () {
 			if (!inited) return;
-			// Whenever the motor is not idle the instruments lose power, whatever the fuse or
-			// ignition say.
+			// Whenever the motor is not idle the instruments need both the dash fuse and the
+			// ignition for power.
 			if (motor.state != MotorState.Idle) {
-				current = false;
+				current = fusebox.DashFuse && car.Ignition;
 				return;
 			}
 			current = ignition.IsLimitRPM ? true : fusebox.DashFuse && car.Ignition;
@@ -217,6 +217,7 @@ namespace JALVIVIK.Vehicle {
 		/// </summary>
 		void ShowDashboardHUD () {
 			// The overlay prefab is loaded from Resources under Prefabs/UI/Dashboard.
+			if (hud != null) Destroy (hud, 0f);
 			hud = (GameObject)Instantiate ((GameObject)Resources.Load (uiPrefabs + "Dashboard"));
 			if (hud == null) {
 				return;

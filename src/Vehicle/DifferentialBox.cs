@@ -443,8 +443,8 @@ namespace JALVIVIK.Vehicle
 
             if (axleA != null)
             {
-                axleA.MotorTorque = driveEngB;
-                axleA.BrakeTorque = driveBrakeB;
+                axleA.MotorTorque = axleB != null ? driveEngB : torqueA;
+                axleA.BrakeTorque = axleB != null ? driveBrakeB : torqueBrakeA;
             }
         }
 

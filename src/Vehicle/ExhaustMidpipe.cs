@@ -74,7 +74,7 @@ namespace JALVIVIK.Vehicle
             {
                 return;
             }
-            if ((tick++ % (2000f * Time.deltaTime * 60f)) == 0f && car.RPM > 0 && modifier > 0.1f)
+            if ((tick++ % Mathf.Max(1, Mathf.RoundToInt(2000f * Time.deltaTime * 60f))) == 0 && car.RPM > 0 && modifier > 0.1f)
             {
                 modifier -= car.RPM * 0.0000001f;
             }
@@ -150,7 +150,7 @@ namespace JALVIVIK.Vehicle
 
             // Removes the 1.0 baseline added per muffler slot. Example: rate 1, twin with mufflers
             // at 1.05 and 1.0 gives 3.05 - 2 = 1.05.
-            result -= twin ? 2 : 1;
+            result -= (mufflerMountL != null ? 1 : 0) + (mufflerMountR != null ? 1 : 0);
 
             return result;
         }

@@ -107,9 +107,9 @@ namespace JALVIVIK.Vehicle
                 return;
             }
             // Hysteresis: it starts above switchOnTemp while drawing nothing and keeps running
-            // down to switchOffTemp. Staying on needs a fusebox with an intact fan fuse. With
+            // down to switchOffTemp. Starting and staying on need a fusebox with an intact fan fuse. With
             // 93/88 it starts at 93.1 and stops at 88.
-            if ((switchOnTemp < water.Temperature && consumption == 0f) || (switchOffTemp < water.Temperature && consumption > 0f && fusebox != null && fusebox.FanFuse))
+            if (fusebox != null && fusebox.FanFuse && ((switchOnTemp < water.Temperature && consumption == 0f) || (switchOffTemp < water.Temperature && consumption > 0f)))
             {
                 if (generator != null)
                 {

@@ -119,11 +119,11 @@ namespace JALVIVIK.Vehicle
             actualConsumptionRatio = 1;
             if (battery != null)
             {
-                // With a battery, parts get full power unless generator surplus plus battery
-                // current cannot cover the demand, e.g. surplus -20 plus battery 30 against demand
-                // 40 gives 0.25.
-                if (chargeRate + oldFrame.amperBattery < totalConsumption)
-                    actualConsumptionRatio = (chargeRate + oldFrame.amperBattery) / totalConsumption;
+                // With a battery, parts get full power unless generator output plus battery
+                // current cannot cover the demand, e.g. output 10 plus battery 20 against demand
+                // 40 gives 0.75.
+                if (amper + oldFrame.amperBattery < totalConsumption)
+                    actualConsumptionRatio = (amper + oldFrame.amperBattery) / totalConsumption;
             }
             else
             {

@@ -25,6 +25,7 @@ namespace JALVIVIK.Vehicle
 		private float damageFlashFactor;
 		private float currentEmission;
 		private float averagedModifier;
+		private HeadLight otherLight;
 		private bool isSet = false;
 		private bool cracked = false;
 		private bool castShadow = false;
@@ -98,6 +99,7 @@ namespace JALVIVIK.Vehicle
                 if (isLeft)
                 {
                     var @component = (HeadLight) car.Get("HeadLight", "HeadLightMountR");
+                    otherLight = @component;
                     if (@component != null) 
                         averagedModifier = (modifier + @component.modifier) / 2;
                     originalLightSourcePosition = lightsource.transform.localPosition.x;
@@ -109,6 +111,7 @@ namespace JALVIVIK.Vehicle
                 else
                 {
                     var @component = (HeadLight)car.Get("HeadLight", "HeadLightMountL");
+                    otherLight = @component;
                     if (@component != null)
                         averagedModifier = (modifier + @component.modifier) / 2;
                     // Right lamp's light source is switched off in optimised mode; its glass still
@@ -174,6 +177,8 @@ namespace JALVIVIK.Vehicle
 			brightness = 0;
 			consumption = 0;
 
+            if (!car.Driver.isPlayer && headlightOptim)
+                averagedModifier = otherLight != null ? (modifier + otherLight.modifier) / 2 : modifier;
             float usedModifier = (!car.Driver.isPlayer && headlightOptim) ? averagedModifier : modifier;
 			// Lamp lights only when switched on, fused, and condition is at least 0.1 above
 			// maxRepairDamage.

@@ -54,6 +54,8 @@ namespace JALVIVIK.Vehicle
 
         private float previousPointerRotation;
 
+        private GameObject hudInstance;
+
         /// <summary>
         /// Write-only; true forces the needle toward rest and the warning light off, false redraws
         /// from the stored value.
@@ -182,7 +184,7 @@ namespace JALVIVIK.Vehicle
                 m = (currentValue - startValue) * unitToAngle;
                 // A positive maxMovementAngle turns the needle clockwise (decreasing z), a
                 // negative one counter-clockwise.
-                angle = maxMovementAngle >= 0 ? startAngle - m : startAngle + m;
+                angle = maxMovementAngle >= 0 ? startAngle - Mathf.Abs(m) : startAngle + Mathf.Abs(m);
 
                 if (visiblePointer != null)
                 {
@@ -200,6 +202,11 @@ namespace JALVIVIK.Vehicle
 
         public virtual void SetWarningLight(bool disconnected = false)
         {
+            if (dashboard == null)
+            {
+                return;
+            }
+
             if (!dashboard.Current || disconnected)
             {
                 if (visibleWarning != null)
@@ -272,9 +279,16 @@ namespace JALVIVIK.Vehicle
                 {
                     // Clones the 2D graphics onto the HUD each time this is called, then rebinds
                     // the visible parts to the clone by path.
+                    if (hudInstance != null)
+                    {
+                        hudInstance.transform.SetParent(null);
+                        GameObject.Destroy(hudInstance);
+                    }
+
                     GameObject i = GameObject.Instantiate(gfx2d.gameObject, Vector3.zero, Quaternion.identity) as GameObject;
                     if (i != null)
                     {
+                        hudInstance = i;
                         // Renamed to this object's name so the path lookups below start at this
                         // clone; two gauges with the same name would resolve into the first clone
                         // found.
@@ -286,8 +300,8 @@ namespace JALVIVIK.Vehicle
                         rt.anchoredPosition = dashboard.GetMount2dPos(MountPoint);
                         rt.localRotation = gfx2d.localRotation;
 
-                        string pointerPath = gameObject.name + "/" + GetGameObjectPath(pointer);
-                        Transform p = dashboard.hud.transform.Find(pointerPath);
+                        string pointerPath = pointer != null ? gameObject.name + "/" + GetGameObjectPath(pointer) : null;
+                        Transform p = pointerPath != null ? dashboard.hud.transform.Find(pointerPath) : null;
 
                         if (p != null)
                         {

@@ -459,7 +459,7 @@ namespace JALVIVIK.Vehicle
 							this.startSFX.Play();
 						}
 						this.UpdateAudio();
-						base.car.Event(UpdateCommand.InternalCommand, 3f, this.startSFX.clip.length * 0.85f, VComponent.All, SubSystem.None);
+						base.car.Event(UpdateCommand.InternalCommand, 3f, (this.startSFX != null) ? (this.startSFX.clip.length * 0.85f) : 0f, VComponent.All, SubSystem.None);
 						base.car.Event(UpdateCommand.Notify, 2f, 0f, VComponent.All, SubSystem.None);
 						// The start events go out first, then the low-fuel stall can still switch
 						// the engine and ignition off.
@@ -685,7 +685,7 @@ namespace JALVIVIK.Vehicle
 						// When the drivetrain overruns the engine, part of the torque becomes
 						// engine braking.
 						this.brakeTorque = this.torque * -this.load;
-						this.torque /= -this.load;
+						this.torque *= 1f + this.load;
 					}
 					this.torque = Mathf.Clamp(this.torque, 0f, this.maxTorque);
 					this.brakeTorque = Mathf.Clamp(this.brakeTorque, 0f, this.maxTorque);

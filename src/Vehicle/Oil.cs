@@ -149,7 +149,7 @@ namespace JALVIVIK.Vehicle
 			}
 			// Every 1000 steps, quality falls with RPM, heat and filter wear; it stops falling
 			// once it reaches 0.1.
-			if (this.tick % 1000 == 0 && this.modifier > 0.1f)
+			if (this.tick % 1000 == 0 && this.modifier > 0.1f && this.filter != null)
 			{
 				this.modifier -= this.motor.RPM * (1f - this.filter.Modifier) * this.motor.temperature * 1E-09f;
 			}

@@ -60,7 +60,7 @@ namespace JALVIVIK.Vehicle
 		}
 		private void FixedUpdate()
 		{
-			if (this.car == null)
+			if (this.car == null || this.water == null)
 			{
 				return;
 			}

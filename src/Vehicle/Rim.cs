@@ -36,6 +36,7 @@ namespace JALVIVIK.Vehicle
 		public Hub hub;
 		private bool isGrounded;
 		private bool processing;
+		private bool loadingCounted;
 		/// <summary>
 		/// Set by any look-related property change; it tells UpdateTextures to push the new values
 		/// to the material.
@@ -297,7 +298,7 @@ namespace JALVIVIK.Vehicle
 			}
 			// Parameters are pushed only when the Substance is not already rebuilding; otherwise
 			// the dirty flag stays set and the update runs on a later frame.
-			if (this.invalidMaterial && this.substanceReference != null && this.substanceReference.isProcessing == false)
+			if (this.invalidMaterial && this.substanceReference != null && this.substanceReference.isProcessing == false && !this.processing)
 			{
 				this.substanceReference.SetProceduralColor("Color", this.Rimcolor);
 				this.substanceReference.SetProceduralFloat("Metallic", this.Metallic);
@@ -311,19 +312,21 @@ namespace JALVIVIK.Vehicle
 				if (!silentUpdate)
 				{
 					// The global loading counter is raised here and lowered when the rebuild
-					// finishes, so these two calls must stay paired. A silent update touches
-					// neither.
+					// finishes, so these two calls must stay paired. A rebuild started silently
+					// touches neither.
 					VFactory.Loading++;
 				}
+				this.loadingCounted = !silentUpdate;
 				this.substanceReference.RebuildTextures();
 				this.invalidMaterial = false;
 				this.processing = true;
 			}
 			if (this.substanceReference != null && !this.substanceReference.isProcessing && this.processing)
 			{
-				if (!silentUpdate)
+				if (this.loadingCounted)
 				{
 					VFactory.Loading--;
+					this.loadingCounted = false;
 				}
 				// Swaps to the procedural material only after its rebuild completes.
 				if (this.rim.material != this.substanceReference)

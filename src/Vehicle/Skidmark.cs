@@ -25,6 +25,14 @@ namespace JALVIVIK.Vehicle
             mesh = new Mesh();
         }
 
+        private void OnDestroy()
+        {
+            if (mesh != null)
+            {
+                Destroy(mesh);
+            }
+        }
+
         public void AddPoints(Vector3 p0, Vector3 p1, float width)
         {
             vertices.Add(p0);

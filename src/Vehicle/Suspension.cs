@@ -382,7 +382,7 @@ namespace JALVIVIK.Vehicle
             if (grounded)
             {
                 float loadf = hit.force;
-                if (tire != null && !bump && car.speed > 20.0f && loadf > bumpLimit)
+                if (tire != null && bumpSFX != null && !bump && car.speed > 20.0f && loadf > bumpLimit)
                 {
                     bump = true;
                     bumpSFX.volume = ((0.1f + 0.9f * Mathf.Clamp01((loadf - bumpLimit) / (0.35f * bumpLimit))) * (bumpSfxOwnVolume * VComp.sfxVolume));

@@ -197,10 +197,12 @@ namespace JALVIVIK.Vehicle
 					// Paintshop mode clears pending rebuilds so none fire after leaving it unless
 					// flagged again.
 					this.invalidMaterial = false;
+					if(this.processing)
+						VFactory.Loading--;
 					this.processing = false;
 				}
 			}
-			else if (this.mode == PaintMode.Normal && this.invalidMaterial && this.substanceReference != null && !this.substanceReference.isProcessing)
+			else if (this.mode == PaintMode.Normal && this.invalidMaterial && this.substanceReference != null && !this.substanceReference.isProcessing && !this.processing)
 			{
                 this.substanceReference.SetProceduralColor("Color", this.paintColor);
                 this.substanceReference.SetProceduralFloat("Metallic", this.metallic);

@@ -96,6 +96,8 @@ namespace JALVIVIK.DirtyRace
             // The player can be unset for the first frames after enable; nothing below runs until
             // it exists.
             if(player == null) return;
+            race = RaceManager.Instance.Race as TimeLap;
+            if(race == null) return;
 		    
             float time;
             float hundredths;
@@ -122,7 +124,6 @@ namespace JALVIVIK.DirtyRace
 
             RefreshUILayout((player.result.laps.Count <= lapsToDisplay) ? player.result.laps.Count : lapsToDisplay);
  		    
-		    // race is dereferenced here before the null-tolerant assignment further down.
 		    if(race.trialMode != TimeLap.TimetrialMode.PRACTICE)
 		    {
                 lapCount.gameObject.SetActive(true);
@@ -143,11 +144,6 @@ namespace JALVIVIK.DirtyRace
             positionListTop.gameObject.SetActive(player.result.laps.Count != 0);
             positionDisplayBottom.gameObject.SetActive(player.result.laps.Count != 0);
             timesLabel.gameObject.SetActive(player.result.laps.Count != 0);
-
-            if(race != (TimeLap)RaceManager.Instance.Race)
-            {
-                race = (TimeLap)RaceManager.Instance.Race;
-            }
 
             // mode starts at 0, so MarkTarget runs on the first frame only when the trial mode's
             // integer value differs from 0.
@@ -417,9 +413,10 @@ namespace JALVIVIK.DirtyRace
 
         private void SetFixTimes()
         {
-            if(race != (TimeLap)RaceManager.Instance.Race)
+            race = RaceManager.Instance.Race as TimeLap;
+            if(race == null)
             {
-                race = (TimeLap)RaceManager.Instance.Race;
+                return;
             }
 
 		    // Texts come in pairs of time and hundredths, indexed 2*i and 2*i+1 to match times[i]

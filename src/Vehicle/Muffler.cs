@@ -33,8 +33,8 @@ namespace JALVIVIK.Vehicle
 		private void Update()
 		{
 			// Wear runs when the tick lands on a multiple of a frame-rate-scaled interval, e.g.
-			// 2000 at 60 fps; as a float interval it may rarely divide exactly.
-			if (base.inited && this.tick++ % (2000f * Time.deltaTime * 60f) == 0f && base.car.RPM > 0f && this.modifier > 0.1f)
+			// 2000 at 60 fps, rounded to a whole number of frames, at least one.
+			if (base.inited && this.tick++ % Mathf.Max(1, Mathf.RoundToInt(2000f * Time.deltaTime * 60f)) == 0 && base.car.RPM > 0f && this.modifier > 0.1f)
 			{
 				base.modifier -= base.car.RPM * 3E-07f;
 			}

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests
 {
-	/// <summary>Job 1: the boot object with Main, driven by the engine loop, runs GM.</summary>
+	/// <summary>The boot object with Main, driven by the engine loop, runs GM.</summary>
 	public class StartTests : EngineTest
 	{
 		[Fact]

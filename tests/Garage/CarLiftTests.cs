@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests.GarageJobs
 {
-	/// <summary>Job 17: the car lift and the garage's lift buttons.</summary>
+	/// <summary>The car lift and the garage's lift buttons.</summary>
 	public class CarLiftTests : WorldTest
 	{
 		readonly GameObject liftObject;

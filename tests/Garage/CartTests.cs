@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests.GarageJobs
 {
-	/// <summary>Job 19: the shopping cart: adding, removing, totals, buying into the car's or avatar's cargo.</summary>
+	/// <summary>The shopping cart: adding, removing, totals, buying into the car's or avatar's cargo.</summary>
 	public class CartTests : WorldTest
 	{
 		const string tyre = "B50-106";   // 56 x 1.1 = 62 each, 9 kg, 2 units

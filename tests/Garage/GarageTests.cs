@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests.GarageJobs
 {
-	/// <summary>Job 14: the car's parts on the lift: inspect, repair, remove, install, sell; selling the car.</summary>
+	/// <summary>The car's parts on the lift: inspect, repair, remove, install, sell; selling the car.</summary>
 	public class GarageTests : WorldTest
 	{
 		readonly CarLogic car;

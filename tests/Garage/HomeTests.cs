@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests.GarageJobs
 {
-	/// <summary>Job 22: entering home, sleeping until the wake-up hour, leaving.</summary>
+	/// <summary>Entering home, sleeping until the wake-up hour, leaving.</summary>
 	public class HomeTests : WorldTest
 	{
 		readonly Home house;

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests.GarageJobs
 {
-	/// <summary>Job 20: the newspaper, its issues, ads and buying them.</summary>
+	/// <summary>The newspaper, its issues, ads and buying them.</summary>
 	public class NewspaperTests : WorldTest
 	{
 		const string airFilter = "newspaper_walea.AirFilter_Walea_used";

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests.GarageJobs
 {
-	/// <summary>Job 16: the paint shop: colour, stripes and rim preset, their price, paying.</summary>
+	/// <summary>The paint shop: colour, stripes and rim preset, their price, paying.</summary>
 	public class PaintTests : WorldTest
 	{
 		readonly CarLogic car;

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests.GarageJobs
 {
-	/// <summary>Job 21: parking houses: buying one, storing, picking and driving out cars, their places saved.</summary>
+	/// <summary>Parking houses: buying one, storing, picking and driving out cars, their places saved.</summary>
 	public class ParkingTests : WorldTest
 	{
 		readonly Parking small;

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests.GarageJobs
 {
-	/// <summary>Job 23: refuelling at a petrol station or in the pit, the car or the petrol can.</summary>
+	/// <summary>Refuelling at a petrol station or in the pit, the car or the petrol can.</summary>
 	public class RefuelTests : WorldTest
 	{
 		readonly DialogUi dialogs;

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests.GarageJobs
 {
-	/// <summary>Job 15: the garage's service icons: fuel, oil, water, battery, ignition timing, wash, body.</summary>
+	/// <summary>The garage's service icons: fuel, oil, water, battery, ignition timing, wash, body.</summary>
 	public class ServiceTests : WorldTest
 	{
 		readonly CarLogic car;

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests.GarageJobs
 {
-	/// <summary>Job 18: a shop opened by its id, its catalog and search, the shop's item lists.</summary>
+	/// <summary>A shop opened by its id, its catalog and search, the shop's item lists.</summary>
 	public class ShopTests : WorldTest
 	{
 		readonly DialogUi dialogs;

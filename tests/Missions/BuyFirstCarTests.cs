@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests.Missions
 {
-	/// <summary>Job 35: the first car's test drive, its fixes and the won time lap complete the mission.</summary>
+	/// <summary>The first car's test drive, its fixes and the won time lap complete the mission.</summary>
 	public class BuyFirstCarTests : MissionTest
 	{
 		const string startCar = "Walea_77RustyV6_Custom";

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Tests.Missions
 {
-	/// <summary>Job 33: MissionControl picks, expires and stores missions.</summary>
+	/// <summary>MissionControl picks, expires and stores missions.</summary>
 	public class MissionControlTests : MissionTest
 	{
 		/// <summary>Race missions the game does not ship, listed with their keys: the frequency and

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Tests.Missions
 {
-	/// <summary>Job 36: a race mission is offered, accepted, and ended by the stored race result.</summary>
+	/// <summary>A race mission is offered, accepted, and ended by the stored race result.</summary>
 	public class RaceMissionTests : MissionTest
 	{
 		[Fact]

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests.Missions
 {
-	/// <summary>Job 37: Charlie's repair jobs in the garage (job.&lt;id&gt;.* keys).</summary>
+	/// <summary>Charlie's repair jobs in the garage (job.&lt;id&gt;.* keys).</summary>
 	public class RepairJobTests : MissionTest
 	{
 		readonly DialogUi dialogs;
@@ -113,7 +113,7 @@ namespace Tests.Missions
 			Assert.Equal(balance, player.Balance);
 		}
 
-		/// <summary>The garage's mechanic (job 44) joins the fixing nodes to the road graph on each
+		/// <summary>The garage's mechanic joins the fixing nodes to the road graph on each
 		/// car change, also when a job ends and takes the car away.</summary>
 		[Fact]
 		public void WithTheMechanicInTheGarageAJobStillEndsWithItsDialogAndPoints()

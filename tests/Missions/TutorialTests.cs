@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests.Missions
 {
-	/// <summary>Job 34: the tutorial's steps move on by the garage's events; its rules on parts.</summary>
+	/// <summary>The tutorial's steps move on by the garage's events; its rules on parts.</summary>
 	public class TutorialTests : MissionTest
 	{
 		readonly DialogUi dialogs;

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests.Profiles
 {
-	/// <summary>Job 6: GM's dialogs, messages, popups and unlock notices and the UI that shows them.</summary>
+	/// <summary>GM's dialogs, messages, popups and unlock notices and the UI that shows them.</summary>
 	public class DialogTests : EngineTest
 	{
 		readonly List<string> uiEvents = new List<string>();

@@ -7,7 +7,7 @@ using Profile = JALVIVIK.DirtyRace.Profile;
 
 namespace Tests.Profiles
 {
-	/// <summary>Job 5: the language switch on the title screen, I18n and LocalizedText.</summary>
+	/// <summary>The language switch on the title screen, I18n and LocalizedText.</summary>
 	public class LanguageTests : ProfileTest
 	{
 		static readonly Sprite english = Sprite.Create(null, new Rect(0, 0, 64, 32), Vector2.zero);

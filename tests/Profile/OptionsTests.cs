@@ -10,7 +10,7 @@ using Quality = JALVIVIK.DirtyRace.Profile.VisualQualitySettings;
 
 namespace Tests.Profiles
 {
-	/// <summary>Job 4: the Options screen's handlers, Profile's settings and the saved key maps.</summary>
+	/// <summary>The Options screen's handlers, Profile's settings and the saved key maps.</summary>
 	public class OptionsTests : ProfileTest
 	{
 		readonly Profile profile = Profile.Instance;

@@ -8,7 +8,7 @@ using Profile = JALVIVIK.DirtyRace.Profile;
 
 namespace Tests.Profiles
 {
-	/// <summary>Job 3: Profile.Save and LoadProfile over SaveManager and the PreviewLabs store file.</summary>
+	/// <summary>Profile.Save and LoadProfile over SaveManager and the PreviewLabs store file.</summary>
 	public class SaveLoadTests : ProfileTest
 	{
 		readonly Profile profile = Profile.Instance;

@@ -7,7 +7,7 @@ using PlayerPrefs = PreviewLabs.PlayerPrefs;
 
 namespace Tests.Profiles
 {
-	/// <summary>Job 2: the login screen's three save slots (GameProfile, CardPlayer).</summary>
+	/// <summary>The login screen's three save slots (GameProfile, CardPlayer).</summary>
 	public class SaveSlotTests : EngineTest
 	{
 		GameProfile screen;

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests.Races
 {
-	/// <summary>Job 30: the challenge for cash or for the car (Challenge).</summary>
+	/// <summary>The challenge for cash or for the car (Challenge).</summary>
 	public class ChallengeTests : RaceTest
 	{
 		static Action<Challenge> Bosses(params string[] bosses)

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests.Races
 {
-	/// <summary>Job 24: the race lobby and travel between tracks.</summary>
+	/// <summary>The race lobby and travel between tracks.</summary>
 	public class LobbyTests : RaceTest
 	{
 		[Fact]

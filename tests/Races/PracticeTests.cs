@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests.Races
 {
-	/// <summary>Job 31: laps of practice and of the free ride.</summary>
+	/// <summary>Laps of practice and of the free ride.</summary>
 	public class PracticeTests : RaceTest
 	{
 		int Shown(string message)

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests.Races
 {
-	/// <summary>Job 25: the race engine (Race) as a lap race drives it.</summary>
+	/// <summary>The race engine (Race) as a lap race drives it.</summary>
 	public class RaceEngineTests : RaceTest
 	{
 		[Fact]

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Tests.Races
 {
-	/// <summary>Job 26: the lap race with bets (RaceLap).</summary>
+	/// <summary>The lap race with bets (RaceLap).</summary>
 	public class RaceLapTests : RaceTest
 	{
 		RaceLap Started(params string[] rivals)

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Tests.Races
 {
-	/// <summary>Job 32: results and rewards.</summary>
+	/// <summary>Results and rewards.</summary>
 	public class ResultTests : RaceTest
 	{
 		[Fact]

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Tests.Races
 {
-	/// <summary>Job 28: the speed trial and the duel (SpeedLap).</summary>
+	/// <summary>The speed trial and the duel (SpeedLap).</summary>
 	public class SpeedTests : RaceTest
 	{
 		/// <summary>The car passes each checkpoint at the speed given (no solver: its speed is set).</summary>

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests.Races
 {
-	/// <summary>Job 29: the street race met while driving (StreetRace).</summary>
+	/// <summary>The street race met while driving (StreetRace).</summary>
 	public class StreetRaceTests : RaceTest
 	{
 		static void Set(StreetRace r)

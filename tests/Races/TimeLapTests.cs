@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests.Races
 {
-	/// <summary>Job 27: the time trial (TimeLap) and the drag race with its lamp tree.</summary>
+	/// <summary>The time trial (TimeLap) and the drag race with its lamp tree.</summary>
 	public class TimeLapTests : RaceTest
 	{
 		DialogUi dialogs;

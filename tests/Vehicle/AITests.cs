@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests
 {
-	/// <summary>Job 13: CarAI drives a rival's car along a race's waypoints and follows the race's
+	/// <summary>CarAI drives a rival's car along a race's waypoints and follows the race's
 	/// modes.</summary>
 	public class AITests : EngineTest
 	{

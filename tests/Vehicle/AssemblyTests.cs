@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests
 {
-	/// <summary>Job 7: VFactory assembles a car from its blueprint and part prefabs, saves and loads
+	/// <summary>VFactory assembles a car from its blueprint and part prefabs, saves and loads
 	/// it as VProp records, and CarLogic keeps the parts list.</summary>
 	public class AssemblyTests : EngineTest
 	{

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Tests
 {
-	/// <summary>Job 11: a spare part checks whether it fits a part of the car (or another spare), and
+	/// <summary>A spare part checks whether it fits a part of the car (or another spare), and
 	/// says why not.</summary>
 	public class CompatibilityTests : EngineTest
 	{

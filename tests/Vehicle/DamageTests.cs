@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests
 {
-	/// <summary>Job 10: collisions through the damage zones wear the hit parts and dent their models;
+	/// <summary>Collisions through the damage zones wear the hit parts and dent their models;
 	/// repairs restore them at a cost and time that follow the wear.</summary>
 	public class DamageTests : EngineTest
 	{

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests
 {
-	/// <summary>Job 8: ignition, starter and motor, then clutch, gearbox, differential, half axles and
+	/// <summary>Ignition, starter and motor, then clutch, gearbox, differential, half axles and
 	/// hubs to the wheel colliders; brakes, steering, shifting.</summary>
 	public class DrivetrainTests : EngineTest
 	{

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests
 {
-	/// <summary>Job 12: a car's and a part's prices from the parts' prices and wear, and a used car
+	/// <summary>A car's and a part's prices from the parts' prices and wear, and a used car
 	/// worn at random within bounds.</summary>
 	public class PriceTests : EngineTest
 	{

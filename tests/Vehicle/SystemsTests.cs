@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests
 {
-	/// <summary>Job 9: fuel, oil, water, electrics, cooling and lights, step by step.</summary>
+	/// <summary>Fuel, oil, water, electrics, cooling and lights, step by step.</summary>
 	public class SystemsTests : EngineTest
 	{
 		/// <summary>The electric and cooling parts the test car lacks, as prefabs.</summary>

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests.World
 {
-	/// <summary>Job 42: the audio object, its volumes, the music of each scene and the sounds by id.</summary>
+	/// <summary>The audio object, its volumes, the music of each scene and the sounds by id.</summary>
 	public class AudioTests : EngineTest
 	{
 		/// <summary>The game's clips are art: blank placeholders under the names the sfx and music

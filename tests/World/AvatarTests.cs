@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests.World
 {
-	/// <summary>Job 44: the road graph search, the patrolling and mechanic avatars and their animators.</summary>
+	/// <summary>The road graph search, the patrolling and mechanic avatars and their animators.</summary>
 	public class AvatarTests : EngineTest
 	{
 		GameObject nodes, edges, temp;

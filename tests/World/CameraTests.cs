@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests.World
 {
-	/// <summary>Job 39: CameraManager picks a scene's camera set, the drive cameras follow the car's
+	/// <summary>CameraManager picks a scene's camera set, the drive cameras follow the car's
 	/// camera mounts, and the cameras cycle.</summary>
 	public class CameraTests : EngineTest
 	{

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests.World
 {
-	/// <summary>Job 38: input set on the Rewired device stand-in reaches the car and the garage
+	/// <summary>Input set on the Rewired device stand-in reaches the car and the garage
 	/// through PlayerController's control objects; key maps save and load.</summary>
 	public class ControlTests : EngineTest
 	{

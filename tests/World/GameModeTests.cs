@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests.World
 {
-	/// <summary>Job 40: the scene's GameController switches game modes on the GAME events its
+	/// <summary>The scene's GameController switches game modes on the GAME events its
 	/// running Game receives, and caps the frame and logic rates from the measured frame rate.</summary>
 	public class GameModeTests : EngineTest
 	{

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests.World
 {
-	/// <summary>Job 47: the road tools and helpers give what their callers rely on.</summary>
+	/// <summary>The road tools and helpers give what their callers rely on.</summary>
 	public class HelperTests : EngineTest
 	{
 		[Fact]

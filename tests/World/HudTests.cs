@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests.World
 {
-	/// <summary>Job 46: the HUDs show the values they read.</summary>
+	/// <summary>The HUDs show the values they read.</summary>
 	public class HudTests : EngineTest
 	{
 		static T Hud<T>(string name, params string[] texts) where T : Component

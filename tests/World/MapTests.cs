@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests.World
 {
-	/// <summary>Job 43: the map icon opens the world map, whose "Go" travels to a track through
+	/// <summary>The map icon opens the world map, whose "Go" travels to a track through
 	/// RaceManager.LoadTrack, and the map marks the active mission's place.</summary>
 	public class MapTests : EngineTest
 	{

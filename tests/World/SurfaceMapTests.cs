@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Tests.World
 {
-	/// <summary>Job 45: SurfaceMap reads its map file at Start and answers the surface under a point.</summary>
+	/// <summary>SurfaceMap reads its map file at Start and answers the surface under a point.</summary>
 	public class SurfaceMapTests : EngineTest
 	{
 		[Fact]

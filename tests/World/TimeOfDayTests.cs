@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests.World
 {
-	/// <summary>Job 41: GM's clock events reach the shop boards, the petrol station board, the
+	/// <summary>GM's clock events reach the shop boards, the petrol station board, the
 	/// reflection probes and the AI cars' lights.</summary>
 	public class TimeOfDayTests : EngineTest
 	{

@@ -191,12 +191,12 @@ namespace JALVIVIK.Vehicle
 				// Each fitted part scales power by (3 + its value) / 4, so a part at 0 still gives
 				// 0.75 and one at 1 gives 1; a missing part counts as 1 here, unlike
 				// CalculatePower where it counts as 0.75.
-				float num = (!(this.oil != null)) ? 1f : ((3f + this.oil.Power) * 0.25f);
-				float num2 = (!(this.exhaustmanifold != null)) ? 1f : ((3f + this.exhaustmanifold.AccumulatedModifier) * 0.25f);
-				float num3 = (!(this.airfilter != null)) ? 1f : ((3f + this.airfilter.Modifier) * 0.25f);
-				float num4 = (!(this.ignitionSystem != null)) ? 1f : ((3f + this.ignitionSystem.Power) * 0.25f);
-				float num5 = (!(this.carb != null)) ? 1f : (this.carbFlowProportion * this.carb.Modifier);
-				return num * num2 * num3 * num4 * num5 * base.modifier;
+				float oilFactor = (this.oil == null) ? 1f : ((3f + this.oil.Power) * 0.25f);
+				float manifoldFactor = (this.exhaustmanifold == null) ? 1f : ((3f + this.exhaustmanifold.AccumulatedModifier) * 0.25f);
+				float airFilterFactor = (this.airfilter == null) ? 1f : ((3f + this.airfilter.Modifier) * 0.25f);
+				float ignitionFactor = (this.ignitionSystem == null) ? 1f : ((3f + this.ignitionSystem.Power) * 0.25f);
+				float carbFactor = (this.carb == null) ? 1f : (this.carbFlowProportion * this.carb.Modifier);
+				return oilFactor * manifoldFactor * airFilterFactor * ignitionFactor * carbFactor * base.modifier;
 			}
 		}
 
@@ -217,7 +217,7 @@ namespace JALVIVIK.Vehicle
 		{
 			get
 			{
-				return (!(this.carb != null)) ? 0f : this.carb.mixture;
+				return (this.carb == null) ? 0f : this.carb.mixture;
 			}
 		}
 
@@ -309,9 +309,9 @@ namespace JALVIVIK.Vehicle
 				// A carb sized away from the optimal flow loses proportion in both directions: a
 				// ratio of 0.9 stays 0.9 and a ratio of 1.1 folds to 0.9, and neither goes below
 				// flowProportionLimit (0.8).
-				float num = this.carb.factoryMaxFlow / this.optimalFlow;
-				num = ((!(num > 1f)) ? num : (1f - (num - 1f)));
-				this.carbFlowProportion = Mathf.Max(this.flowProportionLimit, num);
+				float flowRatio = this.carb.factoryMaxFlow / this.optimalFlow;
+				flowRatio = ((!(flowRatio > 1f)) ? flowRatio : (1f - (flowRatio - 1f)));
+				this.carbFlowProportion = Mathf.Max(this.flowProportionLimit, flowRatio);
 			}
 			else
 			{
@@ -344,62 +344,62 @@ namespace JALVIVIK.Vehicle
 				this.maxTorque = 0f;
 				// The curve is sampled every 10 RPM, so bestRPM is always a multiple of 10, and a
 				// flat peak keeps the first RPM that reached it.
-				for (float num = 0f; num <= this.maxRPM; num += 10f)
+				for (float sampleRpm = 0f; sampleRpm <= this.maxRPM; sampleRpm += 10f)
 				{
-					float num2 = this.torqueCurve.Evaluate(num);
-					if (num2 > this.maxTorque)
+					float sampleTorque = this.torqueCurve.Evaluate(sampleRpm);
+					if (sampleTorque > this.maxTorque)
 					{
-						this.bestRPM = num;
-						this.maxTorque = num2;
+						this.bestRPM = sampleRpm;
+						this.maxTorque = sampleTorque;
 					}
 				}
-				Transform transform = VFactory.FindComponentInChild(base.transform, "Supercharger");
-				if (transform != null)
+				Transform superchargerNode = VFactory.FindComponentInChild(base.transform, "Supercharger");
+				if (superchargerNode != null)
 				{
-					Supercharger component = transform.gameObject.GetComponent<Supercharger>();
-					if (component != null)
+					Supercharger superchargerPart = superchargerNode.gameObject.GetComponent<Supercharger>();
+					if (superchargerPart != null)
 					{
-						this.maxTorque *= 1f + component.maxOverboost;
+						this.maxTorque *= 1f + superchargerPart.maxOverboost;
 					}
 				}
-				Transform transform2 = VFactory.FindComponentInChild(base.transform, "ExhaustManifold");
-				if (transform2 != null)
+				Transform manifoldNode = VFactory.FindComponentInChild(base.transform, "ExhaustManifold");
+				if (manifoldNode != null)
 				{
-					ExhaustManifold component2 = transform2.GetComponent<ExhaustManifold>();
-					if (component2 != null)
+					ExhaustManifold manifoldPart = manifoldNode.GetComponent<ExhaustManifold>();
+					if (manifoldPart != null)
 					{
 						// This overwrites the manifold found through the car with the one in this
 						// motor's children.
-						this.exhaustmanifold = component2;
-						component2.RecalculatePower();
+						this.exhaustmanifold = manifoldPart;
+						manifoldPart.RecalculatePower();
 						this.maxTorque *= this.exhaustmanifold.ExhaustSystemPerformanceRate;
 					}
 				}
-				Transform transform3 = VFactory.FindComponentInChild(base.transform, "AirFilter");
-				if (transform3 != null)
+				Transform airFilterNode = VFactory.FindComponentInChild(base.transform, "AirFilter");
+				if (airFilterNode != null)
 				{
-					AirFilter component3 = transform3.gameObject.GetComponent<AirFilter>();
-					if (component3 != null)
+					AirFilter airFilterPart = airFilterNode.gameObject.GetComponent<AirFilter>();
+					if (airFilterPart != null)
 					{
-						this.maxTorque *= component3.performanceRate;
+						this.maxTorque *= airFilterPart.performanceRate;
 					}
 				}
-				Transform transform4 = VFactory.FindComponentInChild(base.transform, "Sparks");
-				if (transform4 != null)
+				Transform sparksNode = VFactory.FindComponentInChild(base.transform, "Sparks");
+				if (sparksNode != null)
 				{
-					Sparks component4 = transform4.gameObject.GetComponent<Sparks>();
-					if (component4 != null)
+					Sparks sparksPart = sparksNode.gameObject.GetComponent<Sparks>();
+					if (sparksPart != null)
 					{
-						this.maxTorque *= component4.performanceRate;
+						this.maxTorque *= sparksPart.performanceRate;
 					}
 				}
-				Transform transform5 = VFactory.FindComponentInChild(base.transform, "Ignition");
-				if (transform5 != null)
+				Transform ignitionNode = VFactory.FindComponentInChild(base.transform, "Ignition");
+				if (ignitionNode != null)
 				{
-					Ignition component5 = transform5.gameObject.GetComponent<Ignition>();
-					if (component5 != null)
+					Ignition ignitionPart = ignitionNode.gameObject.GetComponent<Ignition>();
+					if (ignitionPart != null)
 					{
-						this.maxTorque *= component5.performanceRate;
+						this.maxTorque *= ignitionPart.performanceRate;
 					}
 				}
 			}
@@ -412,7 +412,7 @@ namespace JALVIVIK.Vehicle
 				return;
 			}
 			VFrame oldFrame = base.car.oldFrame;
-			bool flag = this.carb != null;
+			bool hasCarb = this.carb != null;
 			float modifierCarb = oldFrame.modifierCarb;
 			this.brakeTorque = 0f;
 			this.CalculateFreePower();
@@ -426,19 +426,19 @@ namespace JALVIVIK.Vehicle
 					// Only with less than 3 units of fuel is there a chance of a rough start: a
 					// roll of 9 halves cranking RPM, and a roll of 6 or more stalls the engine
 					// right after it catches.
-					int num = (!(oldFrame.fuelAmount < 3f)) ? 0 : Random.Range(0, 10);
-					float num2 = Random.Range(0f, 1f - modifierCarb);
-					float num3 = Random.Range(0f, 1f - this.Modifier);
-					float num4 = Random.Range(0f, 1f - oldFrame.currentIgnition);
-					float num5 = Random.Range(0f, this.temperature / this.maxTemperature);
+					int startRoll = (!(oldFrame.fuelAmount < 3f)) ? 0 : Random.Range(0, 10);
+					float carbRoll = Random.Range(0f, 1f - modifierCarb);
+					float wearRoll = Random.Range(0f, 1f - this.Modifier);
+					float ignitionRoll = Random.Range(0f, 1f - oldFrame.currentIgnition);
+					float heatRoll = Random.Range(0f, this.temperature / this.maxTemperature);
 					if (this.starter != null)
 					{
 						this.rpm = oldFrame.rpmStarter;
-						this.rpm = ((num <= 8) ? this.rpm : (this.rpm * 0.5f));
-						this.rpm = ((num4 <= 0.45f) ? this.rpm : (this.rpm * 0.85f));
-						this.rpm = ((num3 <= 0.3f) ? this.rpm : (this.rpm * 0.8f));
-						this.rpm = ((num2 <= 0.35f) ? this.rpm : (this.rpm * 0.8f));
-						this.rpm = ((num5 <= 0.5f) ? this.rpm : (this.rpm * 0.7f));
+						this.rpm = ((startRoll <= 8) ? this.rpm : (this.rpm * 0.5f));
+						this.rpm = ((ignitionRoll <= 0.45f) ? this.rpm : (this.rpm * 0.85f));
+						this.rpm = ((wearRoll <= 0.3f) ? this.rpm : (this.rpm * 0.8f));
+						this.rpm = ((carbRoll <= 0.35f) ? this.rpm : (this.rpm * 0.8f));
+						this.rpm = ((heatRoll <= 0.5f) ? this.rpm : (this.rpm * 0.7f));
 						this.torque = 0f;
 						// The starter pushes full torque only on the first cranking frame and then
 						// on every third tick; between those the engine is braked.
@@ -449,7 +449,7 @@ namespace JALVIVIK.Vehicle
 							this.brakeTorque = 0f;
 						}
 					}
-					if (this.rpm >= this.minRPM + 500f && oldFrame.currentIgnition > 0f && oldFrame.fuelAmount > 0f && flag)
+					if (this.rpm >= this.minRPM + 500f && oldFrame.currentIgnition > 0f && oldFrame.fuelAmount > 0f && hasCarb)
 					{
 						this.state = MotorState.Idle;
 						if (this.startSFX != null)
@@ -463,7 +463,7 @@ namespace JALVIVIK.Vehicle
 						base.car.Event(UpdateCommand.Notify, 2f, 0f, VComponent.All, SubSystem.None);
 						// The start events go out first, then the low-fuel stall can still switch
 						// the engine and ignition off.
-						if (num > 5)
+						if (startRoll > 5)
 						{
 							this.state = MotorState.Stop;
 							base.car.Ignition = false;
@@ -501,10 +501,10 @@ namespace JALVIVIK.Vehicle
 					{
 						// Wear is applied only once every 2000 ticks of the shared tick counter
 						// and stops once modifier reaches 0.1.
-						float num6 = this.tempWearCurve.Evaluate(this.temperature * 100f);
+						float tempWear = this.tempWearCurve.Evaluate(this.temperature * 100f);
 						if (this.modifier > 0.1f)
 						{
-							base.modifier -= base.car.RPM * 3E-07f * num6 * Time.fixedDeltaTime;
+							base.modifier -= base.car.RPM * 3E-07f * tempWear * Time.fixedDeltaTime;
 						}
 					}
 				}
@@ -578,11 +578,11 @@ namespace JALVIVIK.Vehicle
 				float value = Mathf.Clamp(1f - this.Power, 0f, 0.8f);
 				if (this.idleFilter != null)
 				{
-					this.idleFilter.distortionLevel = ((!(this.exhaustmanifold != null)) ? 0.9f : value);
+					this.idleFilter.distortionLevel = ((this.exhaustmanifold == null) ? 0.9f : value);
 				}
 				if (this.startFilter != null)
 				{
-					this.startFilter.distortionLevel = ((!(this.exhaustmanifold != null)) ? 0.9f : value);
+					this.startFilter.distortionLevel = ((this.exhaustmanifold == null) ? 0.9f : value);
 				}
 				if (this.idleSFX != null)
 				{
@@ -601,41 +601,41 @@ namespace JALVIVIK.Vehicle
 		{
 			// The time scale for the change is half the RPM gap divided by rpmPerSec; slowing down
 			// takes 1.5 times as long, or 0.6 times when the limiter is on.
-			float num = Mathf.Abs((toRPM - fromRPM) / this.rpmPerSec) / 2f;
+			float changeTime = Mathf.Abs((toRPM - fromRPM) / this.rpmPerSec) / 2f;
 			if (this.rpm > toRPM)
 			{
-				num *= ((!this.ignitionSystem.isLimitRPM) ? 1.5f : 0.6f);
+				changeTime *= ((!this.ignitionSystem.isLimitRPM) ? 1.5f : 0.6f);
 			}
 			// Load -1..1 maps to 0..1, so full load takes 1.5 times as long as half load and no
 			// load takes 0.5 times.
 			float t = (load + 1f) / 2f;
-			num = Mathf.Lerp(num * 0.5f, num * 1.5f, t) / this.performanceUpgrade;
-			num /= this.rpmCurve.Evaluate(Mathf.Clamp(fromRPM / 1000f, 0f, this.MaxRPM / 1000f));
-			toRPM = Mathf.Lerp(fromRPM, toRPM, this.Power * Time.fixedDeltaTime / num);
+			changeTime = Mathf.Lerp(changeTime * 0.5f, changeTime * 1.5f, t) / this.performanceUpgrade;
+			changeTime /= this.rpmCurve.Evaluate(Mathf.Clamp(fromRPM / 1000f, 0f, this.MaxRPM / 1000f));
+			toRPM = Mathf.Lerp(fromRPM, toRPM, this.Power * Time.fixedDeltaTime / changeTime);
 			// Under AI or auto-clutch the RPM is never allowed below minRPM; in manual player mode
 			// it may drop to 0 and stall.
-			float num2 = (base.car.AiMode != AIMode.Player || VFactory.useAutoClutch) ? this.minRPM : 0f;
-			float num3 = 0f;
-			float num4 = 0f;
-			float num5 = 0f;
+			float minAllowedRpm = (base.car.AiMode != AIMode.Player || VFactory.useAutoClutch) ? this.minRPM : 0f;
+			float carbRoll = 0f;
+			float wearRoll = 0f;
+			float ignitionRoll = 0f;
 			if (this.carb.Modifier < 0.8f)
 			{
-				num3 = Random.Range(0f, 1f - base.car.oldFrame.modifierCarb);
+				carbRoll = Random.Range(0f, 1f - base.car.oldFrame.modifierCarb);
 			}
 			if (base.modifier < 0.8f)
 			{
-				num4 = Random.Range(0f, 1f - this.Modifier);
+				wearRoll = Random.Range(0f, 1f - this.Modifier);
 			}
 			if (this.ignitionSystem.Current < 0.8f)
 			{
-				num5 = Random.Range(0f, 1f - base.car.oldFrame.currentIgnition);
+				ignitionRoll = Random.Range(0f, 1f - base.car.oldFrame.currentIgnition);
 			}
 			// A worn engine, carb or weak ignition can randomly cut target RPM by 30% to give a
 			// misfire stutter.
-			toRPM = ((num4 <= 0.3f) ? toRPM : (toRPM * 0.7f));
-			toRPM = ((num3 <= 0.3f) ? toRPM : (toRPM * 0.7f));
-			toRPM = ((num5 <= 0.45f) ? toRPM : (toRPM * 0.7f));
-			return Mathf.Clamp(toRPM, num2, max);
+			toRPM = ((wearRoll <= 0.3f) ? toRPM : (toRPM * 0.7f));
+			toRPM = ((carbRoll <= 0.3f) ? toRPM : (toRPM * 0.7f));
+			toRPM = ((ignitionRoll <= 0.45f) ? toRPM : (toRPM * 0.7f));
+			return Mathf.Clamp(toRPM, minAllowedRpm, max);
 		}
 
 		private void CalculateRPM()
@@ -653,10 +653,10 @@ namespace JALVIVIK.Vehicle
 			float a = this.freeRPM;
 			if (this.clutch != null)
 			{
-				float num = (oldFrame.rpmClutch >= 0f) ? oldFrame.rpmClutch : 0f;
+				float clutchRpm = (oldFrame.rpmClutch >= 0f) ? oldFrame.rpmClutch : 0f;
 				// Load is positive when the clutch turns slower than the free engine and negative
 				// when the wheels overrun it, clamped to -1..1.
-				this.load = 1f - num / this.freeRPM;
+				this.load = 1f - clutchRpm / this.freeRPM;
 				this.load = Mathf.Clamp(this.load, -1f, 1f);
 				this.clutch.FreeRPM = this.freeRPM;
 				a = this.NormalizeRPM(this.rpm, this.clutch.RPM, this.limitRPM, this.load);
@@ -669,8 +669,8 @@ namespace JALVIVIK.Vehicle
 			if (this.rpm >= this.minRPM && this.freeRPM >= this.minRPM)
 			{
 				VFrame oldFrame = base.car.oldFrame;
-				float num = Mathf.Clamp(this.rpm, 0f, this.maxRPM);
-				this.torque = this.torqueCurve.Evaluate(num) * this.tempPerformanceCurve.Evaluate(this.temperature * 0.01f) * this.power * this.performanceUpgrade * oldFrame.mixtureCarb * VFactory.powerDistributionFactor;
+				float clampedRpm = Mathf.Clamp(this.rpm, 0f, this.maxRPM);
+				this.torque = this.torqueCurve.Evaluate(clampedRpm) * this.tempPerformanceCurve.Evaluate(this.temperature * 0.01f) * this.power * this.performanceUpgrade * oldFrame.mixtureCarb * VFactory.powerDistributionFactor;
 				if (this.rpm > this.absRPM)
 				{
 					// Above the free-rev target, torque fades linearly to a quarter over 200 RPM.
@@ -715,47 +715,47 @@ namespace JALVIVIK.Vehicle
 
 		private void CalculatePower()
 		{
-			float num = (!(this.oil != null)) ? 0.75f : ((3f + this.oil.Power) * 0.25f);
-			float num2 = (!(this.exhaustmanifold != null)) ? 0.75f : ((3f + this.exhaustmanifold.AccumulatedModifier) * 0.25f);
-			float num3 = (!(this.ignitionSystem != null)) ? 0f : ((3f + this.ignitionSystem.Current) * 0.25f);
-			this.power = this.freePower * num * num2 * num3 * this.carbFlowProportion * base.modifier;
+			float oilFactor = (this.oil == null) ? 0.75f : ((3f + this.oil.Power) * 0.25f);
+			float manifoldFactor = (this.exhaustmanifold == null) ? 0.75f : ((3f + this.exhaustmanifold.AccumulatedModifier) * 0.25f);
+			float ignitionFactor = (this.ignitionSystem == null) ? 0f : ((3f + this.ignitionSystem.Current) * 0.25f);
+			this.power = this.freePower * oilFactor * manifoldFactor * ignitionFactor * this.carbFlowProportion * base.modifier;
 		}
 
 		private void UpdateTemperature()
 		{
 			// Scales per-step changes to a 60 Hz reference step.
-			float num = Time.fixedDeltaTime * 60f;
-			float num2 = this.temperature;
+			float stepScale = Time.fixedDeltaTime * 60f;
+			float targetTemp = this.temperature;
 			if (this.rpm > 0f && this.state == MotorState.Idle)
 			{
-				float num3 = (this.modifier != 1f) ? (2f + (1f - this.modifier)) : 1f;
-				float num4 = (this.oil.Modifier != 1f) ? (1f + (1f - this.oil.Modifier)) : 1f;
+				float wearFactor = (this.modifier != 1f) ? (2f + (1f - this.modifier)) : 1f;
+				float oilWearFactor = (this.oil.Modifier != 1f) ? (1f + (1f - this.oil.Modifier)) : 1f;
 				// Each unit of oil below maxOilAmount adds one more multiple to the heat gain.
-				float num5 = this.maxOilAmount - this.oil.Amount + 1f;
-				num2 += this.rpm * this.oil.viscosity * num3 * num4 * num5;
-				float num6 = this.maxRPM * this.modifier * 0.85f;
-				if (this.rpm >= num6)
+				float oilShortage = this.maxOilAmount - this.oil.Amount + 1f;
+				targetTemp += this.rpm * this.oil.viscosity * wearFactor * oilWearFactor * oilShortage;
+				float hotRpm = this.maxRPM * this.modifier * 0.85f;
+				if (this.rpm >= hotRpm)
 				{
 					// Above 85% of the worn-scaled max RPM, heat grows by the share of RPM past
 					// that point.
-					num2 *= 1f + (1f - num6 / this.rpm);
+					targetTemp *= 1f + (1f - hotRpm / this.rpm);
 				}
-				this.temperature = Mathf.Lerp(this.temperature, num2, Time.fixedDeltaTime * 3f / num);
+				this.temperature = Mathf.Lerp(this.temperature, targetTemp, Time.fixedDeltaTime * 3f / stepScale);
 			}
 			else if (this.temperature > this.minTemperature)
 			{
 				// A cooling engine returns here before the clamp and damage checks, so it never
 				// takes heat damage while stopped.
-				this.temperature -= 0.01f / num;
+				this.temperature -= 0.01f / stepScale;
 				return;
 			}
 			if (this.water != null && this.water.Amount > 0f)
 			{
 				// Water pulls the temperature toward its own, weighted against the oil amount;
 				// more oil and a bigger displacement (clamped 1 to 2 times 3800) speed this up.
-				num2 = (this.temperature * this.oil.Amount + this.water.Temperature) / (this.oil.Amount + 1f);
-				num2 = Mathf.Lerp(this.temperature, num2, this.oil.Amount * this.modifier / this.maxOilAmount * Mathf.Clamp(this.displacement / 3800f, 1f, 2f));
-				this.temperature = Mathf.Lerp(num2, this.temperature, Time.fixedDeltaTime * 0.1f);
+				targetTemp = (this.temperature * this.oil.Amount + this.water.Temperature) / (this.oil.Amount + 1f);
+				targetTemp = Mathf.Lerp(this.temperature, targetTemp, this.oil.Amount * this.modifier / this.maxOilAmount * Mathf.Clamp(this.displacement / 3800f, 1f, 2f));
+				this.temperature = Mathf.Lerp(targetTemp, this.temperature, Time.fixedDeltaTime * 0.1f);
 			}
 			this.temperature = Mathf.Clamp(this.temperature, this.minTemperature, this.maxTemperature);
 			if (this.temperature > this.damageTemp)
@@ -785,7 +785,7 @@ namespace JALVIVIK.Vehicle
 		{
 			// A blown engine has its modifier dropped to just above maxRepairDamage, then loses
 			// 0.01 more on each later blow until it reaches maxDamage.
-			float num = this.maxRepairDamage + 0.1f;
+			float blownModifier = this.maxRepairDamage + 0.1f;
 			if (this.blownSFX != null)
 			{
 				this.blownSFX.loop = false;
@@ -798,9 +798,9 @@ namespace JALVIVIK.Vehicle
 				this.smokeTime = this.blownSmokeTime;
 				this.smoke.Play();
 			}
-			if (this.modifier > num)
+			if (this.modifier > blownModifier)
 			{
-				base.modifier = num;
+				base.modifier = blownModifier;
 			}
 			else if (this.modifier > this.maxDamage)
 			{
@@ -824,9 +824,9 @@ namespace JALVIVIK.Vehicle
 					ParticleSystem.MinMaxCurve rateOverTime = this.smokeEmission.rateOverTime;
 					// Smoke rate fades from 100 to 10 as smokeTime runs down; the blown smoke time
 					// is 15 against a 3 s scale, so the rate goes past 100 at first.
-					float num = Mathf.Lerp(10f, 100f, this.smokeTime / this.maxSmokeTime);
-					rateOverTime.constantMax = num;
-					rateOverTime.constantMin = num;
+					float rate = Mathf.Lerp(10f, 100f, this.smokeTime / this.maxSmokeTime);
+					rateOverTime.constantMax = rate;
+					rateOverTime.constantMin = rate;
 					this.smokeEmission.rateOverTime = rateOverTime;
 				}
 			}

@@ -21,10 +21,10 @@ public class GreenCarController : MonoBehaviour {
     void Start() {
         // Mounts 1 and 2 are the front wheels, which steer; 3 and 4 are the rear wheels, which are
         // driven and braked.
-        suspension1 = (Suspension)(object)car.Get("Suspension", "SuspensionMountFR");//右前
-        suspension2 = (Suspension)(object)car.Get("Suspension", "SuspensionMountFL");//左前
-        suspension3 = (Suspension)(object)car.Get("Suspension", "SuspensionMountRR");//右后
-        suspension4 = (Suspension)(object)car.Get("Suspension", "SuspensionMountRL");//左后
+        suspension1 = (Suspension)car.Get("Suspension", "SuspensionMountFR");//右前
+        suspension2 = (Suspension)car.Get("Suspension", "SuspensionMountFL");//左前
+        suspension3 = (Suspension)car.Get("Suspension", "SuspensionMountRR");//右后
+        suspension4 = (Suspension)car.Get("Suspension", "SuspensionMountRL");//左后
         // Colliders are fetched only on this path; with directDrive set, wc1 to wc4 must come from
         // the Inspector or DirectDrive will hit null.
         if (!directDrive) {

@@ -157,18 +157,18 @@ namespace JALVIVIK.Vehicle
 		private void CalculateConsumptionRatio()
 		{
 			float requiredAmper = 0f;
-			foreach (VComp current in list)
+			foreach (VComp comp in list)
 			{
-				if (current.consumption > 0f)
+				if (comp.consumption > 0f)
 				{
-					if (current.Id != VComponent.Starter)
+					if (comp.Id != VComponent.Starter)
 					{
-						requiredAmper += current.requiredAmper;
+						requiredAmper += comp.requiredAmper;
 					}
 					else
 					{
-						Starter component = current.GetComponent<Starter>();
-						requiredAmper += component.consumption;
+						Starter starter = comp.GetComponent<Starter>();
+						requiredAmper += starter.consumption;
 					}
 				}
 			}

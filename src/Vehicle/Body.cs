@@ -375,17 +375,17 @@ namespace JALVIVIK.Vehicle
 			if (car.speed > VFactory.minAerodynamicSpeed && car.IsGrounded && applyDownForce)
 			{
 				// Scales force to a 60 Hz reference step.
-				float num = Time.fixedDeltaTime * 60f;
+				float stepScale = Time.fixedDeltaTime * 60f;
 				// Downforce grows with speed squared and is capped at maxDownForce per axle before
 				// the step scaling.
-				float num2 = Mathf.Clamp(downForceFront * car.speed * car.speed * modifier * VFactory.aerodynamicFactor * 0.002f, 0f, maxDownForce);
-				float num3 = Mathf.Clamp(downForceRear * car.speed * car.speed * modifier * VFactory.aerodynamicFactor * 0.002f, 0f, maxDownForce);
+				float frontForce = Mathf.Clamp(downForceFront * car.speed * car.speed * modifier * VFactory.aerodynamicFactor * 0.002f, 0f, maxDownForce);
+				float rearForce = Mathf.Clamp(downForceRear * car.speed * car.speed * modifier * VFactory.aerodynamicFactor * 0.002f, 0f, maxDownForce);
 				// Without marker children, forces are applied 30% of the car length ahead of and
 				// behind the body origin.
-				Vector3 position = (downforcePositionFront != null) ? downforcePositionFront.position : transform.position + transform.forward * car.length * 0.3f;
-				Vector3 position2 = (downforcePositionRear != null) ? downforcePositionRear.position : transform.position - transform.forward * car.length * 0.3f;
-				car.RigidBody.AddForceAtPosition(-num2 * num * base.transform.up, position);
-				car.RigidBody.AddForceAtPosition(-num3 * num * base.transform.up, position2);
+				Vector3 frontPosition = (downforcePositionFront != null) ? downforcePositionFront.position : transform.position + transform.forward * car.length * 0.3f;
+				Vector3 rearPosition = (downforcePositionRear != null) ? downforcePositionRear.position : transform.position - transform.forward * car.length * 0.3f;
+				car.RigidBody.AddForceAtPosition(-frontForce * stepScale * base.transform.up, frontPosition);
+				car.RigidBody.AddForceAtPosition(-rearForce * stepScale * base.transform.up, rearPosition);
 			}
 		}
 		private void Update()
@@ -426,12 +426,12 @@ namespace JALVIVIK.Vehicle
 					}
 					if (dirtSmoke.isPlaying)
 					{
-						float num = ((car.speed < 0f) ? (-car.speed) : car.speed);
+						float absSpeed = ((car.speed < 0f) ? (-car.speed) : car.speed);
 						// Sand doubles the particle rate for the same speed.
-						float num2 = ((surface != SurfaceMap.SurfaceType.SAND) ? num : (num * 2f));
+						float rate = ((surface != SurfaceMap.SurfaceType.SAND) ? absSpeed : (absSpeed * 2f));
 						ParticleSystem.MinMaxCurve rateOverTime = dirtSmokeEmission.rateOverTime;
-						rateOverTime.constantMax = num2 * 1.5f;
-						rateOverTime.constantMin = num2 * 0.8f;
+						rateOverTime.constantMax = rate * 1.5f;
+						rateOverTime.constantMin = rate * 0.8f;
 						dirtSmokeEmission.rateOverTime = rateOverTime;
 					}
 					// On dusty surfaces the emission stays as set; the stop below is reached only
@@ -498,11 +498,11 @@ namespace JALVIVIK.Vehicle
 		{
 			if (damageColliders != null && damageColliders.Length > 0)
 			{
-				foreach (TriggerCollider obj in damageColliders)
+				foreach (TriggerCollider damageCollider in damageColliders)
 				{
-					if (obj != null)
+					if (damageCollider != null)
 					{
-						obj.gameObject.SetActive(flag);
+						damageCollider.gameObject.SetActive(flag);
 					}
 				}
 			}
@@ -574,15 +574,15 @@ namespace JALVIVIK.Vehicle
 				this.Wear = newProp.GetFloat("Wear", this.Wear);
 				this.Dirt = newProp.GetFloat("Dirt", this.Dirt);
 				this.Rust = newProp.GetFloat("Rust", this.Rust);
-				string @string = newProp.GetString("cargoContent", string.Empty);
+				string cargo = newProp.GetString("cargoContent", string.Empty);
 				// An empty string means no cargo; Split would otherwise yield one empty item.
-				if (@string.Length == 0)
+				if (cargo.Length == 0)
 				{
 					this.cargoContent.Clear();
 				}
 				else
 				{
-					this.cargoContent = new List<string>(@string.Split(','));
+					this.cargoContent = new List<string>(cargo.Split(','));
 				}
 				this.cargoMass = newProp.GetFloat("cargoMass", this.cargoMass);
 				this.cargoSpaceUsed = newProp.GetFloat("cargoSpaceUsed", this.cargoSpaceUsed);

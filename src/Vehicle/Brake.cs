@@ -48,11 +48,11 @@ namespace JALVIVIK.Vehicle
 					// Grows the wheel radius to at least the brake radius so the disc fits inside.
 					this.wheel.radius += this.radius - this.wheel.radius;
 				}
-				Transform transform = VFactory.FindChild(base.transform, "3D");
-				if (transform != null)
+				Transform model = VFactory.FindChild(base.transform, "3D");
+				if (model != null)
 				{
 					// Left-side hubs get the mirrored scale for the brake model.
-					transform.localScale = ((!hub.IsLeft) ? Vector3.one : mirroringScale);
+					model.localScale = ((!hub.IsLeft) ? Vector3.one : mirroringScale);
 				}
 			}
 			if (this.hub == null || this.wheel == null)
@@ -77,7 +77,7 @@ namespace JALVIVIK.Vehicle
 				car.brakeLightSwitch = false;
 				return;
 			}
-			float num = Time.deltaTime * 60f;
+			float stepScale = Time.deltaTime * 60f;
 			this.brakeTorque = 0f;
 			if (!this.hub.IsFront)
 			{
@@ -85,13 +85,13 @@ namespace JALVIVIK.Vehicle
 				this.brakeTorque += car.handBraking * this.brakePower * modifier * 2.25f;
 			}
 
-			float num2 = this.controlCurve.Evaluate(car.brake);
-			if (num2 > 0f)
+			float brakeInput = this.controlCurve.Evaluate(car.brake);
+			if (brakeInput > 0f)
 			{
 				car.brakeLightSwitch = true;
 				if (this.wheel.rpm > 0f)
 				{
-					this.brakeHeat += 0.5f * num;
+					this.brakeHeat += 0.5f * stepScale;
 					if (this.brakeHeat > 0f)
 					{
 						// Once heat passes damageHeat the ratio drops below 1, reducing fluid and
@@ -100,7 +100,7 @@ namespace JALVIVIK.Vehicle
 					}
 					if (this.brakeHeat > this.damageHeat)
 					{
-						this.Modifier -= this.wheel.rpm * 0.00000001f * num;
+						this.Modifier -= this.wheel.rpm * 0.00000001f * stepScale;
 						if (this.brakeHeat > this.damageHeat * 2)
 						{
 							// Heat is capped at twice damageHeat.
@@ -109,10 +109,10 @@ namespace JALVIVIK.Vehicle
 					}
 					if (tick++ % 100 == 0)
 					{
-						this.Modifier -= 0.0001f * num2 * (this.wheel.rpm / 100f) * num;
+						this.Modifier -= 0.0001f * brakeInput * (this.wheel.rpm / 100f) * stepScale;
 					}
 				}
-				this.brakeTorque += num2 * this.brakePower * this.fluid * this.modifier;
+				this.brakeTorque += brakeInput * this.brakePower * this.fluid * this.modifier;
 			}
 			else
 			{
@@ -122,9 +122,9 @@ namespace JALVIVIK.Vehicle
 			// fixed 10 steps.
 			if (tick++ % 10 == 0)
 			{
-				if (num2 == 0f || this.wheel.rpm == 0f)
+				if (brakeInput == 0f || this.wheel.rpm == 0f)
 				{
-					this.brakeHeat -= 0.3f * num;
+					this.brakeHeat -= 0.3f * stepScale;
 					if (this.brakeHeat < 0f)
 					{
 						this.brakeHeat = 0f;

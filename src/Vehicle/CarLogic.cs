@@ -1754,7 +1754,7 @@ namespace JALVIVIK.Vehicle
                       else if (c.Id == VComponent.Water)
                         {
                           Water w = (Water)c;
-                          w.Temperature = 40f;
+                          w.Temperature = Water.MIN_TEMP;
                         }
                     }
                   catch (Exception)

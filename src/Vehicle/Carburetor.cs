@@ -70,14 +70,14 @@ namespace JALVIVIK.Vehicle
 
 				// The pedal value is mapped through controlCurve and kept within 0..1.
 				throtle = Mathf.Clamp01(controlCurve.Evaluate(frame.acceleration));
-				float num = Modifier;
+				float condition = Modifier;
 
 				air = frame.airFlow;
 				gas = frame.fuelPerformance;
 
 				// Mixture is the product of fuel quality, air flow, throttle and wear, never below
 				// baseLevel while fuel remains.
-				mixture = gas * air * throtle * num;
+				mixture = gas * air * throtle * condition;
 				if (mixture < baseLevel)
 				{
 					mixture = baseLevel;

@@ -206,11 +206,11 @@ namespace JALVIVIK.Vehicle
 			if (vcomp.visualDamage)
 			{
 				Transform model = VFactory.FindChild(vcomp.transform, "3D");
-				GameObject gameObject = model != null ? model.gameObject : null;
+				GameObject modelObject = model != null ? model.gameObject : null;
 		
-				if (gameObject != null)
+				if (modelObject != null)
 				{
-					MeshFilter[] filters = gameObject.GetComponentsInChildren<MeshFilter>();
+					MeshFilter[] filters = modelObject.GetComponentsInChildren<MeshFilter>();
 					if (filters != null)
 					{
 						foreach(MeshFilter filter in filters)

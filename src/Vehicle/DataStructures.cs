@@ -608,7 +608,7 @@ namespace JALVIVIK.Vehicle
 		void			WriteLongString(ref BinaryWriter writer, string str)
 		{
 			byte[] nameBytes = Encoding.UTF8.GetBytes(str);
-			writer.Write((int)nameBytes.Length);
+			writer.Write(nameBytes.Length);
 			writer.Write(nameBytes, 0, nameBytes.Length);
 		}
 

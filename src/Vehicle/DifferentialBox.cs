@@ -455,22 +455,22 @@ namespace JALVIVIK.Vehicle
 
         public string DriveMode()
         {
-            string text = "NA";
+            string mode = "NA";
 
             if (frontDrive && rearDrive)
             {
-                text = "4x4";
+                mode = "4x4";
             }
             else if (frontDrive)
             {
-                text = "FW";
+                mode = "FW";
             }
             else if (rearDrive)
             {
-                text = "RW";
+                mode = "RW";
             }
 
-            return text;
+            return mode;
         }
 
         public override string GetDetailedInfo(string str)

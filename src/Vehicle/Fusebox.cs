@@ -108,14 +108,14 @@ namespace JALVIVIK.Vehicle
         {
             if (value > -1)
             {
-                var flag = value > (maxRepairDamage + 0.1f);
-                HeadLightFuse = flag;
-                TailLightFuse = flag;
-                BrakeLightFuse = flag;
-                ReverseLightFuse = flag;
-                HornFuse = flag;
-                FanFuse = flag;
-                DashFuse = flag;
+                var intact = value > (maxRepairDamage + 0.1f);
+                HeadLightFuse = intact;
+                TailLightFuse = intact;
+                BrakeLightFuse = intact;
+                ReverseLightFuse = intact;
+                HornFuse = intact;
+                FanFuse = intact;
+                DashFuse = intact;
             }
             float retval = 0f;
             retval += HeadLightFuse ? 1 : 0; 

@@ -98,10 +98,10 @@ namespace JALVIVIK.Vehicle
                 // x is kept so the layout can be undone.
                 if (isLeft)
                 {
-                    var @component = (HeadLight) car.Get("HeadLight", "HeadLightMountR");
-                    otherLight = @component;
-                    if (@component != null) 
-                        averagedModifier = (modifier + @component.modifier) / 2;
+                    var pairedLight = (HeadLight) car.Get("HeadLight", "HeadLightMountR");
+                    otherLight = pairedLight;
+                    if (pairedLight != null) 
+                        averagedModifier = (modifier + pairedLight.modifier) / 2;
                     originalLightSourcePosition = lightsource.transform.localPosition.x;
                     lightsource.transform.localPosition = new Vector3(0, 
                         lightsource.transform.localPosition.y, 
@@ -110,10 +110,10 @@ namespace JALVIVIK.Vehicle
                 }
                 else
                 {
-                    var @component = (HeadLight)car.Get("HeadLight", "HeadLightMountL");
-                    otherLight = @component;
-                    if (@component != null)
-                        averagedModifier = (modifier + @component.modifier) / 2;
+                    var pairedLight = (HeadLight)car.Get("HeadLight", "HeadLightMountL");
+                    otherLight = pairedLight;
+                    if (pairedLight != null)
+                        averagedModifier = (modifier + pairedLight.modifier) / 2;
                     // Right lamp's light source is switched off in optimised mode; its glass still
                     // glows from the averaged condition.
                     lightsource.gameObject.SetActive(false);

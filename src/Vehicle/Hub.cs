@@ -157,12 +157,12 @@ namespace JALVIVIK.Vehicle
                 }
             }
 
-            Transform obj = VFactory.FindChild(transform, "3D");
+            Transform model = VFactory.FindChild(transform, "3D");
 
-            if (obj != null)
+            if (model != null)
             {
                 // Left hubs use the mirroring scale so one model serves both sides.
-                obj.localScale = IsLeft ? mirroringScale : Vector3.one;
+                model.localScale = IsLeft ? mirroringScale : Vector3.one;
             }
 
             if (suspension == null || wheel == null)

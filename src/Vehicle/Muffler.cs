@@ -23,10 +23,10 @@ namespace JALVIVIK.Vehicle
 			// Mount points whose names end in "L" are left-side and get the mirrored scale on the
 			// 3D child.
 			this.isLeft = base.mountPoint != null && base.mountPoint.EndsWith("L");
-			Transform transform = VFactory.FindChild(base.transform, "3D");
-			if (transform != null && base.mountPoint != null)
+			Transform model = VFactory.FindChild(base.transform, "3D");
+			if (model != null && base.mountPoint != null)
 			{
-				transform.localScale = ((!this.isLeft) ? Vector3.one : this.mirroringScale);
+				model.localScale = ((!this.isLeft) ? Vector3.one : this.mirroringScale);
 			}
 		}
 

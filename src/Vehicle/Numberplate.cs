@@ -14,13 +14,13 @@ namespace JALVIVIK.Vehicle
 			}
 			set
 			{
-				string text = value;
+				string plate = value;
 				// Plate text is cut to at most 11 characters.
-				if (text.Length > 11)
+				if (plate.Length > 11)
 				{
-					text = text.Substring(0, 11);
+					plate = plate.Substring(0, 11);
 				}
-				this.logoText = text;
+				this.logoText = plate;
 			}
 		}
 
@@ -34,10 +34,10 @@ namespace JALVIVIK.Vehicle
 				// use.
 				this.LogoText = stats.NumberPlate.Trim('"');
 			}
-			Transform transform = VFactory.FindChild(base.transform, "logo");
-			if (transform != null)
+			Transform logo = VFactory.FindChild(base.transform, "logo");
+			if (logo != null)
 			{
-				TextMesh textMesh = transform.GetComponent<TextMesh>();
+				TextMesh textMesh = logo.GetComponent<TextMesh>();
 				if (textMesh != null)
 				{
 					textMesh.text = this.LogoText;

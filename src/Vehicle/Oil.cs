@@ -124,12 +124,12 @@ namespace JALVIVIK.Vehicle
 				}
 				return;
 			}
-			float num = this.amount * this.massFactor;
+			float targetMass = this.amount * this.massFactor;
 			// The car weight is recalculated only when mass drifts below the target or more than 1
 			// above it, so small changes don't trigger it every step.
-			if (this.mass > num + 1f || this.mass < num)
+			if (this.mass > targetMass + 1f || this.mass < targetMass)
 			{
-				this.mass = num;
+				this.mass = targetMass;
 				this.car.SetWeight(true);
 			}
 			this.tick++;

@@ -17,10 +17,8 @@ namespace JALVIVIK.Vehicle
 			{
 				return;
 			}
-			int num = this.tick;
-			this.tick = num + 1;
 			// The tick is checked before it is incremented. Wear stops once condition reaches 0.1.
-			if (num % 100 == 0 && this.car.RPM > 0f && this.modifier > 0.1f)
+			if (this.tick++ % 100 == 0 && this.car.RPM > 0f && this.modifier > 0.1f)
 			{
 				this.modifier -= this.car.RPM * 1E-08f * VFactory.damageFactor;
 			}

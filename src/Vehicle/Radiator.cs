@@ -66,10 +66,10 @@ namespace JALVIVIK.Vehicle
 			}
 			// Cooling strength grows with the gap above air temperature. For example, 90 degrees
 			// gives (90 - 30) / 60 = 1.
-			float num = (this.temperature - this.airTemperature) / this.optimalTemperatureOffset;
+			float coolingStrength = (this.temperature - this.airTemperature) / this.optimalTemperatureOffset;
 			if (this.pump != null)
 			{
-				num *= this.pump.Modifier;
+				coolingStrength *= this.pump.Modifier;
 			}
 			else
 			{
@@ -80,7 +80,7 @@ namespace JALVIVIK.Vehicle
 			}
 			if (this.fan != null)
 			{
-				num *= this.fan.coolingFactor;
+				coolingStrength *= this.fan.coolingFactor;
 			}
 			if (!this.thermostat || (this.thermostat != null && this.thermostat.SwitchedOn))
 			{
@@ -89,21 +89,21 @@ namespace JALVIVIK.Vehicle
 				// hotter.
 				this.Temperature = (this.temperature + this.water.Amount * this.water.Temperature) / (this.water.Amount + (0.7f + this.modifier * 0.3f));
 			}
-			float num2 = this.modifier * num * (this.coolingFactor * 0.7f);
+			float cooling = this.modifier * coolingStrength * (this.coolingFactor * 0.7f);
 			// Driving speed adds airflow cooling that works even when the radiator is worn.
-			num2 += this.coolingFactor * (this.car.speed / 70f);
-			this.Temperature -= num2;
+			cooling += this.coolingFactor * (this.car.speed / 70f);
+			this.Temperature -= cooling;
 			if (this.water.Temperature > this.boilingTemperature && this.water.Amount > 0f)
 			{
 				this.water.Temperature = (this.water.Temperature > this.water.MaxTemperature) ? this.water.MaxTemperature : this.water.Temperature;
 				// Gives the boiling intensity from 0 at boiling point to 1 at the coolant maximum;
 				// steam lifetime, volume, pitch and opacity all scale with it.
-				float num3 = (this.water.Temperature - this.boilingTemperature) / (this.water.MaxTemperature - this.boilingTemperature);
+				float boilIntensity = (this.water.Temperature - this.boilingTemperature) / (this.water.MaxTemperature - this.boilingTemperature);
 				var main = this.steam.main;
 				var rateOverTime = this.steam.emission.rateOverTime;
-				main.startLifetime = 3f + 3f * num3;
-				this.steamSFX.volume = VComp.sfxVolume * num3 * 0.7f * this.steamSfxOwnVolume;
-				this.steamSFX.pitch = 1f + num3;
+				main.startLifetime = 3f + 3f * boilIntensity;
+				this.steamSFX.volume = VComp.sfxVolume * boilIntensity * 0.7f * this.steamSfxOwnVolume;
+				this.steamSFX.pitch = 1f + boilIntensity;
 
 				// Above 4 km/h, the steam emission rate follows speed converted to m/s; otherwise
 				// it stays at a fixed 150.
@@ -113,7 +113,7 @@ namespace JALVIVIK.Vehicle
 				// Writes the emission module back so the changed rate takes effect.
 				emission.rateOverTime = rateOverTime;
 				main.startSize = (1.5f + this.car.speed / 100f);
-				main.startColor = new Color(1f, 1f, 1f, 0.3f + num3 * 0.7f);
+				main.startColor = new Color(1f, 1f, 1f, 0.3f + boilIntensity * 0.7f);
 
 				if (!this.steam.isPlaying)
 				{

@@ -128,7 +128,6 @@ namespace JALVIVIK.Vehicle
 		}
 		private void PlaySound(AudioSource sfx, bool play = true, bool loop = true)
 		{
-			bool flag = true;
 			if (sfx != null)
 			{
 				if (!play)
@@ -139,7 +138,7 @@ namespace JALVIVIK.Vehicle
 						return;
 					}
 				}
-				else if (play == flag)
+				else if (play)
 				{
 					if (!sfx.isPlaying)
 					{
@@ -168,22 +167,22 @@ namespace JALVIVIK.Vehicle
 			}
 			// Gives a ripple factor between 0 and 1. The clamp keeps the current between half and
 			// all of requiredAmper.
-			float num2 = (Mathf.Sin(this.curve * Mathf.Deg2Rad) + 1f) / 2f;
-			this.amp = Mathf.Clamp(this.requiredAmper * num2, this.requiredAmper / 2f, this.requiredAmper);
+			float ripple = (Mathf.Sin(this.curve * Mathf.Deg2Rad) + 1f) / 2f;
+			this.amp = Mathf.Clamp(this.requiredAmper * ripple, this.requiredAmper / 2f, this.requiredAmper);
 			// A worn starter below 0.7 condition draws extra current. For example, at 0.5
 			// condition the draw is 1.5 times the current.
 			if (this.modifier < 0.7f)
 			{
 				this.amp += this.amp * (1f - this.modifier);
 			}
-			foreach (VComp current in this.list)
+			foreach (VComp comp in this.list)
 			{
-				if (current.consumption > 0f)
+				if (comp.consumption > 0f)
 				{
-					this.otherConsumption += current.consumption;
+					this.otherConsumption += comp.consumption;
 				}
 			}
-			float num3 = 1f;
+			float powerFactor = 1f;
 			VFrame frame = car.oldFrame;
 			// The starter is powered only if the battery can cover the other electrical loads plus
 			// this draw. Otherwise it takes everything and produces no power.
@@ -192,32 +191,32 @@ namespace JALVIVIK.Vehicle
 				if (this.amp < frame.amperBattery - this.otherConsumption)
 				{
 					this.consumption = this.amp;
-					num3 = this.modifier;
+					powerFactor = this.modifier;
 				}
 				else
 				{
 					this.consumption = frame.amperBattery - this.otherConsumption / 2f;
-					num3 = this.modifier * this.consumption / this.amp;
+					powerFactor = this.modifier * this.consumption / this.amp;
 				}
 				if (this.modifier <= maxDamage)
 				{
 					// Force stop
 					this.consumption = amp;
-					num3 = 0f;
+					powerFactor = 0f;
 					rpm = 0;
 				}
 			}
 			else
 			{
 				this.consumption = frame.amperBattery;
-				num3 = 0f;
+				powerFactor = 0f;
 				rpm = 0;
 			}
 
 			// Larger engines need more power to crank. For example, displacement 2000 gives dis =
 			// 100, so power 50 at full condition gives 0.5.
 			float dis = Mathf.Lerp(0f, 500f, motor.displacement / 10000);
-			this.actualPower = Mathf.Clamp((num3 * this.power)/dis, 0f, 1f);
+			this.actualPower = Mathf.Clamp((powerFactor * this.power)/dis, 0f, 1f);
 		}
 		public override void SetProp(VProp newProp)
 		{

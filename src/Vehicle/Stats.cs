@@ -144,23 +144,23 @@ namespace JALVIVIK.Vehicle
 				return;
 			}
 			// Distance travelled this step, in kilometres when velocity is in metres per second.
-			float num = this.car.RigidBody.velocity.magnitude * Time.deltaTime * 0.001f;
+			float distance = this.car.RigidBody.velocity.magnitude * Time.deltaTime * 0.001f;
 			if (this.car.AiMode != AIMode.Stop && this.car.AiMode != AIMode.Parking)
 			{
-				this.mileage += num;
+				this.mileage += distance;
 				// Loose surfaces dirty the car the most, gravel less, and everything else a fifth
 				// of the base rate.
 				if (this.car.Surface == SurfaceMap.SurfaceType.DIRT || this.car.Surface == SurfaceMap.SurfaceType.SAND || this.car.Surface == SurfaceMap.SurfaceType.SALTLAKE)
 				{
-					this.Dirt += num / 10f;
+					this.Dirt += distance / 10f;
 				}
 				if (this.car.Surface == SurfaceMap.SurfaceType.GRAVEL)
 				{
-					this.Dirt += num / 10f / 2f;
+					this.Dirt += distance / 10f / 2f;
 				}
 				else
 				{
-					this.Dirt += num / 10f / 5f;
+					this.Dirt += distance / 10f / 5f;
 				}
 			}
 		}

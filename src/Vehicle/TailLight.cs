@@ -39,7 +39,7 @@ namespace JALVIVIK.Vehicle
       this.generator = (Generator) this.car.Get("Generator", "Root");
       this.fusebox = (Fusebox) this.car.Get("Fusebox", "Root");
       this.battery = (Battery) this.car.Get("Battery", "Root");
-      if ((Object) this.redGlass != (Object) null)
+      if (this.redGlass != null)
       {
         if (Application.isPlaying)
         {
@@ -47,10 +47,10 @@ namespace JALVIVIK.Vehicle
           this.currentEmission = 0.0f;
         }
       }
-      if ((Object) this.lightsource != (Object) null)
+      if (this.lightsource != null)
       {
         // Caching the range once keeps repeated Init calls from compounding the range factor.
-        if ((double) this.defRange == 0.0)
+        if (this.defRange == 0f)
           this.defRange = this.lightsource.range;
         this.lightsource.range = this.defRange * VFactory.lightRangeFactor;
         this.lightsource.intensity = 0.0f;
@@ -61,7 +61,7 @@ namespace JALVIVIK.Vehicle
       this.damageFlashFactor = 1f - (1f - this.maxRepairDamage) / 2f;
       // Without a light source, glass, or any power source the lamp stays uninitialised and
       // FixedUpdate only keeps it dark.
-      if ((Object) this.lightsource == (Object) null || (Object) this.redGlass == (Object) null || ((Object) this.generator == (Object) null && (Object) this.battery == (Object) null))
+      if (this.lightsource == null || this.redGlass == null || (this.generator == null && this.battery == null))
         this.inited = false;
     }
 
@@ -78,7 +78,7 @@ namespace JALVIVIK.Vehicle
       if (this.isLeft)
       {
         TailLight tailLight = (TailLight) this.car.Get("TailLight", "TailLightMountR");
-        if ((Object) tailLight != (Object) null)
+        if (tailLight != null)
           this.averagedModifier = (this.modifier + tailLight.modifier) / 2f;
         this.lightsource.transform.localPosition = new Vector3(0.0f, this.lightsource.transform.localPosition.y, this.lightsource.transform.localPosition.z);
         this.lightsource.range = this.defRange * 0.6f;
@@ -86,7 +86,7 @@ namespace JALVIVIK.Vehicle
       else
       {
         TailLight tailLight = (TailLight) this.car.Get("TailLight", "TailLightMountL");
-        if ((Object) tailLight != (Object) null)
+        if (tailLight != null)
           this.averagedModifier = (this.modifier + tailLight.modifier) / 2f;
         this.lightsource.gameObject.SetActive(false);
       }
@@ -97,7 +97,7 @@ namespace JALVIVIK.Vehicle
       if (!this.inited || this.car.Driver == null)
       {
         this.consumption = 0.0f;
-        if ((Object) this.lightsource != (Object) null && (double) this.lightsource.intensity > 0.0)
+        if (this.lightsource != null && this.lightsource.intensity > 0f)
           this.lightsource.intensity = 0.0f;
       }
       else
@@ -110,30 +110,30 @@ namespace JALVIVIK.Vehicle
         this.brightness = 0.0f;
         this.brakeBrightness = 0.0f;
         // Player cars use each lamp's own wear; other cars use the pair's average.
-        float num2 = this.car.Driver.isPlayer ? this.modifier : this.averagedModifier;
+        float lampModifier = this.car.Driver.isPlayer ? this.modifier : this.averagedModifier;
         // A lamp worn to within 0.1 of maxRepairDamage stays dark even with switch and fuse on.
-        if (this.car.lightSwitch && (Object) this.fusebox != (Object) null && this.fusebox.TailLightFuse && (double) num2 > (double) this.maxRepairDamage + 0.100000001490116)
+        if (this.car.lightSwitch && this.fusebox != null && this.fusebox.TailLightFuse && (double) lampModifier > (double) this.maxRepairDamage + 0.100000001490116)
         {
           this.requiredAmper += this.tailLightAmper;
-          float num3 = this.CalculateBulbConsumption(this.tailLightAmper);
-          this.consumption += num3;
-          if ((double) num2 < (double) this.damageFlashFactor)
-            this.damageFlashing = Random.Range(0.25f, num2);
+          float bulbConsumption = this.CalculateBulbConsumption(this.tailLightAmper);
+          this.consumption += bulbConsumption;
+          if (lampModifier < this.damageFlashFactor)
+            this.damageFlashing = Random.Range(0.25f, lampModifier);
           // Brightness scales with the supply ratio, so a weak source dims the lamp; full supply
           // and wear 1 give 0.5.
-          this.brightness = num3 / this.tailLightAmper * num2 * this.damageFlashing * 0.5f;
+          this.brightness = bulbConsumption / this.tailLightAmper * lampModifier * this.damageFlashing * 0.5f;
           this.brightnessColor = this.brightness * (this.maxEmissionValue / 2f);
           this.tailColor.r = this.brightnessColor;
           this.tailColor.g = this.brightnessColor * 0.2f;
           this.tailColor.b = this.brightnessColor * 0.2f;
           this.tailBrakeColor = this.tailColor;
         }
-        if (this.car.brakeLightSwitch && (Object) this.fusebox != (Object) null && this.fusebox.BrakeLightFuse && (double) num2 > (double) this.maxRepairDamage + 0.100000001490116)
+        if (this.car.brakeLightSwitch && this.fusebox != null && this.fusebox.BrakeLightFuse && (double) lampModifier > (double) this.maxRepairDamage + 0.100000001490116)
         {
           this.requiredAmper += this.brakeLightAmper;
-          float num3 = this.CalculateBulbConsumption(this.brakeLightAmper);
-          this.consumption += num3;
-          this.brakeBrightness = num3 / this.brakeLightAmper * num2 * 0.5f;
+          float bulbConsumption = this.CalculateBulbConsumption(this.brakeLightAmper);
+          this.consumption += bulbConsumption;
+          this.brakeBrightness = bulbConsumption / this.brakeLightAmper * lampModifier * 0.5f;
           this.brightnessColor = this.brakeBrightness * (this.maxEmissionValue / 2f);
           this.tailColor.r = this.brightnessColor;
           this.tailColor.g = this.brightnessColor * 0.2f;
@@ -142,21 +142,21 @@ namespace JALVIVIK.Vehicle
           this.tailBrakeColor += this.tailColor;
         }
         // Rounding to two decimals skips material and light updates for tiny changes.
-        float num4 = Mathf.Round(this.tailBrakeColor.r * 100f) / 100f;
-        if ((double) this.currentEmission != (double) num4)
+        float emission = Mathf.Round(this.tailBrakeColor.r * 100f) / 100f;
+        if (this.currentEmission != emission)
         {
           this.redGlass.material.SetColor("_EmissionColor", this.tailBrakeColor);
           // Light intensity falls as ambient red rises, so the lamp casts less light in bright
           // scenes.
-          float num3 = (float) ((double) this.lightIntensity * ((double) num4 / (double) this.maxEmissionValue) * (1.0 - (double) RenderSettings.ambientLight.r));
+          float intensity = (float) ((double) this.lightIntensity * ((double) emission / (double) this.maxEmissionValue) * (1.0 - (double) RenderSettings.ambientLight.r));
           if (!this.car.Driver.isPlayer)
           {
             if (this.isLeft)
-              this.lightsource.intensity = this.car.Driver.isPlayer ? num3 : num3 * (4f / 5f);
+              this.lightsource.intensity = this.car.Driver.isPlayer ? intensity : intensity * (4f / 5f);
           }
           else
-            this.lightsource.intensity = this.car.Driver.isPlayer ? num3 : num3 * (4f / 5f);
-          this.currentEmission = num4;
+            this.lightsource.intensity = this.car.Driver.isPlayer ? intensity : intensity * (4f / 5f);
+          this.currentEmission = emission;
         }
       }
     }
@@ -166,9 +166,9 @@ namespace JALVIVIK.Vehicle
     /// </summary>
     private float CalculateBulbConsumption(float amper)
     {
-      if ((Object) this.generator != (Object) null)
+      if (this.generator != null)
         return amper * this.generator.ActualConsumptionRatio;
-      if ((Object) this.battery != (Object) null)
+      if (this.battery != null)
         return amper * this.battery.ActualConsumptionRatio;
       return 0.0f;
     }

@@ -36,7 +36,7 @@ namespace JALVIVIK.Vehicle
       if (!this.inited)
         return;
       this.water = (Water) this.car.Get("Water", "Root");
-      if ((Object) this.water == (Object) null)
+      if (this.water == null)
         this.inited = false;
     }
 
@@ -49,7 +49,7 @@ namespace JALVIVIK.Vehicle
       this.switchTemp = this.workingTemp + 0.5f * (this.workingTemp * (1f - this.modifier));
       // No hysteresis; the thermostat closes as soon as coolant drops below the switch
       // temperature.
-      if ((double) this.water.Temperature >= (double) this.switchTemp)
+      if (this.water.Temperature >= this.switchTemp)
       {
         this.switchedOn = true;
       }

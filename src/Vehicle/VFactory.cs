@@ -88,10 +88,10 @@ namespace JALVIVIK.Vehicle {
 
 			// Read lines
 			string line1;
-			int num = 0;
+			int lineNumber = 0;
 			while((line1=sr.ReadLine()) != null) {
 
-				num++;
+				lineNumber++;
 
 				line1 = line1.Trim ();
 				string customData = string.Empty;

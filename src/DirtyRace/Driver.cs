@@ -480,25 +480,24 @@ namespace JALVIVIK.DirtyRace
 		public static Driver.Skills GetSkill(string skillName)
 		{
 			Driver.Skills result;
-			string text = skillName;
-			if (text != null)
+			if (skillName != null)
 			{
-				if (text == "REVHEAD")
+				if (skillName == "REVHEAD")
 				{
 					result = Driver.Skills.REVHEAD;
 					return result;
 				}
-				if (text == "PRO")
+				if (skillName == "PRO")
 				{
 					result = Driver.Skills.PRO;
 					return result;
 				}
-				if (text == "AMATEUR")
+				if (skillName == "AMATEUR")
 				{
 					result = Driver.Skills.AMATEUR;
 					return result;
 				}
-				if (text == "NOVICE")
+				if (skillName == "NOVICE")
 				{
 					result = Driver.Skills.NOVICE;
 					return result;
@@ -522,17 +521,17 @@ namespace JALVIVIK.DirtyRace
 				return null;
 			}
 			this.avatarTransform = null;
-			string text = "Avatar/";
+			string path = "Avatar/";
 			if (isPlayer)
 			{
 				// The player prefab is chosen by gender, for example
 				// "Avatar/Player/Player<gender>". An AI prefab is chosen by id.
-				string text2 = Profile.gender.ToString();
-				text = text + "Player/Player" + text2;
+				string gender = Profile.gender.ToString();
+				path = path + "Player/Player" + gender;
 			}
 			else
 			{
-				text = text + "Racers/" + this.id;
+				path = path + "Racers/" + this.id;
 			}
 			try
 			{
@@ -541,8 +540,8 @@ namespace JALVIVIK.DirtyRace
 					UnityEngine.Object.Destroy(this.avatarObject);
 					this.avatarObject = null;
 				}
-				GameObject gameObject = (GameObject)UnityEngine.Resources.Load(text);
-				this.avatarObject = (GameObject)UnityEngine.Object.Instantiate(gameObject);
+				GameObject prefab = (GameObject)UnityEngine.Resources.Load(path);
+				this.avatarObject = (GameObject)UnityEngine.Object.Instantiate(prefab);
 				if (this.avatarObject == null)
 				{
 					return null;
@@ -807,10 +806,10 @@ namespace JALVIVIK.DirtyRace
 		{
 			// A copy is taken because DeleteCar removes entries from the profile list while
 			// iterating.
-			List<string> list = new List<string>(Profile.Instance.CarList);
-			foreach (string current in list)
+			List<string> carNames = new List<string>(Profile.Instance.CarList);
+			foreach (string carName in carNames)
 			{
-				this.DeleteCar(current);
+				this.DeleteCar(carName);
 			}
 		}
 
@@ -821,16 +820,16 @@ namespace JALVIVIK.DirtyRace
 			{
 				return;
 			}
-			string text = (carName.Length > 0) ? carName : car.name;
+			string nameToDelete = (carName.Length > 0) ? carName : car.name;
 			// The player also loses ownership and the parking spot, while RemoveCar only unloads
 			// the car.
 			if (isPlayer)
 			{
-				Profile.Instance.DeleteCar(text);
-				ParkingManager.Instance.RemoveCar(text);
+				Profile.Instance.DeleteCar(nameToDelete);
+				ParkingManager.Instance.RemoveCar(nameToDelete);
 			}
-			GM.Instance.RemoveCar(text, false);
-			if (car!=null && text == car.name)
+			GM.Instance.RemoveCar(nameToDelete, false);
+			if (car!=null && nameToDelete == car.name)
 			{
 				car = null;
 			}
@@ -913,16 +912,16 @@ namespace JALVIVIK.DirtyRace
 		// Get all race results or filter by track's Id
 		public RaceResult[] GetRaceResults(string trackID = "")
 		{
-			List<RaceResult> list = new List<RaceResult>();
-			foreach (KeyValuePair<string, RaceResult> current in Profile.Instance.bestResults)
+			List<RaceResult> results = new List<RaceResult>();
+			foreach (KeyValuePair<string, RaceResult> entry in Profile.Instance.bestResults)
 			{
-				RaceResult value = current.Value;
+				RaceResult value = entry.Value;
 				if (trackID.Length == 0 || value.trackID == trackID)
 				{
-					list.Add(value);
+					results.Add(value);
 				}
 			}
-			return list.ToArray();
+			return results.ToArray();
 		}
 
 		// Apply player's last result. In bets add car, won or lose money
@@ -1083,13 +1082,13 @@ namespace JALVIVIK.DirtyRace
 					// offset in [-2,2). If that offset is within 1.5 of the centre, the forward
 					// offset is raised to at least 2.5 so the avatar stands clear of the car.
 					float x = UnityEngine.Random.Range(-2f, 2f);
-					float num = 0f;
+					float forward = 0f;
 					if (1.5f > x && x > -1.5f)
 					{
-						num = 2.5f;
+						forward = 2.5f;
 					}
-					num = UnityEngine.Random.Range(num, 3f);
-					this.avatarTransform.Translate(x, 0f, num);
+					forward = UnityEngine.Random.Range(forward, 3f);
+					this.avatarTransform.Translate(x, 0f, forward);
 				}
 			}
 		}
@@ -1105,30 +1104,29 @@ namespace JALVIVIK.DirtyRace
 		// Return car's inventory items list based by the given component type
 		public VComp[] GetFromInventory(string compId)
 		{
-			List<VComp> list = new List<VComp>();
+			List<VComp> parts = new List<VComp>();
 			// Items is a comma-separated list of part serials. Entries that are not numbers or
 			// unknown parts are skipped. Matching is by the component id's name.
-			string[] array = Items.Split(new char[]
+			string[] serials = Items.Split(new char[]
 			{
 				','
 			});
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < serials.Length; i++)
 			{
-				string text = array[i];
-				int num = 0;
-				if (int.TryParse(text, out num))
+				int serial = 0;
+				if (int.TryParse(serials[i], out serial))
 				{
-					VComp part = VFactory.Instance.GetPart(num);
+					VComp part = VFactory.Instance.GetPart(serial);
 					if (part != null)
 					{
 						if (part.Id.ToString() == compId)
 						{
-							list.Add(part);
+							parts.Add(part);
 						}
 					}
 				}
 			}
-			return list.ToArray();
+			return parts.ToArray();
 		}
 
 		// Add a racer to player's friend list
@@ -1182,13 +1180,13 @@ namespace JALVIVIK.DirtyRace
 			if (this.avatar != null && this.avatar.character != null)
 			{
 				this.avatar.character.transform.SetPositionAndRotation(position, rotation);
-				Rigidbody component = this.avatar.character.GetComponent<Rigidbody>();
-				if (component != null)
+				Rigidbody body = this.avatar.character.GetComponent<Rigidbody>();
+				if (body != null)
 				{
 					// Motion is cleared so the teleported character does not keep its old
 					// momentum.
-					component.velocity = Vector3.zero;
-					component.angularVelocity = Vector3.zero;
+					body.velocity = Vector3.zero;
+					body.angularVelocity = Vector3.zero;
 				}
 			}
 		}

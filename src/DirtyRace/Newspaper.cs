@@ -69,14 +69,14 @@ namespace JALVIVIK.DirtyRace
 				if (I18n.Instance.ContainsKey(includesKey))
 				{	
 					string includes     = I18n.Instance.Get(includesKey);
-					string[] array = includes.Split(',');
+					string[] includedFiles = includes.Split(',');
 					// Recursion has no guard, so two files including each other would never
 					// finish.
-					foreach (string singleLang in array) //parse all includes recursively
+					foreach (string includedFile in includedFiles) //parse all includes recursively
 					{ 
-						if (singleLang.Length > 0)
+						if (includedFile.Length > 0)
 						{
-							ParseConfig(singleLang.Trim(), false);
+							ParseConfig(includedFile.Trim(), false);
 						}
 					}
 				}

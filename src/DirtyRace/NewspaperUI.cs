@@ -109,9 +109,9 @@ namespace JALVIVIK.DirtyRace
 
 				// Page numbers are printed as even/odd pairs starting at 12, so page 0 shows 12
 				// and 13, and page 2 shows 16 and 17.
-				int num = 12 + newspaper.activePage * 2;
-				pageNumberLeft.text = string.Format ("{0}", num);
-				pageNumberRight.text = string.Format ("{0}", num + 1);
+				int leftPageNumber = 12 + newspaper.activePage * 2;
+				pageNumberLeft.text = string.Format ("{0}", leftPageNumber);
+				pageNumberRight.text = string.Format ("{0}", leftPageNumber + 1);
 			}
 		}
 
@@ -121,54 +121,54 @@ namespace JALVIVIK.DirtyRace
 			// while it is null.
 			newspaper = GM.Instance.Newspaper;
 
-			if (this.advCar == (UnityEngine.Object)null)
-				Debug.LogError ((object)"| NewspaperUI | avdCar not set");
-			if (this.advParts == (UnityEngine.Object)null)
-				Debug.LogError ((object)"| NewspaperUI | avdParts not set");
-			if (this.advCategory == (UnityEngine.Object)null)
-				Debug.LogError ((object)"| NewspaperUI | avdCategory not set");
-			if (this.layoutCars == (UnityEngine.Object)null)
-				Debug.LogError ((object)"| NewspaperUI | layoutCars not set");
-			if (this.layoutCarsParts == (UnityEngine.Object)null)
-				Debug.LogError ((object)"| NewspaperUI | layoutCarsParts not set");
-			if (this.layoutParts == (UnityEngine.Object)null)
-				Debug.LogError ((object)"| NewspaperUI | layoutParts not set");
-			if (this.pageParent == (UnityEngine.Object)null)
-				Debug.LogError ((object)"| NewspaperUI | pageParent not set");
-			if (this.nextButton == (UnityEngine.Object)null)
-				Debug.LogError ((object)"| NewspaperUI | nextButton not set");
-			if (this.nextIcon == (UnityEngine.Object)null)
-				Debug.LogError ((object)"| NewspaperUI | nextIcon not set");
-			if (this.prevButton == (UnityEngine.Object)null)
-				Debug.LogError ((object)"| NewspaperUI | prevButton not set");
-			if (this.prevIcon == (UnityEngine.Object)null)
-				Debug.LogError ((object)"| NewspaperUI | prevIcon not set");
-			if (this.pageNumberLeft == (UnityEngine.Object)null)
-				Debug.LogError ((object)"| NewspaperUI | pageNumberLeft not set");
-			if (this.pageNumberRight == (UnityEngine.Object)null)
-				Debug.LogError ((object)"| NewspaperUI | pageNumberRight not set");
-			if (this.buyNewspaper == (UnityEngine.Object)null)
-				Debug.LogError ((object)"| NewspaperUI | buyNewspaper not set");
-			if (this.buyNewspaperPrice == (UnityEngine.Object)null)
-				Debug.LogError ((object)"| NewspaperUI | buyNewspaperPrice not set");
-			if (this.buyNewspaperLabel == (UnityEngine.Object)null)
-				Debug.LogError ((object)"| NewspaperUI | buyNewspaperLabel not set");
-			if (this.buyNewspaperProgressBg == (UnityEngine.Object)null)
-				Debug.LogError ((object)"| NewspaperUI | buyNewspaperProgressBg not set");
-			if (this.buyNewspaperProgress == (UnityEngine.Object)null)
-				Debug.LogError ((object)"| NewspaperUI | buyNewspaperProgress not set");
-			if (this.line1 == (UnityEngine.Object)null)
-				Debug.LogError ((object)"| NewspaperUI | line1 not set");
-			if (this.line2 == (UnityEngine.Object)null)
-				Debug.LogError ((object)"| NewspaperUI | line2 not set");
-			if (this.line3 == (UnityEngine.Object)null)
-				Debug.LogError ((object)"| NewspaperUI | line3 not set");
+			if (this.advCar == null)
+				Debug.LogError ("| NewspaperUI | avdCar not set");
+			if (this.advParts == null)
+				Debug.LogError ("| NewspaperUI | avdParts not set");
+			if (this.advCategory == null)
+				Debug.LogError ("| NewspaperUI | avdCategory not set");
+			if (this.layoutCars == null)
+				Debug.LogError ("| NewspaperUI | layoutCars not set");
+			if (this.layoutCarsParts == null)
+				Debug.LogError ("| NewspaperUI | layoutCarsParts not set");
+			if (this.layoutParts == null)
+				Debug.LogError ("| NewspaperUI | layoutParts not set");
+			if (this.pageParent == null)
+				Debug.LogError ("| NewspaperUI | pageParent not set");
+			if (this.nextButton == null)
+				Debug.LogError ("| NewspaperUI | nextButton not set");
+			if (this.nextIcon == null)
+				Debug.LogError ("| NewspaperUI | nextIcon not set");
+			if (this.prevButton == null)
+				Debug.LogError ("| NewspaperUI | prevButton not set");
+			if (this.prevIcon == null)
+				Debug.LogError ("| NewspaperUI | prevIcon not set");
+			if (this.pageNumberLeft == null)
+				Debug.LogError ("| NewspaperUI | pageNumberLeft not set");
+			if (this.pageNumberRight == null)
+				Debug.LogError ("| NewspaperUI | pageNumberRight not set");
+			if (this.buyNewspaper == null)
+				Debug.LogError ("| NewspaperUI | buyNewspaper not set");
+			if (this.buyNewspaperPrice == null)
+				Debug.LogError ("| NewspaperUI | buyNewspaperPrice not set");
+			if (this.buyNewspaperLabel == null)
+				Debug.LogError ("| NewspaperUI | buyNewspaperLabel not set");
+			if (this.buyNewspaperProgressBg == null)
+				Debug.LogError ("| NewspaperUI | buyNewspaperProgressBg not set");
+			if (this.buyNewspaperProgress == null)
+				Debug.LogError ("| NewspaperUI | buyNewspaperProgress not set");
+			if (this.line1 == null)
+				Debug.LogError ("| NewspaperUI | line1 not set");
+			if (this.line2 == null)
+				Debug.LogError ("| NewspaperUI | line2 not set");
+			if (this.line3 == null)
+				Debug.LogError ("| NewspaperUI | line3 not set");
 			if (this.placeholders.Length == 0)
-				Debug.LogError ((object)"No placeholders added, add at least one.");
+				Debug.LogError ("No placeholders added, add at least one.");
 
 			// The progress pie gets a single value of 50 so that there is a slice to draw. Its
 			// visible size is then driven by ChartSize in UpdateBuyButton.
-			if (this.buyNewspaperProgress != (UnityEngine.Object)null) {
+			if (this.buyNewspaperProgress != null) {
 				dataSet [0] = 50f;
 				this.buyNewspaperProgress.SetValues (ref this.dataSet);
 				this.buyNewspaperProgress.SetColor (0, Color.white);
@@ -199,12 +199,12 @@ namespace JALVIVIK.DirtyRace
 					original = this.layoutParts;
 					break;
 				}
-				if (original != (UnityEngine.Object)null) {
-					GameObject gameObject = UnityEngine.Object.Instantiate<GameObject> (original, Vector3.zero, Quaternion.identity);
-					gameObject.transform.SetParent (this.pageParent.transform, false);
-					gameObject.name = original.name;
-					gameObject.SetActive (false);
-					this.pagesObjects.Add (gameObject);
+				if (original != null) {
+					GameObject pageCopy = UnityEngine.Object.Instantiate<GameObject> (original, Vector3.zero, Quaternion.identity);
+					pageCopy.transform.SetParent (this.pageParent.transform, false);
+					pageCopy.name = original.name;
+					pageCopy.SetActive (false);
+					this.pagesObjects.Add (pageCopy);
 				}
 			}
 			this.usedCarSlots = new List<GameObject> ();
@@ -214,22 +214,22 @@ namespace JALVIVIK.DirtyRace
 			// of AdvSlots are treated as columns for the parts flow. A layout without AdvSlots
 			// stops the scan, and later pages are not indexed.
 			foreach (GameObject pagesObject in this.pagesObjects) {
-				Transform transform = pagesObject.transform.Find ("AdvSlots");
-				if (transform == (UnityEngine.Object)null) {
-					Debug.LogError ((object)"| NewspaperUI | No AdvSlots GameObject found on layout");
+				Transform advSlots = pagesObject.transform.Find ("AdvSlots");
+				if (advSlots == null) {
+					Debug.LogError ("| NewspaperUI | No AdvSlots GameObject found on layout");
 					return;
 				}
-				foreach (Transform transform2 in transform) {
-					if (transform2.tag == "usedCarSlot")
-						usedCarSlots.Add (transform2.gameObject);
-					else if (transform2.tag == "newCarSlot")
-						newCarSlots.Add (transform2.gameObject);
+				foreach (Transform slot in advSlots) {
+					if (slot.tag == "usedCarSlot")
+						usedCarSlots.Add (slot.gameObject);
+					else if (slot.tag == "newCarSlot")
+						newCarSlots.Add (slot.gameObject);
 					else {
-						RectTransform component = transform2.gameObject.GetComponent<RectTransform> ();
-						if (component != (UnityEngine.Object)null)
-							this.columns.Add (component);
+						RectTransform column = slot.gameObject.GetComponent<RectTransform> ();
+						if (column != null)
+							this.columns.Add (column);
 						else
-							Debug.LogError ((object)"| NewspaperUI | Column does not have RectTransform");
+							Debug.LogError ("| NewspaperUI | Column does not have RectTransform");
 					}
 				}
 			}
@@ -344,10 +344,10 @@ namespace JALVIVIK.DirtyRace
 				this.partAds = this.newspaper.GetAds (key, maxItems [key]);
 
 				GameObject advCat = (GameObject)UnityEngine.Object.Instantiate (this.advCategory, Vector3.zero, Quaternion.identity);
-				AdvPartsCategory component = advCat.GetComponent<AdvPartsCategory> ();
+				AdvPartsCategory categoryHeader = advCat.GetComponent<AdvPartsCategory> ();
 
-				if (component.categoryName != (UnityEngine.Object)null)
-					component.categoryName.text = I18nExtension.i18n ((string)string.Format ("common.newspaper.category.{0}", (object)key.ToString ()));
+				if (categoryHeader.categoryName != null)
+					categoryHeader.categoryName.text = I18nExtension.i18n (string.Format ("common.newspaper.category.{0}", key.ToString ()));
 
 				advCat.transform.localScale = Vector3.one;
 
@@ -436,7 +436,7 @@ namespace JALVIVIK.DirtyRace
 
 				AdvertTemplate adTemplate = advObject.GetComponent<AdvertTemplate> ();
 				if (adTemplate == null) {
-					Debug.LogError ((object)ad.id + "No AdvertTemplate script on prefab");
+					Debug.LogError (ad.id + "No AdvertTemplate script on prefab");
 					return;
 				}
 
@@ -453,15 +453,15 @@ namespace JALVIVIK.DirtyRace
 
 				string title = I18nExtension.unescape (ad.Title);
 
-				if (adTemplate.carName != (UnityEngine.Object)null)
+				if (adTemplate.carName != null)
 					adTemplate.carName.text = char.ToUpper (title [0]) + title.Substring (1);
-				if (adTemplate.description != (UnityEngine.Object)null)
+				if (adTemplate.description != null)
 					adTemplate.description.text = char.ToUpper (title [0]) + title.Substring (1);
 				
 				float height = textTools.GetHeight ("AdDescription", adTemplate.description.text);
 				adTemplate.SetHighlightHeight (height);
 
-				if (adTemplate.price != (UnityEngine.Object)null) {
+				if (adTemplate.price != null) {
 					if (ad.status == Ad.Status.Sold || ad.status == Ad.Status.Expired) {
 						int lines;
 
@@ -667,21 +667,21 @@ namespace JALVIVIK.DirtyRace
 		{
 			switch (category) {
 			case Ad.Category.Newcar:
-				foreach (GameObject gameObject in this.newCarSlots) {
-					foreach (Transform transform in gameObject.transform)
-						UnityEngine.Object.Destroy ((UnityEngine.Object)transform.gameObject);
+				foreach (GameObject slot in this.newCarSlots) {
+					foreach (Transform ad in slot.transform)
+						UnityEngine.Object.Destroy (ad.gameObject);
 				}
 				break;
 			case Ad.Category.Usedcar:
-				foreach (GameObject gameObject in this.usedCarSlots) {
-					foreach (Transform transform in gameObject.transform)
-						UnityEngine.Object.Destroy ((UnityEngine.Object)transform.gameObject);
+				foreach (GameObject slot in this.usedCarSlots) {
+					foreach (Transform ad in slot.transform)
+						UnityEngine.Object.Destroy (ad.gameObject);
 				}
 				break;
 			case Ad.Category.Parts:
 				for (int i = 0; i < this.columns.Count; i++) {
-					foreach (Transform transform in this.columns [i].transform)
-						UnityEngine.Object.Destroy ((UnityEngine.Object)transform.gameObject);
+					foreach (Transform ad in this.columns [i].transform)
+						UnityEngine.Object.Destroy (ad.gameObject);
 				}
 				break;
 			default:

@@ -46,9 +46,9 @@ namespace JALVIVIK.DirtyRace
 
 			if (!target)
 			{
-				GameObject gameObject = new GameObject("Cam Target");
-				gameObject.transform.position = transform.position + transform.forward * distance;
-				target = gameObject.transform;
+				GameObject camTarget = new GameObject("Cam Target");
+				camTarget.transform.position = transform.position + transform.forward * distance;
+				target = camTarget.transform;
 			}
 
 			Vector3 position = target.position;

@@ -44,19 +44,19 @@ namespace JALVIVIK.DirtyRace
 		{
 			get
 			{
-				int num = 0;
+				int count = 0;
 				foreach (var parking in parkings)
 				{
 					foreach (var place in parking.places)
 					{
 						if (place.placeType == PlaceType.PARKING && place.available)
 						{
-							num++;
+							count++;
 						}
 					}
 				}
 				
-				return num;
+				return count;
 			}
 		}
 		

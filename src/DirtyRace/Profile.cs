@@ -1701,8 +1701,8 @@ namespace JALVIVIK.DirtyRace
 			string carList = this.saveManager.GetString(id + ".carlist", string.Empty);
 			if (!string.IsNullOrEmpty(carList))
 			{
-				string[] array = carList.Split(',');
-				foreach (string car in array)
+				string[] carIds = carList.Split(',');
+				foreach (string car in carIds)
 				{
 					string carKey = string.Format("{0}.{1}", id, car);
 					string carValue = this.saveManager.GetString(carKey, string.Empty);
@@ -2484,33 +2484,33 @@ namespace JALVIVIK.DirtyRace
 		/// </summary>
 		public void ConvertRaceResults(string data, string key)
 		{
-			string[] array = data.Split(new char[] { ',' });
-			if (array.Length == 12)
+			string[] fields = data.Split(new char[] { ',' });
+			if (fields.Length == 12)
 			{
 				RaceResult result = new RaceResult();
 
 				int i = 0;
-				result.trackID = array[i++];
-				result.driver = array[i++];
-				result.race = array[i++];
-				result.mode = array[i++].ToEnum<Race.Mode>();
-				result.date = Convert.ToSingle(array[i++]);
-				result.time = Convert.ToSingle(array[i++]);
-				result.position = Convert.ToInt32(array[i++]);
-				result.money = Convert.ToSingle(array[i++]);
-				result.carName = array[i++];
-				result.otherCar = array[i++];
-				result.otherDriver = array[i++];
-				result.numberOfLaps = Convert.ToInt32(array[i++]);
+				result.trackID = fields[i++];
+				result.driver = fields[i++];
+				result.race = fields[i++];
+				result.mode = fields[i++].ToEnum<Race.Mode>();
+				result.date = Convert.ToSingle(fields[i++]);
+				result.time = Convert.ToSingle(fields[i++]);
+				result.position = Convert.ToInt32(fields[i++]);
+				result.money = Convert.ToSingle(fields[i++]);
+				result.carName = fields[i++];
+				result.otherCar = fields[i++];
+				result.otherDriver = fields[i++];
+				result.numberOfLaps = Convert.ToInt32(fields[i++]);
 				// Dictionary.Add throws if two results share the same Key. That exception leaves
 				// this method and is caught and logged by LoadProfile.
 				bestResults.Add(result.Key, result);
 
 				this.saveManager.SetByteArray(key, result.GetProp().Serialize());
 			}
-			else if (array.Length == 11)
+			else if (fields.Length == 11)
 			{
-				ConvertOldRaceResults(array, key);
+				ConvertOldRaceResults(fields, key);
 			}
 		}
 
@@ -3294,8 +3294,8 @@ namespace JALVIVIK.DirtyRace
 
 				keysToRemove.Clear();
 				keysToAdd.Clear();
-				List<string> list = new List<string>(houseStorage.Split(','));
-				foreach (string sKey in list)
+				List<string> storageKeys = new List<string>(houseStorage.Split(','));
+				foreach (string sKey in storageKeys)
 				{
 					string sPartId = string.Format("{0}.{1}", id, sKey);
 					byte[] sPartData = this.saveManager.GetByteArray(sPartId, null);
@@ -3338,16 +3338,16 @@ namespace JALVIVIK.DirtyRace
 				string houseNewFreeSerials = this.saveManager.GetString(string.Format("{0}.{1}", id, "freeSerials"), string.Empty);
 				foreach (string keyToRemove in keysToRemove)
 				{
-					list.Remove(keyToRemove);
+					storageKeys.Remove(keyToRemove);
 					houseNewFreeSerials = string.Format("{0},{1}", houseNewFreeSerials, keyToRemove);
 				}
 				this.saveManager.SetString(string.Format("{0}.{1}", id, "freeSerials"), houseNewFreeSerials);
 				
 				foreach (string key in keysToAdd)
 				{
-					list.Add(key);
+					storageKeys.Add(key);
 				}
-				string houseNewStorage = string.Join(",", list.ToArray());
+				string houseNewStorage = string.Join(",", storageKeys.ToArray());
 				vData.SetString("storage", houseNewStorage);
 				this.saveManager.SetByteArray(houseKey, vData.Serialize());
 			}

@@ -479,7 +479,7 @@ public class RaceLobby : MonoBehaviour
         // Every rejected click, including a locked card, a missing player or a missing car, only
         // plays the fail sound.
         if (!card.locked && GM.Instance.Player != null && GM.Instance.Player.car != null) {
-            if (card.eventID == "multiplayer") {
+            if (card.eventID == EventCard.multiplayerEventID) {
                 // The multiplayer card swaps this lobby for the multiplayer lobby without the car
                 // and limitation checks.
                 Destroy(gameObject);

@@ -307,63 +307,63 @@ namespace JALVIVIK.DirtyRace
 		public ShopItem[] GetItemsByBrand(CatalogFilter catalogFilter, bool withGenericParts, params Brand[] list)
 		{
 			List<ShopItem> result = new List<ShopItem>();
-			List<Brand> list2 = new List<Brand>(list);
+			List<Brand> brands = new List<Brand>(list);
 			foreach (ShopItem item in items)
 			{
-				if (list2.Contains(item.brand) && (catalogFilter == null || catalogFilter.IsValid(item)))
+				if (brands.Contains(item.brand) && (catalogFilter == null || catalogFilter.IsValid(item)))
 				{
 					result.Add(item);
 				}
 			}
 			if (withGenericParts)
 			{
-				foreach (Brand item2 in list2)
+				foreach (Brand browsedBrand in brands)
 				{
 					// Each brand's blueprint is a text resource named after the brand under the
 					// factory blueprint path. A brand without such a resource adds no extra parts.
-					string path = VFactory.blueprintsPath + item2.ToString();
+					string path = VFactory.blueprintsPath + browsedBrand.ToString();
 					TextAsset textAsset = Resources.Load<TextAsset>(path);
-					if (!(textAsset != null))
+					if (textAsset == null)
 					{
 						continue;
 					}
-					string text = textAsset.text;
-					if (text.Contains("template,"))
+					string blueprint = textAsset.text;
+					if (blueprint.Contains("template,"))
 					{
 						break;
 					}
-					StringReader stringReader = new StringReader(text);
-					for (string text2 = stringReader.ReadLine(); text2 != null; text2 = stringReader.ReadLine())
+					StringReader stringReader = new StringReader(blueprint);
+					for (string line = stringReader.ReadLine(); line != null; line = stringReader.ReadLine())
 					{
-						text2 = text2.Trim();
+						line = line.Trim();
 						// Blank lines and lines starting with ";", "//" or "#" are skipped as
 						// comments.
-						if (text2.Length != 0 && !text2.StartsWith(";") && !text2.StartsWith("//") && !text2.StartsWith("#"))
+						if (line.Length != 0 && !line.StartsWith(";") && !line.StartsWith("//") && !line.StartsWith("#"))
 						{
-							string[] array = text2.Split(new char[1] { ',' });
+							string[] fields = line.Split(new char[1] { ',' });
 							// A usable line needs at least five comma-separated fields. Field 4
 							// holds the brand and field 3 holds the part name. Shorter lines are
 							// ignored.
-							if (array.Length >= 5)
+							if (fields.Length >= 5)
 							{
 								// Enum.Parse throws when field 4 is not a Brand name. The brand
 								// field must therefore spell an existing enum value exactly.
-								Brand brand = (Brand)Enum.Parse(typeof(Brand), array[4].Trim());
+								Brand brand = (Brand)Enum.Parse(typeof(Brand), fields[4].Trim());
 								// Parts from the browsed brand itself are already in the result,
 								// and Burnu parts are left out here. Only other manufacturers'
 								// parts are added.
-								if (brand != item2 && brand != Brand.Burnu)
+								if (brand != browsedBrand && brand != Brand.Burnu)
 								{
-									string text3 = array[3].Trim();
+									string partName = fields[3].Trim();
 									// Only the first loaded item with that brand and name is
 									// added. Blueprint lines naming a part from an unloaded brand
 									// add nothing. A part named on several lines, or by several
 									// browsed brands, is added once per line.
-									foreach (ShopItem item3 in items)
+									foreach (ShopItem candidate in items)
 									{
-										if (item3.brand == brand && item3.name == text3)
+										if (candidate.brand == brand && candidate.name == partName)
 										{
-											result.Add(item3);
+											result.Add(candidate);
 											break;
 										}
 									}
@@ -465,11 +465,9 @@ namespace JALVIVIK.DirtyRace
 		{
 			if (!parsedBlueprints)
 			{
-				I18n instance = I18n.Instance;
-				string[] array = instance.Keys("products");
-				foreach (string text in array)
+				foreach (string productKey in I18n.Instance.Keys("products"))
 				{
-					ShopItem item = new ShopItem(text, true);
+					ShopItem item = new ShopItem(productKey, true);
 					items.Add(item);
 				}
 				parsedBlueprints = true;
@@ -479,14 +477,13 @@ namespace JALVIVIK.DirtyRace
 				parsedBrands.Add(brand);
 				// The trailing slash keeps one brand name from also matching a longer name that
 				// starts with it. For example, "Euroa1/" does not match the "Euroa2/" entries.
-				string text2 = brand.ToString() + "/";
-				string[] array2 = prefabs;
-				foreach (string text3 in array2)
+				string prefix = brand.ToString() + "/";
+				foreach (string prefabPath in prefabs)
 				{
-					if (text3.StartsWith(text2))
+					if (prefabPath.StartsWith(prefix))
 					{
-						ShopItem item2 = new ShopItem(text3, false);
-						items.Add(item2);
+						ShopItem part = new ShopItem(prefabPath, false);
+						items.Add(part);
 					}
 				}
 				// Items are re-sorted by product ID after every brand load. Searches and lookups
@@ -506,12 +503,12 @@ namespace JALVIVIK.DirtyRace
 			Category[] values = (Category[])Enum.GetValues(typeof(Category));
 			foreach (Category category in values)
 			{
-				VComponent[] array;
-				if (!categoryTypes.TryGetValue(category, out array))
+				VComponent[] types;
+				if (!categoryTypes.TryGetValue(category, out types))
 				{
 					continue;
 				}
-				foreach (VComponent vComponent in array)
+				foreach (VComponent vComponent in types)
 				{
 					if (vComponent == type)
 					{

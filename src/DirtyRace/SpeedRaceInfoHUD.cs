@@ -73,39 +73,39 @@ namespace JALVIVIK.DirtyRace
         private void OnEnable()
         {
             positions.Clear();
-            if ((Object)lap == (Object)null)
+            if (lap == null)
             {
             }
 
-            if ((Object)lapCount == (Object)null)
+            if (lapCount == null)
             {
             }
 
-            if ((Object)pos == (Object)null)
+            if (pos == null)
             {
             }
 
-            if ((Object)driverCount == (Object)null)
+            if (driverCount == null)
             {
             }
 
-            if ((Object)positionsSection == (Object)null)
+            if (positionsSection == null)
             {
             }
 
-            if ((Object)positionListTop == (Object)null)
+            if (positionListTop == null)
             {
             }
 
-            if ((Object)positionTemplate == (Object)null)
+            if (positionTemplate == null)
             {
             }
 
-            if ((Object)positionDisplayBottom == (Object)null)
+            if (positionDisplayBottom == null)
             {
             }
 
-            if ((Object)cpSpeed == (Object)null)
+            if (cpSpeed == null)
             {
             }
 
@@ -115,7 +115,7 @@ namespace JALVIVIK.DirtyRace
             stripeColors.Clear();
             // Hides any checkpoint speed left over from a previous enable, if it is still visible.
             ShowCheckpointSpeed(false);//Clear
-            if ((Object)RaceManager.Instance.Race != (Object)null)
+            if (RaceManager.Instance.Race != null)
             {
                 race = RaceManager.Instance.Race as SpeedLap;
                 // x is true for every mode except DUEL. Target speeds and the lap trial show in x
@@ -305,7 +305,7 @@ namespace JALVIVIK.DirtyRace
                 for (int i = 0; i < race.drivers.Count; i++)
                 {
                     RectTransform go = Object.Instantiate(positionTemplate);
-                    if ((Object)go != (Object)null)
+                    if (go != null)
                     {
                         go.transform.SetParent(positionsSection, false);
                         go.name = "Position" + i;
@@ -335,7 +335,7 @@ namespace JALVIVIK.DirtyRace
         private void ShowCheckpointSpeed(bool active, string speed = "")
         {
             // Returns when the Text is unassigned, or when asked to hide something already hidden.
-            if (((Object)cpSpeed == (Object)null || !(active || cpSpeed.gameObject.activeSelf)))
+            if ((cpSpeed == null || !(active || cpSpeed.gameObject.activeSelf)))
             {
                 return;
             }

@@ -32,27 +32,27 @@ namespace JALVIVIK.DirtyRace
 
         private void OnEnable()
         {
-            if ((Object)actualTime == (Object)null)
+            if (actualTime == null)
             {
             }
 
-            if ((Object)actualTimeHundredths == (Object)null)
+            if (actualTimeHundredths == null)
             {
             }
 
-            if ((Object)cpTime == (Object)null)
+            if (cpTime == null)
             {
             }
 
-            if ((Object)cpTimeHundredths == (Object)null)
+            if (cpTimeHundredths == null)
             {
             }
 
-            if ((Object)cpTimeDiff == (Object)null)
+            if (cpTimeDiff == null)
             {
             }
 
-            if ((Object)cpTimeHundredthsDiff == (Object)null)
+            if (cpTimeHundredthsDiff == null)
             {
             }
 
@@ -137,7 +137,7 @@ namespace JALVIVIK.DirtyRace
         private void ShowCheckpointTime(bool active, string time = "", string hundredths = "")
         {
             // Returns when either Text is unassigned, or when hiding something already hidden.
-            if (((Object)cpTime == (Object)null || (Object)cpTimeHundredths == (Object)null || !(active || cpTime.gameObject.activeSelf || cpTimeHundredths.gameObject.activeSelf)))
+            if ((cpTime == null || cpTimeHundredths == null || !(active || cpTime.gameObject.activeSelf || cpTimeHundredths.gameObject.activeSelf)))
             {
                 return;
             }
@@ -150,7 +150,7 @@ namespace JALVIVIK.DirtyRace
 
         private void ShowCheckpointDiffTime(bool active, string time = "", string hundredths = "")
         {
-            if (((Object)cpTimeDiff == (Object)null || (Object)cpTimeHundredthsDiff == (Object)null || !(active || cpTimeDiff.gameObject.activeSelf || cpTimeHundredthsDiff.gameObject.activeSelf)))
+            if ((cpTimeDiff == null || cpTimeHundredthsDiff == null || !(active || cpTimeDiff.gameObject.activeSelf || cpTimeHundredthsDiff.gameObject.activeSelf)))
             {
                 return;
             }

@@ -248,10 +248,10 @@ namespace JALVIVIK.DirtyRace
                     {
                         if(text.name == "Num")
                         {
-                            int num = multiple ? player.result.laps.Count - lapsToDisplay + i + 1 : i + 1;
+                            int lapNumber = multiple ? player.result.laps.Count - lapsToDisplay + i + 1 : i + 1;
 
                             stringBuilder.Clear();
-                            stringBuilder.Concat(num);
+                            stringBuilder.Concat(lapNumber);
                             text.text = stringBuilder.ToString();
                         }
                         else if(text.name == "Time")

@@ -250,7 +250,7 @@ namespace JALVIVIK.DirtyRace
             {
                 if (!useAxis)
                 {
-                    player.car.acceleration = touch_acceleration ? (float)1.0 : (float)0.0;
+                    player.car.acceleration = touch_acceleration ? 1f : 0f;
                 }
                 else
                 {
@@ -264,7 +264,7 @@ namespace JALVIVIK.DirtyRace
                 // shift.
                 if (!touch_brake)
                 {
-                    player.car.acceleration = (float)1.0;
+                    player.car.acceleration = 1f;
                     if (player.car.Gear == 0)
                     {
                         player.car.Gear = 2;
@@ -286,13 +286,13 @@ namespace JALVIVIK.DirtyRace
                 else
                 {
                     player.car.Gear = 0;
-                    player.car.brake = (float)0.0;
-                    player.car.acceleration = (float)1.0;
+                    player.car.brake = 0f;
+                    player.car.acceleration = 1f;
                 }
             }
             else
             {
-                player.car.brake = (float)0.0;
+                player.car.brake = 0f;
             }
 
             // reset
@@ -330,15 +330,15 @@ namespace JALVIVIK.DirtyRace
             {
                 // The clutch is engaged for the frame of the tap only. Any frame without a tap
                 // releases it.
-                if (player.car.clutch == (float)0.0)
+                if (player.car.clutch == 0f)
                 {
-                    player.car.clutch = (float)1.0;
+                    player.car.clutch = 1f;
                 }
                 touch_clutch = false;
             }
             else
             {
-                player.car.clutch = (float)0.0;
+                player.car.clutch = 0f;
             }
         }
     }

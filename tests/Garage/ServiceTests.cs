@@ -110,6 +110,12 @@ namespace Tests.GarageJobs
 			refill.OnChange();
 			Assert.Equal(8f, water.Amount);
 			Assert.Equal(5000f - 5f / 8f * 6f, GM.Instance.Player.Balance, 3);
+			// The plus button adds one step for its price; the minus button pays nothing back.
+			water.Amount = 2f;
+			refill.OnIncrement();
+			refill.OnDecrement();
+			Assert.Equal(3f, water.Amount);
+			Assert.Equal(5000f - 5f / 8f * 7f, GM.Instance.Player.Balance, 3);
 
 			Battery battery = (Battery)car.Get("Battery");
 			battery.ChargeLevel = 0.6f;
@@ -131,20 +137,6 @@ namespace Tests.GarageJobs
 				spark.OnDecrement();
 			}
 			Assert.Equal(0.3f, ignition.Timing);
-		}
-
-		/// <summary>The water panel's plus button adds one step for that step's price; its minus
-		/// button takes no water out and pays nothing back.</summary>
-		[Fact]
-		public void AWaterStepAddsOneStepForItsPriceAndTheMinusButtonPaysNothingBack()
-		{
-			Water water = (Water)car.Get("Water");
-			water.Amount = 2f;
-			ServiceIcon refill = Icon(ServiceIcon.ServiceType.Water, 1f);
-			refill.OnIncrement();
-			refill.OnDecrement();
-			Assert.Equal(3f, water.Amount);
-			Assert.Equal(5000f - 5f / 8f, GM.Instance.Player.Balance, 3);
 		}
 
 		[Fact]

@@ -530,14 +530,16 @@ namespace JALVIVIK.DirtyRace
 					semaphores.Add (pair [0], state);
 				}
 			}
+			carTypeForEvent = (Driver.CarType)newProp.GetInt ("cartype", (int)carTypeForEvent);
+
 			string oppStr = (newProp.GetString ("opponents", string.Empty));
 			if (!string.IsNullOrEmpty (oppStr)) {
 				string[] opIds = oppStr.Split (',');
 				List<Driver> _opponents = new List<Driver> ();
 				if (opIds.Length > 0) {
 					foreach (string key in opIds) {
-						// Opponents are rebuilt as new drivers from the saved ids using the car
-						// type present at this point. The cartype value is read only after this.
+						// Opponents are rebuilt as new drivers from the saved ids with the saved
+						// car type.
 						Driver op = new Driver (key, false, carTypeForEvent);
 						if (op != null)
 							_opponents.Add (op);
@@ -545,9 +547,6 @@ namespace JALVIVIK.DirtyRace
 					opponents = _opponents.ToArray ();
 				}
 			}
-
-			// The car type is read after the opponents are built, so they get the previous value.
-			carTypeForEvent = (Driver.CarType)newProp.GetInt ("cartype", (int)carTypeForEvent);
 
 			return true;
 		}
@@ -809,8 +808,6 @@ namespace JALVIVIK.DirtyRace
 
 		public virtual string GetTemplateKey()
 		{
-			// Reading the template key also drops the saved part snapshot.
-			tempSave = null;
 			return name;
 		}
 

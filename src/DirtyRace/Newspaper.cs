@@ -453,6 +453,7 @@ namespace JALVIVIK.DirtyRace
 			int up = 0;
 			while(true)
 			{
+				if(up++ == 500) return;
 				Ad ad = ads[UnityEngine.Random.Range(0, ads.Count)];
 				Job job = GM.Instance.Player.job;
 				if(job != null && job.requiredAds.Contains(ad.id))
@@ -480,8 +481,6 @@ namespace JALVIVIK.DirtyRace
 						return;
 					}
 				}
-				
-				if(up++ == 500) return;
 			}
 		}
 

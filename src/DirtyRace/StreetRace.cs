@@ -83,9 +83,10 @@ namespace JALVIVIK.DirtyRace {
 
 			driver = null;
 
-			// Loops until a driver passes ValidateCar. REVHEAD drivers are rejected until the
-			// player has beaten them up. If no driver can ever pass, this never ends.
-			while (driver == null) {
+			// Loops until a driver passes ValidateCar, at most 500 tries. REVHEAD drivers are
+			// rejected until the player has beaten them up. If none passes, null is returned.
+			int tries = 0;
+			while (driver == null && tries++ < 500) {
 				string[] drivers = GM.Instance.GetDriverNames(1, driverSkill);
 				driver = GM.Instance.GetDriver(carType, drivers[0], false);
 

@@ -1267,9 +1267,9 @@ namespace JALVIVIK.Vehicle
                 Gear++;
                 autoshiftTime = interval;
               }
-          // The result is written into newFrame, so the Gear getter (which reads oldFrame) only
-          // sees it on the next physics step.
-          newFrame.gear = Gear;
+          // The gearbox's gear is written into newFrame, so the Gear getter (which reads oldFrame)
+          // only sees it on the next physics step.
+          newFrame.gear = gearBox.Gear;
           autoshiftTime -= Time.fixedDeltaTime;
         }
     }

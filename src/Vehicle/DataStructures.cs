@@ -649,8 +649,8 @@ namespace JALVIVIK.Vehicle
 
 		/// <summary>
 		/// Adds entries to the existing dictionary rather than replacing it. A name that is already
-		/// present makes Add throw. The exception is caught and reading stops, so entries read
-		/// before that point are kept.
+		/// present makes Add throw. The exception is caught and reading stops; entries read
+		/// before that point are kept, and false is returned.
 		/// </summary>
 		public bool			Deserialize(byte[] array)
 		{
@@ -665,7 +665,7 @@ namespace JALVIVIK.Vehicle
 
 
 				// Reads until the stream is exhausted. Truncated data throws EndOfStreamException,
-				// which the catch below absorbs.
+				// which the catch below turns into a false result.
 				while(stream.Position < stream.Length)
 				{
 					int 	nameLength 	= reader.ReadByte();
@@ -720,6 +720,7 @@ namespace JALVIVIK.Vehicle
 			}
 			catch(Exception)
 			{
+				ok = false;
 			}
 
 			

@@ -110,10 +110,9 @@ namespace JALVIVIK.Vehicle
             try
             {
                 base.SetProp(newProp);
-                // Amount is set before maxAmount, so its clamp uses the tank size already in
-                // place.
-                Amount = newProp.GetFloat("amount", amount);
+                // maxAmount is set before Amount, so its clamp uses the saved tank size.
                 maxAmount = newProp.GetFloat("maxAmount", maxAmount);
+                Amount = newProp.GetFloat("amount", amount);
             }
             catch { }
         }

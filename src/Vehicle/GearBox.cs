@@ -239,8 +239,11 @@ namespace JALVIVIK.Vehicle
                 {
                     modifier = 0f;
                 }
-                wrongShiftSFX.pitch = 1f;
-                wrongShiftSFX.volume = sfxVolume * wrongShiftSFXOwnVolume;
+                if (wrongShiftSFX != null)
+                {
+                    wrongShiftSFX.pitch = 1f;
+                    wrongShiftSFX.volume = sfxVolume * wrongShiftSFXOwnVolume;
+                }
                 PlaySound(wrongShiftSFX, true);
             }
         }
@@ -258,8 +261,11 @@ namespace JALVIVIK.Vehicle
             if (modifier < maxDamage) // Broken gear. Send to neutral.
             {
                 gear = 1;
-                wrongShiftSFX.pitch = 0.7f;
-                wrongShiftSFX.volume = sfxVolume * wrongShiftSFXOwnVolume;
+                if (wrongShiftSFX != null)
+                {
+                    wrongShiftSFX.pitch = 0.7f;
+                    wrongShiftSFX.volume = sfxVolume * wrongShiftSFXOwnVolume;
+                }
                 PlaySound(wrongShiftSFX, true);
             }
             else if (value >= gearRatios.Length)
@@ -275,13 +281,19 @@ namespace JALVIVIK.Vehicle
             {
                 car.reverseLightSwitch = true;
                 gear = value;
-                shiftSFX.volume = sfxVolume * shiftSFXOwnVolume;
+                if (shiftSFX != null)
+                {
+                    shiftSFX.volume = sfxVolume * shiftSFXOwnVolume;
+                }
                 PlaySound(shiftSFX, true);
             }
             else if (value < gearRatios.Length) // Forward only
             {
                 gear = value;
-                shiftSFX.volume = sfxVolume * shiftSFXOwnVolume;
+                if (shiftSFX != null)
+                {
+                    shiftSFX.volume = sfxVolume * shiftSFXOwnVolume;
+                }
                 PlaySound(shiftSFX, true);
             }
 

@@ -728,7 +728,7 @@ namespace JALVIVIK.Vehicle
 			float targetTemp = this.temperature;
 			if (this.rpm > 0f && this.state == MotorState.Idle)
 			{
-				float wearFactor = (this.modifier != 1f) ? (2f + (1f - this.modifier)) : 1f;
+				float wearFactor = (this.modifier != 1f) ? (1f + (1f - this.modifier)) : 1f;
 				float oilWearFactor = (this.oil.Modifier != 1f) ? (1f + (1f - this.oil.Modifier)) : 1f;
 				// Each unit of oil below maxOilAmount adds one more multiple to the heat gain.
 				float oilShortage = this.maxOilAmount - this.oil.Amount + 1f;

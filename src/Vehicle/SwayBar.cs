@@ -63,6 +63,7 @@ namespace JALVIVIK.Vehicle
                                 InitialPosition = model.transform.localPosition;
                                 InitialRotation = model.transform.localRotation;
                                 InitialScale = model.transform.localScale;
+                                InitialPositionSaved = true;
                             }
                             // The mesh length is read only in play mode; in the editor it stays 0
                             // and the fallback below sets 1.
@@ -79,8 +80,6 @@ namespace JALVIVIK.Vehicle
             // 1.
             if (originalLength == 0)
                 originalLength = 1.0f;
-
-            InitialPositionSaved = true;
         }
         void Update()
         {

@@ -33,7 +33,8 @@ namespace JALVIVIK.Vehicle {
 		public bool Load(string model) {
 			string path         = VFactory.blueprintsPath + model;
 			TextAsset asset     = Resources.Load(path) as TextAsset;
-			// This returns false only when the blueprint asset is missing from Resources.
+			// This returns false only when the blueprint asset or its template is missing from
+			// Resources.
 			if(asset==null) {
 				return false;
 			}
@@ -57,10 +58,11 @@ namespace JALVIVIK.Vehicle {
 						if(dataTemplate.Length > 0) {
 						}
 						
-						path = VFactory.blueprintsPath + line.Split(',')[1].Trim(' ');
+						path = VFactory.blueprintsPath + line.Split(',')[1].Trim();
 
 						asset = Resources.Load(path) as TextAsset;
 						if(asset == null) {
+							return false;
 						}
 						dataTemplate = asset.text;
 						
@@ -71,6 +73,7 @@ namespace JALVIVIK.Vehicle {
 						// Merge Line Into Temmplate
 						string[] lineParams = line.Split(',');
 						if(lineParams.Length < 3) {
+							continue;
 						}
 						
 						// Replace Line
@@ -396,14 +399,18 @@ namespace JALVIVIK.Vehicle {
 			// A saved setup takes priority; the blueprint is used only when no saved record loads.
 			if(this.Load(car) == false) {
 				if(!this.LoadFromBlueprint(model, car)) {
+					GameObject.Destroy(container);
 					Loading--;
 					return(null);
 				}
 			}
 			
-			// The car needs a Frame part at mount point Root, or no car is returned.
+			// The car needs a Frame part at mount point Root, or no car is returned and its parts
+			// are destroyed.
 			VComp root = car.Get("Frame", "Root");
 			if(root == null) {
+				this.DestroyCar(car);
+				GameObject.Destroy(container);
 				Loading--;
 				return(null);
 			}

@@ -1,4 +1,6 @@
+using System;
 using System.Linq;
+using System.Threading.Tasks;
 using CP.ProChart;
 using JALVIVIK.DirtyRace;
 using JALVIVIK.Vehicle;
@@ -181,6 +183,24 @@ namespace Tests.GarageJobs
 			window.SetActive(true);
 			EngineLoop.Step(0.02f);
 			Assert.Equal(Paper.GetAds().Length, window.GetComponentsInChildren<AdvertTemplate>().Length);
+		}
+
+		[Fact]
+		public void NoAdExpiresThatTheRunningJobNeeds()
+		{
+			World.CarParts();
+			World.Window<JobHeader>("JobHeader");
+			EngineLoop.Step(0.02f);
+			GM.Instance.Event(GameEventType.GAME, "Garage");
+			GM.Instance.Event(GameEventType.UI, "job");
+			// The job needs every part the issue offers.
+			GM.Instance.Player.job.requiredAds.AddRange(Paper.GetAds().Select(a => a.id));
+			NewspaperWindow();
+			GM.Instance.Event(GameEventType.UI, "Show", "Newspaper");
+			Task open = Task.Run(() => EngineLoop.Run(2.5f));
+			Assert.True(open.Wait(TimeSpan.FromSeconds(10)), "the newspaper never stops looking for an ad to expire");
+			Assert.Equal(0, Paper.expiredItems);
+			GM.Instance.Event(GameEventType.UI, "job_abandon");
 		}
 
 		[Fact]

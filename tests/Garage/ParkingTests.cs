@@ -1,3 +1,4 @@
+using System.Linq;
 using JALVIVIK.DirtyRace;
 using JALVIVIK.Vehicle;
 using UnityEngine;
@@ -56,6 +57,12 @@ namespace Tests.GarageJobs
 
 			GM.Instance.Event(GameEventType.UI, "walk");
 			Assert.Equal(GameController.Mode.DRIVE, world.ctrl.ActiveMode);
+
+			// A house record cut short (its last byte lost) is not taken as loaded.
+			byte[] record = Profile.Instance.saveManager.GetByteArray("p1.parking.small_a");
+			Profile.Instance.saveManager.SetByteArray("p1.parking.small_a", record.Take(record.Length - 1).ToArray());
+			Profile.Instance.LoadProfile(1);
+			Assert.False(ParkingManager.Instance.IsParkingHouseAvailable("small_a"));
 		}
 
 		[Fact]

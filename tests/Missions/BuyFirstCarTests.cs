@@ -1,6 +1,7 @@
 using JALVIVIK.DirtyRace;
 using JALVIVIK.Vehicle;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Tests.Missions
@@ -102,6 +103,28 @@ namespace Tests.Missions
 			Tick(3);
 			Assert.Equal(Mission.Result.COMPLETED, mc.completedMissions["BuyFirstCar"].lastResult);
 			Assert.Equal(balance + 1000f, player.Balance);
+		}
+
+		[Fact]
+		public void TheTestDriveLeavesTheCarAsItWasThoughTheNotepadIsRead()
+		{
+			Start();
+			new GameObject("PlayerController").AddComponent<PlayerController>();
+			Tests.GarageJobs.World.Asset("Prefabs/UI/MissionInfo", "MissionInfo", go =>
+			{
+				MissionInfo info = Tests.GarageJobs.World.Wired<MissionInfo>(go);
+				Tests.GarageJobs.World.Child(info.labels, "Request_value").AddComponent<Text>();
+				info.resultBadge = Tests.GarageJobs.World.Child(go, "Result").AddComponent<LocalizedText>();
+			});
+			CarLogic car = ToTheTrackAndALap();
+			VComp motor = car.Get("Motor");
+			float wear = motor.Modifier;
+			motor.Modifier = wear - 0.2f; // as the laps wear it
+			UI("Show", "MissionInfo");
+			Assert.Equal("mission.BuyFirstCar.description".i18n(), gm.GetUI("MissionInfo").transform.Find("labels/Request_value").GetComponent<Text>().text);
+			UI("Hide", "MissionInfo");
+			gc.SwitchMode(GameController.Mode.GARAGE);
+			Assert.Equal(wear, motor.Modifier);
 		}
 
 		[Fact]

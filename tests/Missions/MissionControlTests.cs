@@ -107,6 +107,9 @@ namespace Tests.Missions
 
 			Profile.Instance.LoadProfile(1);
 			mc.Init();
+			// Its rivals come back with the race's car type (mission.Race_Redland.cartype), not the default.
+			Assert.NotEmpty(mc.Mission.opponents);
+			Assert.All(mc.Mission.opponents, op => Assert.Equal(Driver.CarType.RACE, op.carType));
 			mc.InitMission();
 			Tick();
 			Assert.Equal(raceMission, mc.Mission.name);

@@ -58,5 +58,20 @@ namespace Tests.Races
 			Assert.True(added.Wait(TimeSpan.FromSeconds(10)), "the search for a rival never ends");
 			Assert.Equal("dingo", added.Result.drivers.Single(d => d != Player).Id);
 		}
+
+		[Fact]
+		public void WithNoRivalForTheSpotCharlieCallsTheRaceOff()
+		{
+			// A revhead spot, and the player has beaten no revhead yet: no rival takes him on.
+			OnTrack<StreetRace>("StreetRace", r =>
+			{
+				Set(r);
+				r.driverSkill = Race.Skill.REVHEAD;
+			});
+			Task added = Task.Run(() => RaceManager.Instance.AddRace("StreetRace", false));
+			Assert.True(added.Wait(TimeSpan.FromSeconds(10)), "the search for a rival never ends");
+			Assert.Contains(uiEvents, e => e.StartsWith("Dialog ") && e.EndsWith(",car_is_not_suitable"));
+			Assert.Contains("Cancel", raceEvents);
+		}
 	}
 }

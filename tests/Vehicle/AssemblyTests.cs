@@ -1,3 +1,6 @@
+using System;
+using System.Reflection;
+using System.Text;
 using JALVIVIK.DirtyRace;
 using JALVIVIK.Vehicle;
 using UnityEngine;
@@ -42,6 +45,56 @@ namespace Tests
 			Assert.Equal(0.9f, rl.Modifier);
 			Assert.Equal(0.8f, fl.Pressure);
 			Assert.Equal(1f, fl.Modifier);
+		}
+
+		/// <summary>Supplies a blueprint text as the asset Configs/Blueprints/&lt;name&gt;, as its file
+		/// there would be (in code, so its line endings are exactly the ones written).</summary>
+		static void Blueprint(string name, string text)
+		{
+			Resources.AddAsset(VFactory.blueprintsPath + name, (TextAsset)Activator.CreateInstance(typeof(TextAsset),
+				BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { name, Encoding.UTF8.GetBytes(text) }, null));
+		}
+
+		[Fact]
+		public void AMissingTemplateFailsTheCarWhileAShortLineIsSkippedAndCrlfLinesLoad()
+		{
+			TestCar.RegisterPrefabs();
+			Blueprint("NoTemplate", "template,Nowhere\nTire,SuspensionMountRL,TireMount,Tire,Walea\n");
+			Blueprint("ShortLine", "template,Base\nTire,SuspensionMountRL\n");
+			Blueprint("Crlf", "template,Base\r\nTire,SuspensionMountRL,TireMount,Tire,Walea,pressure=0.5\r\n");
+
+			Assert.Null(VFactory.Instance.CreateCar("NoTemplate"));
+			Assert.Equal(43, VFactory.Instance.CreateCar("ShortLine").parts.Count);
+			CarLogic crlf = VFactory.Instance.CreateCar("Crlf");
+			Assert.NotNull(crlf);
+			Assert.Equal(0.5f, ((Tire)crlf.Get("Tire", "SuspensionMountRL")).Pressure);
+		}
+
+		[Fact]
+		public void ACarThatFailsToBuildLeavesNoObjectOrPartBehind()
+		{
+			TestCar.RegisterPrefabs();
+			Blueprint("Frameless", "Stats,Root,StatsMount,Stats,Walea\n");
+
+			Assert.Null(VFactory.Instance.CreateCar("NoSuchModel"));
+			Assert.Null(VFactory.Instance.CreateCar("Frameless"));
+			EngineLoop.Step(1f / 60f);
+
+			Assert.Null(GameObject.Find("NoSuchModel"));
+			Assert.Null(GameObject.Find("Frameless"));
+			Assert.Null(VFactory.Instance.GetPart(1));   // the frameless car's Stats
+		}
+
+		[Fact]
+		public void ASwayBarInitedOutsideACarKeepsItsModelScaleInThePartPreview()
+		{
+			SwayBar bar = TestCar.Prefab<SwayBar>("SwayBar", VComponent.SwayBar, SubSystem.Drive, 60f, 4f, "3D/Bar");
+			bar.Init();
+
+			// The notepad's preview: a copy of the part's "3D" model, its pose restored.
+			GameObject preview = UnityEngine.Object.Instantiate(bar.transform.Find("3D").gameObject);
+			bar.RestoreInitialTransform(preview);
+			Assert.Equal(Vector3.one, preview.transform.GetChild(0).localScale);
 		}
 
 		[Fact]

@@ -149,6 +149,17 @@ namespace Tests
 		}
 
 		[Fact]
+		public void GearBoxWithoutSoundSourcesStillShifts()
+		{
+			CarLogic car = PlayerCar();
+			car.gearBox.shiftSFX = null;
+			car.gearBox.wrongShiftSFX = null;
+			car.Gear = D1;
+			EngineLoop.Run(1.1f);
+			Assert.Equal(2.97f, car.oldFrame.gearRatio);
+		}
+
+		[Fact]
 		public void FiveSpeedGearBoxShiftsIntoFifth()
 		{
 			CarLogic car = PlayerCar();

@@ -68,6 +68,18 @@ namespace Tests
 		}
 
 		[Fact]
+		public void SlightlyWornMotorWarmsUpAsANewOne()
+		{
+			CarLogic car = TestCar.Build();
+			car.motor.Modifier = 0.99f;
+			car.Driver = GM.Instance.Player;
+			car.AiMode = AIMode.Player;
+			EngineLoop.Run(12f);
+			Assert.Equal(MotorState.Idle, car.motor.state);
+			Assert.InRange(car.motor.temperature, 41f, 42f);
+		}
+
+		[Fact]
 		public void ThermostatOpensAndFanRunsWithTheCoolantTemperatureWhileTheirFuseHolds()
 		{
 			RegisterPrefabs();
@@ -139,6 +151,13 @@ namespace Tests
 			Assert.Equal(0f, car.water.Amount);
 			car.water.Amount = float.NaN;
 			Assert.Equal(8f, car.water.Amount);
+
+			car.fuel.maxAmount = 80f;
+			car.fuel.Amount = 70f;
+			VFactory.Instance.Save(car);
+			GM.Instance.RemoveCar(car.Name);
+			EngineLoop.Step(0.02f);
+			Assert.Equal(70f, TestCar.Build().fuel.Amount);
 		}
 	}
 }
